@@ -76,8 +76,7 @@ namespace LiveTiming
                 {
                     Notify notify = mNotifyEvents.Dequeue();
 
-                    // Kind 1 is an event notice, 2 a run, 3 a driver. Any other kind is dropped
-                    // without being replayed.
+                    // Kind 1 is an event notice, 2 a run, 3 a driver, 4 a car class.
                     switch (notify.mKind)
                     {
                         case 1:
@@ -90,6 +89,10 @@ namespace LiveTiming
                         case 3:
                             NotifyDriver(notify.mAction, notify.mDriverID, notify.mCarClassID, notify.mIndexClassID, notify.mNumber,
                                 notify.mRunGroup, notify.mState, notify.mCommand, notify.mCommandIndex, notify.mCodriver, notify.mDriverInfo);
+                            break;
+                        case 4:
+                            NotifyCarClass(notify.mAction, notify.mCarClassID, notify.mName, notify.mIndex, notify.mDescription,
+                                notify.mCategory, notify.mRunGroup, notify.mNovice);
                             break;
                     }
                 }
@@ -241,14 +244,15 @@ namespace LiveTiming
                     Run course2 = driver.GetBest(mOptions.mCourse2ID);
                     if (null != course1 && null != course2)
                     {
-                        // A combined run is built just for scoring: times, splits and cones are
-                        // added, and it is DNF if either course was DNF.
-                        run = new Run(this, driver, null, RunFlags.NONE);
+                        // A combined run is built just for scoring: times, splits, cones and gates
+                        // are added, and it is DNF if either course was DNF.
+                        run = new Run(this, driver, null, -1);
 
                         run.SetTime(course1.GetRawTime(false) + course2.GetRawTime(false));
                         run.SetSplit1(course1.GetSplit1() + course2.GetSplit1());
                         run.SetSplit2(course1.GetSplit2() + course2.GetSplit2());
                         run.SetCones(course1.GetCones() + course2.GetCones());
+                        run.SetGates(course1.GetGates() + course2.GetGates());
                         run.SetDNF(course1.GetDNF() || course2.GetDNF());
                     }
                     else
@@ -432,15 +436,11 @@ namespace LiveTiming
               + " number: " + number + " runGroup: " + runGroupID.ToString() + " state: " + state.ToString() );
         }
 
-        /// <summary>
-        /// The novice flag is not stored in the queued notice, and there is no replay branch for
-        /// car-class notices in SetRunGroup.
-        /// </summary>
         public override void NotifyCarClass(string action, int carClassID, string name, double index, string description, string category, int rungroup, bool novice)
         {
             if (mLoading)
             {
-                mNotifyEvents.Enqueue(new Notify(action, carClassID, name, index, description, category, rungroup));
+                mNotifyEvents.Enqueue(new Notify(action, carClassID, name, index, description, category, rungroup, novice));
                 return;
             }
 

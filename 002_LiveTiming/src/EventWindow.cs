@@ -21,7 +21,7 @@ namespace LiveTiming
     {
         #region Member Data
 
-        private const string kPassword = "YOUR_SHARED_PASSWORD";
+        private const string kPassword = Crypto.kSharedKey;
 
         protected Event mEvent;
         readonly SynchronizationContext mSyncContext;
@@ -191,7 +191,7 @@ namespace LiveTiming
                 byte[] sendBytes = Encoding.ASCII.GetBytes(Crypto.EncryptStringAES("Name~" + mEvent.GetAppName(), kPassword));
                 IPEndPoint ep = new IPEndPoint(IPAddress.Any, 0);
                 senderUDP.EnableBroadcast = true;
-                senderUDP.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Broadcast, EventBase.kPort));
+                senderUDP.Send(sendBytes, sendBytes.Length, new IPEndPoint(EventBase.GetDiscoveryAddress(), EventBase.kPort));
                 byte[] responseBytes = senderUDP.Receive(ref ep);
                 // The reply uses the same key as the request and holds '~'-separated fields:
                 // "Connect", three values for Connect, and an optional version. A reply with fewer
@@ -395,10 +395,10 @@ namespace LiveTiming
         private LiveEvent GetLiveEvent(int course, string courseName)
         {
             List<LiveTimingRun> runs = new List<LiveTimingRun>();
-            List<Driver> drivers = mEvent.GetDrivers();
+            Driver[] drivers = mEvent.GetDrivers();
             foreach (Driver driver in drivers)
             {
-                List<Run> new_runs = driver.GetRuns(course);
+                LinkedList<Run> new_runs = driver.GetRuns(course);
                 foreach (Run run in new_runs)
                 {
                     RunGroup rungroup = run.GetRunGroup();

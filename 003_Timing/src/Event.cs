@@ -65,7 +65,7 @@ namespace Timing
                 {
                     IPEndPoint target = new IPEndPoint(IPAddress.Any, 0);
                     Byte[] encData = listener.Receive(ref target);
-                    string[] request = Crypto.DecryptStringAES(Encoding.ASCII.GetString(encData), "CRYPTO_PASSPHRASE_PLACEHOLDER").Split('~');
+                    string[] request = Crypto.DecryptStringAES(Encoding.ASCII.GetString(encData), Crypto.kSharedKey).Split('~');
                     if ("Name" == request[0])
                     {
                         listener.Send(mBuffer, mBuffer.Length, target);
@@ -426,7 +426,7 @@ namespace Timing
                 + options.mEventID.ToString() + "~"
                 + mOptions.mCurrentCourse.ToString() + "~"
                 + mWindow.GetLatestVersion();
-            message = Crypto.EncryptStringAES(message, "CRYPTO_PASSPHRASE_PLACEHOLDER");
+            message = Crypto.EncryptStringAES(message, Crypto.kSharedKey);
             mBuffer = Encoding.UTF8.GetBytes(message);
         }
         #endregion

@@ -426,19 +426,19 @@ namespace Timing
                 client.Client.SendTimeout = 2000;
                 client.Client.ReceiveTimeout = 2000;
 
-                byte[] ask = Encoding.ASCII.GetBytes(Crypto.EncryptStringAES("Name~"+ mEvent.GetAppName(), "CHANGE_ME_SHARED_KEY"));
+                byte[] ask = Encoding.ASCII.GetBytes(Crypto.EncryptStringAES("Name~"+ mEvent.GetAppName(), Crypto.kSharedKey));
 
                 IPEndPoint ep = new IPEndPoint(IPAddress.Any, 0);
 
                 client.EnableBroadcast = true;
 
-                // Send to the broadcast address
-                client.Send(ask, ask.Length, new IPEndPoint(IPAddress.Broadcast, TimingShared.EventBase.kPort));
+                // Send to the discovery address
+                client.Send(ask, ask.Length, new IPEndPoint(TimingShared.EventBase.GetDiscoveryAddress(), TimingShared.EventBase.kPort));
 
                 // Wait for Reply
                 byte[] result = client.Receive(ref ep);
 
-                string[] answer = Crypto.DecryptStringAES(Encoding.ASCII.GetString(result), "CHANGE_ME_SHARED_KEY").Split('~');
+                string[] answer = Crypto.DecryptStringAES(Encoding.ASCII.GetString(result), Crypto.kSharedKey).Split('~');
 
                 if ("Connect" == answer[0])
                 {

@@ -74,6 +74,9 @@ public override void SetRunGroup( int groupID )
 			case 3:
 				NotifyDriver( n.mAction, n.mDriverID, n.mCarClassID, n.mIndexClassID, n.mNumber, n.mRunGroup, n.mState, n.mCommand, n.mCommandIndex, n.mCodriver, n.mDriverInfo );
 				break;
+			case 4:
+				NotifyCarClass( n.mAction, n.mCarClassID, n.mName, n.mIndex, n.mDescription, n.mCategory, n.mRunGroup, n.mNovice );
+				break;
 			}
 		}
 	}
@@ -299,7 +302,7 @@ public override void NotifyCarClass( string action, int carClassID, string name,
 {
 	if( mLoading )
 	{
-		mNotifyEvents.Enqueue( new Notify( action, carClassID, name, index, description, category, rungroup ) );
+		mNotifyEvents.Enqueue( new Notify( action, carClassID, name, index, description, category, rungroup, novice ) );
 
 		return;
 	}

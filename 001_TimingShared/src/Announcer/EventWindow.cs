@@ -18,7 +18,7 @@ namespace Announcer
         /// The same key encrypts the discovery request and decrypts the reply, so the timing
         /// station must use it too.
         /// </summary>
-        private const string kSecurityKey = "YOUR_SHARED_KEY";
+        private const string kSecurityKey = Crypto.kSharedKey;
 
         protected Event mEvent;
         private readonly SynchronizationContext mSyncContext;
@@ -96,9 +96,9 @@ namespace Announcer
 
                 IPEndPoint ip = new IPEndPoint(IPAddress.Any, 0);
                 udpClient.EnableBroadcast = true;
-                // The request is broadcast on EventBase.kPort, and only the first reply within the
+                // The request goes to the discovery address on EventBase.kPort, and only the first reply within the
                 // 2 second timeout is read.
-                udpClient.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Broadcast, EventBase.kPort));
+                udpClient.Send(sendBytes, sendBytes.Length, new IPEndPoint(EventBase.GetDiscoveryAddress(), EventBase.kPort));
                 byte[] retBytes = udpClient.Receive(ref ip);
 
                 string str = Encoding.ASCII.GetString(retBytes);
@@ -936,15 +936,15 @@ namespace Announcer
             {
                 switch (state)
                 {
-                case Driver.kStateOnCourse:
+                case Driver.STATE_ONCOURSE:
                     this.mSyncContext.Post(this.SetDriverOnCourse, driver);
                     break;
 
-                case Driver.kStateFinished:
+                case Driver.STATE_FINISHED:
                     this.mSyncContext.Post(this.FinishDriver, driver);
                     break;
 
-                case Driver.kStateNone:
+                case Driver.STATE_NONE:
                     this.mSyncContext.Post(this.RemoveDriver, driver);
                     break;
                 }
@@ -953,15 +953,15 @@ namespace Announcer
             {
                 switch (state)
                 {
-                case Driver.kStateStaged:
+                case Driver.STATE_STAGED:
                     this.mSyncContext.Post(this.SetDriverStaged, driver);
                     break;
 
-                case Driver.kStateFinished:
+                case Driver.STATE_FINISHED:
                     this.mSyncContext.Post(this.FinishDriver, driver);
                     break;
 
-                case Driver.kStateNone:
+                case Driver.STATE_NONE:
                     this.mSyncContext.Post(this.RemoveDriver, driver);
                     break;
                 }
@@ -972,11 +972,11 @@ namespace Announcer
                 // label to show.
                 switch (state)
                 {
-                case Driver.kStateStaged:
+                case Driver.STATE_STAGED:
                     this.mSyncContext.Post(this.StageDriver, driver);
                     break;
 
-                case Driver.kStateOnCourse:
+                case Driver.STATE_ONCOURSE:
                     this.mSyncContext.Post(this.StageDriver, driver);
                     break;
                 }
@@ -988,10 +988,10 @@ namespace Announcer
             int command = driver.GetCommand();
             switch (command)
             {
-                case Driver.kCommandUp:
+                case DriverCommands.kMoveUp:
                     this.mSyncContext.Post(this.MoveUp, driver);
                     break;
-                case Driver.kCommandDown:
+                case DriverCommands.kMoveDown:
                     this.mSyncContext.Post(this.MoveDown, driver);
                     break;
             }

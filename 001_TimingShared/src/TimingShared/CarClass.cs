@@ -80,7 +80,7 @@ namespace TimingShared
 
             try
             {
-                originalIndex = Convert.ToDouble(Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\SelbeBex\\Classes", "index" + mName, 1.0));
+                originalIndex = Convert.ToDouble(Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\SelbeBex\\Classes", "index" + mName, 1.0) ?? 1.0);
             }
             catch
             {

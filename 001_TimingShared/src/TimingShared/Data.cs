@@ -188,7 +188,7 @@ namespace TimingShared
         /// 2 s cone penalty and a 10 s gate penalty, a 45.123 raw time with 2 cones and 1 gate
         /// gives 45.123 + 4 + 10 = 59.123.
         /// </summary>
-        public double GetTime(bool useDNF, bool indexed) {
+        public double GetTime(bool useDNF = true, bool indexed = false) {
             double time;
             if (useDNF && mDNF) {
                 if (1 == mEvent.mOptions.mUseRuns)
@@ -384,7 +384,7 @@ namespace TimingShared
         /// These constructors register the group with the event at once. The ID stays -1 until the
         /// event assigns one.
         /// </summary>
-        public RunGroup(Announcer.Event ev, string name) {
+        public RunGroup(EventBase ev, string name) {
             mEvent = ev;
             mID = -1;
             mPriority = -1;
@@ -392,7 +392,7 @@ namespace TimingShared
             mEvent.CreateRunGroup(this, false);
         }
 
-        public RunGroup(Announcer.Event ev, string name, int priority) {
+        public RunGroup(EventBase ev, string name, int priority) {
             mEvent = ev;
             mID = -1;
             mPriority = priority;

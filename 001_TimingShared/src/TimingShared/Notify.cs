@@ -31,6 +31,7 @@ namespace TimingShared {
     public double mIndex;
     public int mCodriver;
     public DriverInfo mDriverInfo;
+    public bool mNovice;
     public Notify(string action, string name, int id, int currentRunGroup, int currentCourse, double lastTime) {
       // Kind 1 is a general notice carrying a name, the current group and course, and the last
       // time.
@@ -73,7 +74,7 @@ namespace TimingShared {
       mCodriver = codriver;
       mDriverInfo = info;
     }
-    public Notify(string action, int carClassID, string name, double index, string description, string category, int rungroupID) {
+    public Notify(string action, int carClassID, string name, double index, string description, string category, int rungroupID, bool novice) {
       // Kind 4 is a car class change.
       mKind = 4;
       mAction = action;
@@ -83,6 +84,7 @@ namespace TimingShared {
       mDescription = description;
       mCategory = category;
       mRunGroup = rungroupID;
+      mNovice = novice;
     }
   }
 }

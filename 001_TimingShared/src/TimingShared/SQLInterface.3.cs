@@ -106,7 +106,7 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             // The index class defaults to -1 when absent, while the other ids here
                             // default to 0.
-                            int index = GetJsonInt(dat.indexclass, -1);
+                            int index = GetJsonInt(dat.index, -1);
                             int codriver = GetJsonInt(dat.codriver, 0);
                             string number = GetJsonString(dat.number);
                             int rund = GetJsonInt(dat.rungroup, 0);
@@ -125,7 +125,7 @@ namespace TimingShared
                         {
                             int id = GetJsonInt(dat.id, 0);
                             string name = GetJsonString(dat.name);
-                            double index = GetJsonDouble(dat.indexclass, 0);
+                            double index = GetJsonDouble(dat.index, 0);
                             string cat = GetJsonString(dat.description);
                             string desc = GetJsonString(dat.category);
                             int rund = GetJsonInt(dat.rungroup, 0);

@@ -10,13 +10,13 @@ namespace TimingShared
 	public partial class SQLInterface
 	{
 		protected NpgsqlConnection mConn;
-		protected Announcer.EventWindow mParent;
+		protected EventWindow mParent;
 		protected EventBase mEvent;
 		protected bool mLoading;
 		protected string mOpen;
 		protected int mPID;
 
-		public SQLInterface( Announcer.EventWindow parent, EventBase ev )
+		public SQLInterface( EventWindow parent, EventBase ev )
 		{
 			mParent = parent;
 			mEvent = ev;
@@ -157,7 +157,7 @@ namespace TimingShared
 						// and the caller sees a failure even when the retry worked.
 						if (Open(mOpen, "", false, true))
 						{
-							DoQuery(sql, fields, true, true);
+							DoQuery(sql, fields, false, true);
 						}
 						else if (warn)
 						{
@@ -243,7 +243,7 @@ namespace TimingShared
 						// dropped and -1 is still returned.
 						if (Open(mOpen, "", false, false))
 						{
-							DoNonQuery(sql, fields, true, true);
+							DoNonQuery(sql, fields, false, true);
 						}
 						else if (warn)
 						{
@@ -317,7 +317,7 @@ namespace TimingShared
 						if (Open(mOpen, "", false, true))
 						{
 							// The retried value is discarded; the caller still gets null.
-							DoScalar(sql, fields, true, true);
+							DoScalar(sql, fields, false, true);
 						}
 						else if (warn)
 						{
