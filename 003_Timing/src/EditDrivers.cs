@@ -70,10 +70,6 @@ namespace Timing
 
         public void UpdateCarClasses()
         {
-            DataGridViewComboBoxColumn classes = (DataGridViewComboBoxColumn)mDrivers.Columns[2];
-            DataGridViewComboBoxColumn indexNumbers = (DataGridViewComboBoxColumn)mDrivers.Columns[3];
-            classes.Items.Clear();
-            indexNumbers.Items.Clear();
             foreach (DataGridViewRow row in mDrivers.Rows)
             {
                 if (row.Tag != null)

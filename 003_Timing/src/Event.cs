@@ -2681,7 +2681,8 @@ namespace Timing
 
         public bool AddSeason(TimingShared.Season season)
         {
-            return mSQLUpdate.AddSeason(season);
+            // The insert writes the season row only; its points go in through UpdateSeason.
+            return mSQLUpdate.AddSeason(season) && mSQLUpdate.UpdateSeason(season);
         }
 
         /// <summary>
@@ -5209,7 +5210,7 @@ namespace Timing
 
         private void NotifyInsertRunGroup(int id, int index, string name)
         {
-            TimingShared.RunGroup runGroup = GetRunGroup(id);
+            TimingShared.RunGroup runGroup = FindRunGroup(id);
             if (runGroup == null)
             {
                 runGroup = new TimingShared.RunGroup(this, id, index, name);
@@ -5219,7 +5220,7 @@ namespace Timing
 
         private void NotifyUpdateRunGroup(int id, string name)
         {
-            TimingShared.RunGroup runGroup = GetRunGroup(id);
+            TimingShared.RunGroup runGroup = FindRunGroup(id);
             if (runGroup != null)
             {
                 runGroup.SetName(name);
@@ -5228,7 +5229,7 @@ namespace Timing
 
         private void NotifyDeleteRunGroup(int id)
         {
-            TimingShared.RunGroup runGroup = GetRunGroup(id);
+            TimingShared.RunGroup runGroup = FindRunGroup(id);
             if (runGroup != null)
             {
                 DeleteRunGroup(runGroup);

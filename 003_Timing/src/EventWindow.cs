@@ -517,7 +517,8 @@ namespace Timing
 
                 if (!connected)
                 {
-                    bool firewallres = AddFirewallRules();
+                    // The firewall objects are COM, so there is nothing to set up off Windows.
+                    bool firewallres = Environment.OSVersion.Platform != PlatformID.Win32NT || AddFirewallRules();
                     bool dbres = AddDBRules();
 
                     if (!firewallres || !dbres)
@@ -696,7 +697,7 @@ namespace Timing
                         }
                     }
                 }
-                if (options.mCourse1ID == options.mCurrentCourse)
+                if (options.mCourseCount < 2 || options.mCurrentCourse != options.mCourse2ID)
                 {
                     mEvent.SetCourse(options.mCourse1Name);
                     mCourse.SelectedItem = mCourse.Items[0];
@@ -841,7 +842,7 @@ namespace Timing
             int courseid = mEvent.GetCurrentCourse();
 
             mEvent.GetRunGroup().AddRun(driver);
-            driver.SetState(Driver.kStaged, true);
+            driver.SetState(Driver.STATE_STAGED, true);
 
             DriverInfo info = driver.GetDriverInfo();
 
@@ -1720,7 +1721,7 @@ namespace Timing
                         DriverItem one = (DriverItem)temp.Tag;
 
                         int state = one.mDriver.GetState();
-                        mEvent.SetDriverCommand(one.mDriver, Driver.kStaged);
+                        mEvent.SetDriverCommand(one.mDriver, DriverCommands.kMoveUp);
 
                         mRuns.Rows.RemoveAt(index);
                         mRuns.Rows.Insert(index - 1, temp);
@@ -1773,7 +1774,7 @@ namespace Timing
                             DriverItem one = (DriverItem)temp.Tag;
 
                             int state = one.mDriver.GetState();
-                            mEvent.SetDriverCommand(one.mDriver, Driver.kOnCourse);
+                            mEvent.SetDriverCommand(one.mDriver, DriverCommands.kMoveDown);
 
                             mRuns.Rows.RemoveAt(index);
                             first = mRuns.Rows[index];
@@ -1835,7 +1836,7 @@ namespace Timing
             DataGridViewRow first = FindFirstNotFinished();
             if ((first != null) && (first.Index <= item.Index))
             {
-                driver.mDriver.SetState(Driver.kNotRun, true);
+                driver.mDriver.SetState(Driver.STATE_NONE, true);
             }
 
             driver.mDriver.RemoveRun(driver.mRun, false, false);
@@ -1869,7 +1870,7 @@ namespace Timing
                             dialogResult = System.Windows.Forms.MessageBox.Show("You cannot remove a run with a time set.", "Cannot Remove", System.Windows.Forms.MessageBoxButtons.OK);
                         }
                     }
-                    else if (item.mDriver.GetState() != Driver.kOnCourse)
+                    else if (item.mDriver.GetState() != Driver.STATE_ONCOURSE)
                     {
                         dialogResult = System.Windows.Forms.MessageBox.Show("Are you sure you want to remove this entry?", "Please Confirm Remove", System.Windows.Forms.MessageBoxButtons.YesNo);
                         if (DialogResult.Yes == dialogResult)
@@ -2060,13 +2061,13 @@ namespace Timing
             {
                 row = mRuns.Rows[index];
                 DriverItem item = (DriverItem)row.Tag;
-                if (Driver.kOnCourse == item.mDriver.GetState())
+                if (Driver.STATE_ONCOURSE == item.mDriver.GetState())
                 {
                     DriverItem realItem = (DriverItem)row.Tag;
                     realItem.mRunTime = null;
 
                     int courseid = mEvent.GetCurrentCourse();
-                    realItem.mDriver.SetState(Driver.kStaged, false);
+                    realItem.mDriver.SetState(Driver.STATE_STAGED, false);
                     ++mChanging;
                     row.Cells[2].Value = "staged";
                     --mChanging;
@@ -2127,7 +2128,7 @@ namespace Timing
 
                 item.mDriver.ResetFinish(true);
 
-                item.mDriver.SetState(Driver.kOnCourse, true);
+                item.mDriver.SetState(Driver.STATE_ONCOURSE, true);
 
                 ++mChanging;
                 row.Cells[2].Value = "on course";
@@ -2227,7 +2228,7 @@ namespace Timing
                     driver = mEvent.FindDriver(i.ToString() + " z", true, false);
                     state = driver.GetState();
                     --i;
-                } while (Driver.kStaged == state || Driver.kOnCourse == state);
+                } while (Driver.STATE_STAGED == state || Driver.STATE_ONCOURSE == state);
 
                 StageDriver(driver);
 
@@ -2238,7 +2239,7 @@ namespace Timing
 
             int courseid = mEvent.GetCurrentCourse();
 
-            item.mDriver.SetState(Driver.kOnCourse, true);
+            item.mDriver.SetState(Driver.STATE_ONCOURSE, true);
 
             RunTime runTime = new RunTime(time);
             runTime.offset = mTimeOffset;
@@ -2293,7 +2294,7 @@ namespace Timing
 
                 int courseid = mEvent.GetCurrentCourse();
 
-                item.mDriver.SetState(Driver.kFinished, true);
+                item.mDriver.SetState(Driver.STATE_FINISHED, true);
                 item.mDriver.SetTime(time, courseid);
                 mEvent.UpdateRun(item.mDriver, item.mRun);
 
@@ -2355,7 +2356,7 @@ namespace Timing
                     item.mDriver.SetFinishTime(finishTime.GetWhen(), courseid);
                 }
 
-                item.mDriver.SetState(Driver.kFinished, true);
+                item.mDriver.SetState(Driver.STATE_FINISHED, true);
                 ++mChanging;
                 theRow.Cells[2].Value = item.mDriver.GetLastRun(courseid).GetRawTimeStr();
                 --mChanging;
@@ -2555,7 +2556,7 @@ namespace Timing
                 {
                     DataGridViewRow row = mRuns.Rows[index];
                     DriverItem item = (DriverItem)row.Tag;
-                    if (Driver.kOnCourse == item.mDriver.GetState())
+                    if (Driver.STATE_ONCOURSE == item.mDriver.GetState())
                     {
                         if (null != item.mRunTime)
                         {
@@ -2836,14 +2837,14 @@ namespace Timing
 
             if (item.mDriver.IsRunStaged(item.mRun))
             {
-                newDriver.SetState(Driver.kStaged, false);
+                newDriver.SetState(Driver.STATE_STAGED, false);
             }
             else if (item.mDriver.IsRunOnCourse(item.mRun))
             {
-                newDriver.SetState(Driver.kOnCourse, false);
+                newDriver.SetState(Driver.STATE_ONCOURSE, false);
             }
 
-            item.mDriver.SetState(Driver.kFinished, false);
+            item.mDriver.SetState(Driver.STATE_FINISHED, false);
             item.mDriver.RemoveRun(item.mRun, true, true);
             newDriver.AddRun(item.mRun, true, true);
             item.mRun.SetDriver(newDriver);
@@ -2937,7 +2938,7 @@ namespace Timing
                         break;
                     case 2: // Run time
                         int state = item.mDriver.GetState();
-                        if (Driver.kFinished == state || Driver.kNotRun == state)
+                        if (Driver.STATE_FINISHED == state || Driver.STATE_NONE == state)
                         {
                             mEvent.WriteLog("Manually setting finish time for driver " + item.mDriver.GetStr(false));
 
@@ -2954,7 +2955,7 @@ namespace Timing
                         break;
                     case 3:
                         state = item.mDriver.GetState();
-                        if (Driver.kStaged != state)
+                        if (Driver.STATE_STAGED != state)
                         {
                             mEvent.WriteLog("Manually setting split1 time for driver " + item.mDriver.GetStr(false));
 
@@ -2971,7 +2972,7 @@ namespace Timing
                         break;
                     case 4:
                         state = item.mDriver.GetState();
-                        if (Driver.kStaged != state)
+                        if (Driver.STATE_STAGED != state)
                         {
                             mEvent.WriteLog("Manually setting split2 time for driver " + item.mDriver.GetStr(false));
 
@@ -3555,7 +3556,7 @@ namespace Timing
 
                     if (portname.Length > 0)
                     {
-                        int baud = (int)Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\SelbeBex\\Classes", "scannerBaud", 9600);
+                        int baud = (int)(Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\SelbeBex", "scannerBaud", 9600) ?? 9600);
                         mScanner = new SerialPort(portname, baud, Parity.None, 8, StopBits.One);
                         mScanner.DataReceived += new SerialDataReceivedEventHandler(ScannerReceivedHandler);
                         mScanner.RtsEnable = true;

@@ -7,9 +7,9 @@ using TimingShared;
 
 namespace Timing
 {
-    class Label
+    class BarCode
     {
-        public Label(string text, Driver driver, string printer)
+        public BarCode(string text, Driver driver, string printer, bool twoD)
         {
             mText = text;
             mInfo = driver.GetDriverInfo();

@@ -104,7 +104,7 @@ namespace Timing
 
             string strJson = "{\"Request\": \"Register\", \"Code\":\""+strR+"\", \"Machine\":\"" + System.Environment.MachineName + "\", \"Organization\": \"" + organization.Text + "\"}";
 
-            dynamic jResult = Validate.Transact(strJson, strS, true);
+            dynamic jResult = Timing.Validate.Transact(strJson, strS, true);
 
             string strResult = "";
 

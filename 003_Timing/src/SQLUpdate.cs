@@ -473,7 +473,7 @@ namespace Timing
 		public bool CreateDatabase()
 		{
 			DoNonQuery("create database timing", null, true, false);
-			DoNonQuery("create user timing with encrypted password 'DB_PASSWORD_PLACEHOLDER'", null, true, false);
+			DoNonQuery("create user timing with encrypted password 'CHANGE_ME'", null, true, false);
 			DoNonQuery("grant all privileges on database timing to timing", null, true, false);
 			DoNonQuery("alter database timing owner to timing", null, true, false);
 			// The schema grant acts on the connected database, so the connection is reopened
@@ -680,9 +680,9 @@ namespace Timing
 				return;
 
             LinkedList<SQLParam> sqlFields = new LinkedList<SQLParam>();
-            sqlFields.AddLast(new SQLParam("finished", (int)TimingShared.Driver.EventState.Finished));
-            sqlFields.AddLast(new SQLParam("staged", (int)TimingShared.Driver.EventState.Staged));
-            sqlFields.AddLast(new SQLParam("oncourse", (int)TimingShared.Driver.EventState.OnCourse));
+            sqlFields.AddLast(new SQLParam("finished", Driver.STATE_FINISHED));
+            sqlFields.AddLast(new SQLParam("staged", Driver.STATE_STAGED));
+            sqlFields.AddLast(new SQLParam("oncourse", Driver.STATE_ONCOURSE));
 			sqlFields.AddLast(new SQLParam("event", id));
 
             // driver has no event column, so the event's drivers are found through their classes.
