@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using Microsoft.Win32;
 using Npgsql;
 using System.Text;
 using System.Threading.Tasks;
-using Xunit;
 
 /// <summary>
 /// A fresh database on the local PostgreSQL for each test class, and the settings a run here needs.
@@ -23,7 +21,7 @@ static class Database
     }
 
     /// <summary>
-    /// Drops and creates the database, lays the schema and returns its connect string.
+    /// Drops and creates an empty database and returns its connect string.
     /// </summary>
     public static string Create(string name)
     {
@@ -32,10 +30,22 @@ static class Database
         NpgsqlConnection.ClearAllPools();
         Execute(Server("postgres"), "drop database if exists " + name + " with (force)");
         Execute(Server("postgres"), "create database " + name);
-        string connect = Server(name);
-        Execute(connect, File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Database).Assembly.Location), "schema.sql")));
-        return connect;
+        return Server(name);
     }
+
+    /// <summary>
+    /// One event on Timing's schema: course "Course A" with run group "Heat 1", class STR, driver
+    /// 42 and one run of 45.123 s with a cone.
+    /// </summary>
+    public const string kSampleEvent =
+        "insert into event (id, name) values (1, 'Test Event');" +
+        "insert into settings (id, event, cone, gate, options) values (1, 1, 2, 10, 1);" +
+        "insert into course (id, name, event, runs, practice) values (1, 'Course A', 1, 4, false);" +
+        "insert into rungroups (id, event, name, \"index\") values (1, 1, 'Heat 1', 0);" +
+        "update event set currentrungroup = 1, currentcourse = 1 where id = 1;" +
+        "insert into carclass (id, event, name, \"index\", description, rungroup, novice) values (1, 1, 'STR', 1.0, 'Street', 1, false);" +
+        "insert into driver (id, carclass, rungroup, number, firstname, lastname) values (1, 1, 1, '42', 'Ann', 'Driver');" +
+        "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (1, 1, 1, 45.123, 1, 0, false, 1);";
 
     public static void Execute(string connect, string sql)
     {
@@ -75,20 +85,4 @@ static class Database
         }
         return done();
     }
-}
-
-/// <summary>
-/// Ends the notice threads after the tests, as closing a program does.
-/// </summary>
-public class NoticeThreads : IDisposable
-{
-    public void Dispose()
-    {
-        typeof(TimingShared.SQLInterface).GetField("mRunning", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-    }
-}
-
-[CollectionDefinition("Database")]
-public class DatabaseCollection : ICollectionFixture<NoticeThreads>
-{
 }

@@ -1,4 +1,5 @@
 extern alias live;
+extern alias timing;
 using System.Reflection;
 using System.Threading.Tasks;
 using Announcer;
@@ -6,13 +7,14 @@ using TimingShared;
 using Xunit;
 using LiveCrypto = live::TimingShared.Crypto;
 
-[Collection("Database")]
 public class EventTests
 {
     [Fact]
     public void FindsAStationThatAnotherProgramEncryptsFor()
     {
         string connect = Database.Create("announcer_test");
+        new timing::Timing.Event(null).OpenDatabase(connect, "127.0.0.1");
+        Database.Execute(connect, Database.kSampleEvent);
         Task<string> station = Database.Station(connect,
             text => LiveCrypto.DecryptStringAES(text, LiveCrypto.kSharedKey), text => LiveCrypto.EncryptStringAES(text, LiveCrypto.kSharedKey));
         EventWindow window = new EventWindow();

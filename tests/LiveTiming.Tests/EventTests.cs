@@ -1,16 +1,18 @@
+extern alias timing;
 using System.Reflection;
 using System.Threading.Tasks;
 using LiveTiming;
 using TimingShared;
 using Xunit;
 
-[Collection("Database")]
 public class EventTests
 {
     [Fact]
     public void FindsTheStationLoadsItsEventAndFollowsNotices()
     {
         string connect = Database.Create("livetiming_test");
+        new timing::Timing.Event(null).OpenDatabase(connect, "127.0.0.1");
+        Database.Execute(connect, Database.kSampleEvent);
         Task<string> station = Database.Station(connect,
             text => Crypto.DecryptStringAES(text, Crypto.kSharedKey), text => Crypto.EncryptStringAES(text, Crypto.kSharedKey));
         EventWindow window = new EventWindow();
