@@ -530,7 +530,7 @@ namespace Timing
 			DoNonQuery("alter table event add constraint event_rungroup_key foreign key (currentrungroup) references rungroups (id) match simple on delete set null", null, false, true);
 
 			// A fresh schema is marked version 1 and then runs through every upgrade below, ending
-			// at 6.
+			// at 7.
 			DoNonQuery("insert into dataversion (current) values (1)", null, false, true);
 
 			// Every row change on the tables given triggers below sends a JSON message with the
@@ -538,8 +538,8 @@ namespace Timing
 			// PostgreSQL delivers notifications only at commit, so listeners see a transaction's
 			// changes together.
 			DoNonQuery("CREATE OR REPLACE FUNCTION notify_event() RETURNS TRIGGER AS $$\tDECLARE\t\tdata json;\t\tnotification json;\tBEGIN\t\tIF (TG_OP = 'DELETE') THEN\t\t\tdata = row_to_json(OLD);\t\tELSE\t\t\tdata = row_to_json(NEW);\t\tEND IF;\t\tnotification = json_build_object(\t\t\t\t\t\t\t'table',TG_TABLE_NAME,\t\t\t\t\t\t\t'action', TG_OP,\t\t\t\t\t\t\t'data', data);\t\tPERFORM pg_notify('events',notification::text);\t\tRETURN NULL; \tEND;$$ LANGUAGE plpgsql", null, false, true);
-			// Only event, run, carclass and driver raise notifications; changes to rungroups,
-			// course, settings or season do not.
+			// Event, run, carclass and driver raise notifications here; settings, course and
+			// rungroups follow in version 7, and season never does.
 			DoNonQuery("CREATE TRIGGER event_notify_event AFTER INSERT OR UPDATE OR DELETE ON event FOR EACH ROW EXECUTE PROCEDURE notify_event()", null, false, true);
 			DoNonQuery("CREATE TRIGGER run_notify_event AFTER INSERT OR UPDATE OR DELETE ON run FOR EACH ROW EXECUTE PROCEDURE notify_event()", null, false, true);
 			DoNonQuery("CREATE TRIGGER carclass_notify_event AFTER INSERT OR UPDATE OR DELETE ON carclass FOR EACH ROW EXECUTE PROCEDURE notify_event()", null, false, true);
@@ -611,6 +611,16 @@ namespace Timing
 
 		protected void UpdateVersion6()
 		{
+			DoNonQuery("CREATE TRIGGER settings_notify_event AFTER INSERT OR UPDATE OR DELETE ON settings FOR EACH ROW EXECUTE PROCEDURE notify_event()", null, false, true);
+			DoNonQuery("CREATE TRIGGER course_notify_event AFTER INSERT OR UPDATE OR DELETE ON course FOR EACH ROW EXECUTE PROCEDURE notify_event()", null, false, true);
+			DoNonQuery("CREATE TRIGGER rungroups_notify_event AFTER INSERT OR UPDATE OR DELETE ON rungroups FOR EACH ROW EXECUTE PROCEDURE notify_event()", null, false, true);
+			DoNonQuery("update dataversion set current=7", null, false, true);
+
+			UpdateVersion7();
+		}
+
+		protected void UpdateVersion7()
+		{
 		}
 
 		protected override void CheckSchema()
@@ -652,6 +662,9 @@ namespace Timing
 					break;
 				case 6:
 					UpdateVersion6();
+					break;
+				case 7:
+					UpdateVersion7();
 					break;
 				default:
 					MessageBox.Show("We got an unexpected database version " + version);

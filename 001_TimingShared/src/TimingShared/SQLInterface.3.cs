@@ -106,7 +106,7 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             // The index class defaults to -1 when absent, while the other ids here
                             // default to 0.
-                            int index = GetJsonInt(dat.index, -1);
+                            int index = GetJsonInt(dat.indexclass, -1);
                             int codriver = GetJsonInt(dat.codriver, 0);
                             string number = GetJsonString(dat.number);
                             int rund = GetJsonInt(dat.rungroup, 0);
@@ -135,6 +135,8 @@ namespace TimingShared
                         }
                         break;
                        case "course":
+                        // Course and run group rows of other events are not this event's.
+                        if (GetJsonInt(dat["event"], -1) == mEvent.mOptions.mEventID)
                         {
                             int id = GetJsonInt(dat.id, 0);
                             string name = GetJsonString(dat.name);
@@ -145,10 +147,11 @@ namespace TimingShared
                         }
                         break;
                        case "rungroups":
+                        if (GetJsonInt(dat["event"], -1) == mEvent.mOptions.mEventID)
                         {
                             int id = GetJsonInt(dat.id, 0);
                             string name = GetJsonString(dat.name);
-                            int index = GetJsonInt(dat.indexclass, -1);
+                            int index = GetJsonInt(dat.index, -1);
 
                             mEvent.NotifyRunGroups(ac, id, name, index);
                         }
