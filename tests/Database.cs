@@ -1,11 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using System.Threading;
 using Microsoft.Win32;
 using Npgsql;
-using System.Text;
-using System.Threading.Tasks;
 
 /// <summary>
 /// A fresh database on the local PostgreSQL for each test class, and the settings a run here needs.
@@ -45,7 +43,8 @@ static class Database
         "update event set currentrungroup = 1, currentcourse = 1 where id = 1;" +
         "insert into carclass (id, event, name, \"index\", description, rungroup, novice) values (1, 1, 'STR', 1.0, 'Street', 1, false);" +
         "insert into driver (id, carclass, rungroup, number, firstname, lastname) values (1, 1, 1, '42', 'Ann', 'Driver');" +
-        "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (1, 1, 1, 45.123, 1, 0, false, 1);";
+        "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (1, 1, 1, 45.123, 1, 0, false, 1);" +
+        "insert into sequence (name, value) select unnest(array['event', 'settings', 'course', 'rungroups', 'carclass', 'driver', 'run']), 2;";
 
     public static void Execute(string connect, string sql)
     {
@@ -57,31 +56,26 @@ static class Database
     }
 
     /// <summary>
-    /// Answers one discovery request on this machine as a timing station does, with the event
-    /// and course ids 1; returns the request.
+    /// Starts a stand-in from stubs/ on a port of this machine.
     /// </summary>
-    public static Task<string> Station(string connect, Func<string, string> decrypt, Func<string, string> encrypt)
+    public static Process Stub(string script, int port)
     {
-        UdpClient station = new UdpClient(new IPEndPoint(IPAddress.Loopback, 51413));
-        return Task.Run(() =>
-        {
-            IPEndPoint client = new IPEndPoint(IPAddress.Any, 0);
-            string request = decrypt(Encoding.ASCII.GetString(station.Receive(ref client)));
-            byte[] reply = Encoding.UTF8.GetBytes(encrypt("Connect~" + connect + "~1~1"));
-            station.Send(reply, reply.Length, client);
-            station.Close();
-            return request;
-        });
+        string path = Path.Combine(Path.GetDirectoryName(typeof(Database).Assembly.Location), "../../../../../stubs", script);
+        Process stub = Process.Start(new ProcessStartInfo("python3", Path.GetFullPath(path) + " " + port) { UseShellExecute = false });
+        Thread.Sleep(1000);
+        return stub;
     }
 
     /// <summary>
-    /// Waits up to five seconds for a notice to be applied.
+    /// Waits up to five seconds for a notice to be applied, running what the notice posted to
+    /// the window as its message loop would.
     /// </summary>
     public static bool WaitFor(Func<bool> done)
     {
         for (int i = 0; i < 50 && !done(); i++)
         {
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
+            System.Windows.Forms.Application.DoEvents();
         }
         return done();
     }

@@ -1,39 +1,43 @@
-extern alias live;
 extern alias timing;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Windows.Forms;
 using Announcer;
 using TimingShared;
 using Xunit;
-using LiveCrypto = live::TimingShared.Crypto;
+using TimingCrypto = timing::TimingShared.Crypto;
+using TimingDriver = timing::TimingShared.Driver;
 
 public class EventTests
 {
     [Fact]
-    public void FindsAStationThatAnotherProgramEncryptsFor()
+    public void FindsTimingAndFollowsItsStagingAndFinishes()
     {
-        string connect = Database.Create("announcer_test");
-        new timing::Timing.Event(null).OpenDatabase(connect, "127.0.0.1");
-        Database.Execute(connect, Database.kSampleEvent);
-        Task<string> station = Database.Station(connect,
-            text => LiveCrypto.DecryptStringAES(text, LiveCrypto.kSharedKey), text => LiveCrypto.EncryptStringAES(text, LiveCrypto.kSharedKey));
+        var station = TimingStation.Start("announcer_test");
         EventWindow window = new EventWindow();
-
         Assert.True((bool)typeof(EventWindow).GetMethod("SetupNetwork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null));
-        Assert.Equal("Name~Announce", station.Result);
-
-        // A run recorded at the station reaches the driver.
         Event ev = (Event)typeof(EventWindow).GetField("mEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+        DataGridView next = (DataGridView)typeof(EventWindow).GetField("mNextFinish", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
         Driver driver = ev.FindDriver(1);
-        Database.Execute(connect, "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (2, 1, 1, 44.5, 0, 0, false, 1)");
-        Assert.True(Database.WaitFor(() => driver.GetRuns(1).Count == 2));
-        Assert.Equal(44.5, driver.GetBest(1).GetTime(), 3);
+
+        // Staged at the station, the car shows as staged in "next to finish".
+        TimingDriver timed = station.FindDriver(1);
+        timed.SetState(TimingDriver.STATE_STAGED, true);
+        Assert.True(Database.WaitFor(() => 1 == next.Rows.Count && ((string)next.Rows[0].Cells[0].Value).EndsWith("staged")));
+
+        // Its finish places it in its class with the new best.
+        timed.SetState(TimingDriver.STATE_ONCOURSE, true);
+        timed.SetTime(44.5, 1);
+        station.UpdateRun(timed, timed.GetLastRun(1));
+        timed.SetState(TimingDriver.STATE_FINISHED, true);
+        Assert.True(Database.WaitFor(() => 0 == next.Rows.Count && 44.5 == driver.GetBest(1).GetRawTime()));
+        Assert.Equal(1, driver.GetClass().GetPosition(driver).mPosition);
     }
 
     [Fact]
     public void ReadsNoMessageOfAnotherKey()
     {
-        Assert.Equal("", Crypto.DecryptStringAES(LiveCrypto.EncryptStringAES("Name~LiveTiming", "another key"), Crypto.kSharedKey));
+        Assert.Equal("Name~Announce", Crypto.DecryptStringAES(TimingCrypto.EncryptStringAES("Name~Announce", Crypto.kSharedKey), Crypto.kSharedKey));
+        Assert.Equal("", Crypto.DecryptStringAES(TimingCrypto.EncryptStringAES("Name~Announce", "another key"), Crypto.kSharedKey));
         Assert.Equal("", Crypto.DecryptStringAES("not a message", Crypto.kSharedKey));
     }
 }

@@ -1,36 +1,55 @@
 extern alias timing;
+using System.Diagnostics;
+using System.Net;
 using System.Reflection;
-using System.Threading.Tasks;
 using LiveTiming;
+using Microsoft.Win32;
 using TimingShared;
 using Xunit;
+using TimingDriver = timing::TimingShared.Driver;
 
 public class EventTests
 {
     [Fact]
-    public void FindsTheStationLoadsItsEventAndFollowsNotices()
+    public void FindsTimingAndPostsTheRunsItRecords()
     {
-        string connect = Database.Create("livetiming_test");
-        new timing::Timing.Event(null).OpenDatabase(connect, "127.0.0.1");
-        Database.Execute(connect, Database.kSampleEvent);
-        Task<string> station = Database.Station(connect,
-            text => Crypto.DecryptStringAES(text, Crypto.kSharedKey), text => Crypto.EncryptStringAES(text, Crypto.kSharedKey));
-        EventWindow window = new EventWindow();
+        var station = TimingStation.Start("livetiming_test");
+        using (Process site = Database.Stub("live_site.py", 18732))
+        {
+            try
+            {
+                Registry.SetValue(Database.kKey, "site", "http://127.0.0.1:18732/");
+                EventWindow window = new EventWindow();
+                Assert.True(window.SetupNetwork());
 
-        Assert.True(window.SetupNetwork());
-        Assert.Equal("Name~LiveTiming", station.Result);
+                Event ev = (Event)typeof(EventWindow).GetField("mEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+                Assert.Equal("Heat 1", ev.GetRunGroup().GetName());
+                Driver driver = ev.FindDriver(1);
+                Assert.Equal("STR", driver.GetClass().GetName());
+                Assert.Equal(47.123, driver.GetBest(1).GetTime(), 3);
+                WebClient web = new WebClient();
+                Assert.True(Database.WaitFor(() => web.DownloadString("http://127.0.0.1:18732/").Contains("\"time\": \"45.123\"")));
 
-        Event ev = (Event)typeof(EventWindow).GetField("mEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
-        Assert.Equal("Heat 1", ev.GetRunGroup().GetName());
-        Assert.Equal(1, ev.GetCurrentCourse());
-        Driver driver = ev.FindDriver(1);
-        Assert.Equal("STR", driver.GetClass().GetName());
-        Assert.Same(ev.GetRunGroup(), driver.GetRunGroup());
-        Assert.Equal(47.123, driver.GetBest(1).GetTime(), 3);
+                // Timing stages the car and times its run; the run reaches LiveTiming and the site.
+                TimingDriver timed = station.FindDriver(1);
+                timed.SetState(TimingDriver.STATE_STAGED, true);
+                timed.SetTime(44.5, 1);
+                station.UpdateRun(timed, timed.GetLastRun(1));
+                Assert.True(Database.WaitFor(() => driver.GetRuns(1).Count == 2 && 44.5 == driver.GetBest(1).GetRawTime()));
+                Assert.True(Database.WaitFor(() => web.DownloadString("http://127.0.0.1:18732/").Contains("\"time\": \"44.500\"")));
 
-        // A class edit by another station arrives as a notice and keeps the class's index.
-        Database.Execute(connect, "update carclass set description='Street tires' where id=1");
-        Assert.True(Database.WaitFor(() => driver.GetClass().GetDescription() == "Street tires"));
-        Assert.Equal(1.0, driver.GetClass().GetIndex());
+                // A class edit arrives as a notice and keeps the class's index.
+                Database.Execute(TimingStation.sConnect, "update carclass set description='Street tires' where id=1");
+                Assert.True(Database.WaitFor(() => driver.GetClass().GetDescription() == "Street tires"));
+                Assert.Equal(1.0, driver.GetClass().GetIndex());
+            }
+            finally
+            {
+                if (!site.HasExited)
+                {
+                    site.Kill();
+                }
+            }
+        }
     }
 }
