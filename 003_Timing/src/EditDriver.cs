@@ -142,7 +142,8 @@ namespace Timing
         mIndex.Visible = false;
         mLabelIndex.Visible = false;
       }
-      mGroup.Text = driver.GetRunGroup().GetName();
+      // A driver added without a group (its class has none) leaves the box empty.
+      mGroup.Text = driver.GetRunGroup()?.GetName();
       mStreet.Text = driverInfo.mStreet;
       mStreet2.Text = driverInfo.mStreet2;
       mCity.Text = driverInfo.mCity;
@@ -421,7 +422,9 @@ namespace Timing
           else
             rg = null;
 
-          mDriver.SetRunGroup( rg );
+          // An empty group box keeps the driver's group; SetRunGroup needs a group.
+          if ( rg != null )
+            mDriver.SetRunGroup( rg );
           if ( mCodriverList.Text.Length > 0 )
           {
             var codriver = mDriver.GetClass().FindDriver(mCodriverList.Text );

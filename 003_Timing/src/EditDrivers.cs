@@ -170,8 +170,8 @@ namespace Timing
             }
             // This selection raises SelectedIndexChanged, so DoSetPrinter writes it straight back
             // to the registry. A saved name that is no longer installed is replaced by the first
-            // printer's name.
-            mPrinters.SelectedIndex = defi;
+            // printer's name. With no printer installed nothing is selected.
+            mPrinters.SelectedIndex = mPrinters.Items.Count > 0 ? defi : -1;
             // The 2D setting is stored as 1 or 0, and it is off when no value is saved.
             m2D.Checked = (int)Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\SelbeBex", "label2D", 0) != 0;
         }

@@ -235,6 +235,11 @@ namespace Timing
                                     {
                                         TimingShared.RunTime run = uploaded[0]; // Assume order is preserved
                                         run.finish = Convert.ToInt32(tokens[3]);
+                                        // The finish added 1,000,000 ms where the timer's counter wrapped; so does the replay
+                                        if (run.finish < run.start)
+                                        {
+                                            run.finish += 1000000;
+                                        }
                                         finished.Add(run);
                                         uploaded.RemoveAt(0);
                                     }
@@ -835,8 +840,8 @@ namespace Timing
                         {
                             line += "\tGates";
                         }
-                        line += "\t";
                     }
+                    line += "\t";
                 }
 
                 if (2 == mOptions.mUseRuns)
@@ -1322,6 +1327,7 @@ namespace Timing
             SortedSet<Driver> sortIndex = new SortedSet<Driver>(new TimeComparator());
             foreach (Driver driver in GetDrivers())
             {
+                driver.SetCurrentCourse(course);
                 sortIndex.Add(driver);
             }
 
@@ -1387,6 +1393,10 @@ namespace Timing
 
             // Restore the previous course
             mOptions.mCurrentCourse = save;
+            foreach (Driver driver in GetDrivers())
+            {
+                driver.SetCurrentCourse(save);
+            }
         }
 
         /// <summary>
@@ -2027,6 +2037,7 @@ namespace Timing
         public void PrintCombinedIndex(bool novice, string printer)
         {
             mPrint = new TimingShared.Print();
+            mPrint.mCourse = mOptions.mCurrentCourse;
             mPrint.mNovice = novice;
             mPrint.mLastTime = -1;
             mPrint.mBestTime = -1;
@@ -2219,7 +2230,8 @@ namespace Timing
         private void SeasonIndex(StreamWriter file, int eventsNeeded, int eventsTotal, Dictionary<string, Dictionary<string, SeasonResults>> results,
             Dictionary<string, Dictionary<int, List<string>>> sorted, bool novice, int min)
         {
-            WriteSeasonHeader(file, eventsTotal, false, novice);
+            // The rows have no novice column, the novice list included.
+            WriteSeasonHeader(file, eventsTotal, false, false);
 
             // This assumes indexed drivers also already have classes
             Dictionary<int, SortedSet<SeasonOrder>> test = new Dictionary<int, SortedSet<SeasonOrder>>();
@@ -3343,6 +3355,7 @@ namespace Timing
             SortedSet<Driver> sortIndex = new SortedSet<Driver>(new RawComparator());
             foreach (Driver driver in GetDrivers())
             {
+                driver.SetCurrentCourse(course);
                 sortIndex.Add(driver);
             }
 
@@ -3397,7 +3410,10 @@ namespace Timing
 
             // Restore the previous course
             mOptions.mCurrentCourse = save;
-
+            foreach (Driver driver in GetDrivers())
+            {
+                driver.SetCurrentCourse(save);
+            }
         }
         #endregion
 
@@ -3421,11 +3437,11 @@ namespace Timing
                 }
                 else if (course == mOptions.mCourse1ID)
                 {
-                    stream.Write(mOptions.mCourse1Name);
+                    stream.Write(" - " + mOptions.mCourse1Name);
                 }
                 else
                 {
-                    stream.Write(mOptions.mCourse2Name);
+                    stream.Write(" - " + mOptions.mCourse2Name);
                 }
             }
             stream.WriteLine();
@@ -4734,6 +4750,7 @@ namespace Timing
                 c.description = carClass.GetDescription();
                 c.category = "";
                 c.rungroup = carClass.GetRunGroup().GetName();
+                c.novice = carClass.IsNovice();
                 BuildJSONDrivers(c, carClass);
                 ev.carClasses.Add(c);
             }
@@ -4810,11 +4827,20 @@ namespace Timing
             options.mGatePenalty = json.gatePenalty;
             options.mUseRuns = json.useRuns;
             options.mUseGate = json.useGate;
+            options.mSplit1 = json.split1;
+            options.mSplit2 = json.split2;
+            options.mSplit1Name = json.split1Name;
+            options.mSplit2Name = json.split2Name;
+            // The event stays in its season.
+            options.mSeasonID = mOptions.mSeasonID;
+            options.mSeasonName = mOptions.mSeasonName;
+            options.mSeasonEvent = mOptions.mSeasonEvent;
             options.mCourseCount = json.courses.Count;
 
-            // The ID we use to lookup course 1 is the ID in our existing event
+            // The IDs we use to lookup courses 1 and 2 are the IDs in our existing event
             options.mCourse1Name = json.courses[0].name;
             options.mCourse1ID = mOptions.mCourse1ID;
+            options.mCourse2ID = mOptions.mCourse2ID;
             options.mRuns = json.courses[0].runs;
             options.mRuns1 = json.courses[0].runs;
             options.mPractice1 = json.courses[0].practice;

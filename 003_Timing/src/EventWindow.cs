@@ -973,6 +973,7 @@ namespace Timing
                         try
                         {
                             mPort.Open();
+                            SerialEvents.Watch(mPort, DataReceivedHandler);
                         }
                         catch
                         {
@@ -1041,10 +1042,9 @@ namespace Timing
                     checkDriver = mEvent.FindDriver(theClass.GetName(), checkNum);
                 }
 
-                if (checkDriver != null)
-                {
-                    theDriver = checkDriver;
-                }
+                // Either the same driver under a higher number, or none and a free number
+                theDriver = checkDriver;
+                num = checkNum;
 
                 // If the driver matches a number change it to what the driver has
                 if (theDriver == null)
@@ -1176,7 +1176,8 @@ namespace Timing
                     }
                 }
 
-                if (part.Length > 0)
+                // An empty last field is still a field.
+                if (part.Length > 0 || !inQuote)
                 {
                     if (!inQuote)
                     {
@@ -3008,20 +3009,21 @@ namespace Timing
                             }
                             else
                             {
-                                cones = int.Parse(penalty);
+                                int idx = penalty.IndexOf('(');
+                                string conesText = (idx >= 0) ? penalty.Substring(0, idx).Trim() : penalty.Trim();
+                                cones = (conesText.Length > 0) ? int.Parse(conesText) : 0;
                                 gates = 0;
 
-                                int idx = penalty.IndexOf('(');
                                 if (idx >= 0)
                                 {
-                                    penalty = penalty.Substring(idx);
+                                    penalty = penalty.Substring(idx + 1).TrimEnd(')', ' ');
                                     gates = int.Parse(penalty);
                                 }
 
                                 bDNF = false;
                             }
                         }
-                        item.mDriver.UpdateRunByID(item.mRun, item.mRun.GetTime(), cones, gates, bDNF, item.mRun.GetSplit1(), item.mRun.GetSplit2());
+                        item.mDriver.UpdateRunByID(item.mRun, item.mRun.GetRawTime(false), cones, gates, bDNF, item.mRun.GetSplit1(), item.mRun.GetSplit2());
                         break;
                     case 7: // Driver Name
                         {
@@ -3564,6 +3566,7 @@ namespace Timing
                         try
                         {
                             mScanner.Open();
+                            SerialEvents.Watch(mScanner, ScannerReceivedHandler);
                         }
                         catch
                         {

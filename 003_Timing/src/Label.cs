@@ -34,6 +34,7 @@ namespace Timing
 
         private static readonly int kStartB = 104;
         private static readonly int kStartC = 105;
+        private static readonly int kCodeB = 100;
         private static readonly int kCodeC = 99;
         private static readonly int kStop = 106;
         
@@ -154,7 +155,7 @@ namespace Timing
             PrintDocument pd = new PrintDocument();
             pd.PrintPage += new PrintPageEventHandler(DoPrint);
             pd.PrinterSettings.PrinterName = printer;
-            pd.PrinterSettings.DefaultPageSettings.Landscape = true;
+            pd.DefaultPageSettings.Landscape = true;
             // The page width comes from the encoded codes, so it must be measured after
             // PrintBarCode has filled mOutCodes.
             GetPageSize(pd);
@@ -444,8 +445,8 @@ namespace Timing
 
                 if (digitsParam.Length > 0)
                 {
-                    mSum += (kStartB * mWeight++);
-                    mOutCodes.Add(kStartB);
+                    mSum += (kCodeB * mWeight++);
+                    mOutCodes.Add(kCodeB);
                     AddText(mOutCodes, digitsParam);
                 }
             }

@@ -978,10 +978,14 @@ namespace Timing
 							// Dropping from two courses to one removes every other course of the
 							// event. This only counts as success when exactly one row goes.
 							// run_course_key restricts the delete, so a course that has runs makes
-							// the whole update roll back.
+							// the whole update roll back. The removed course's id is dropped, so
+							// a second course added later is inserted anew.
 							if (1 == DoNonQuery("delete from course where event=:event and id!=:course",
 												fields, false, true))
+							{
+								newOptions.mCourse2ID = -1;
 								success = true;
+							}
 						}
 						else
 							success = true;

@@ -159,7 +159,8 @@ namespace TimingShared
             mPlaySound = GetSettingBool("playSound", mPlaySound);
             mSwapHeads = GetSettingBool("swapHeads", mSwapHeads);
             mTimerFormat = GetSettingInt("timer", mTimerFormat);
-            mRuns = GetSettingInt("runs", mRuns);
+            // The default run count is what a new event's courses start with.
+            mRuns1 = mRuns2 = mRuns = GetSettingInt("runs", mRuns);
             mPoints = GetSettingInt("points", mPoints);
             mSite = GetSettingString("site", mSite);
             // The default passed here is mSite, not mBarCodeText.

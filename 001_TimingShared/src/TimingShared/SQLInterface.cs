@@ -134,7 +134,7 @@ namespace TimingShared
 							}
 							else
 							{
-								command.Parameters.AddWithValue(f.mName, f.mValue);
+								command.Parameters.AddWithValue(f.mName, f.mValue ?? DBNull.Value);
 							}
 						}
 					}
@@ -212,7 +212,7 @@ namespace TimingShared
 							}
 							else
 							{
-								command.Parameters.AddWithValue(f.mName, f.mValue);
+								command.Parameters.AddWithValue(f.mName, f.mValue ?? DBNull.Value);
 							}
 						}
 					}
@@ -296,7 +296,7 @@ namespace TimingShared
 							}
 							else
 							{
-								command.Parameters.AddWithValue(f.mName, f.mValue);
+								command.Parameters.AddWithValue(f.mName, f.mValue ?? DBNull.Value);
 							}
 						}
 					}
@@ -549,22 +549,24 @@ namespace TimingShared
 
 			if (null != dr)
 			{
+				bool useIndex = true;
 				while (dr.Read())
 				{
 					string name = GetString(dr, 0);
-					bool useIndex = GetBool(dr, 1);
+					useIndex = GetBool(dr, 1);
 					int count = GetInt(dr, 2);
 					int events = GetInt(dr, 3);
 					bool multiple = GetBool(dr, 4);
 
 					season.Setup(name, useIndex, count, events, multiple);
-
-					if (!useIndex)
-					{
-						GetPoints(season, season.GetID());
-					}
 				}
 				dr.Close();
+				// The points are read after the reader closes, since the connection holds one
+				// reader at a time.
+				if (!useIndex)
+				{
+					GetPoints(season, season.GetID());
+				}
 			}
 
 			GetEventList(season, season.GetID());
