@@ -4136,8 +4136,8 @@ namespace Timing
 
         public void RemoveDriver(Driver driver)
         {
-            mDriverList.Remove(driver.GetStr(false, true));
-            mDriverList.Remove(driver.GetStr(true, true));
+            mDriverList.Remove(driver.GetStr(false, false));
+            mDriverList.Remove(driver.GetStr(true, false));
             mDrivers.Remove(driver);
             mDriversByClass.Remove(driver);
             driver.GetClass().RemoveDriver(driver);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -8,6 +7,7 @@ using Npgsql;
 using Timing;
 using TimingShared;
 using Xunit;
+using static Station;
 
 /// <summary>
 /// Timing's database jobs against the local PostgreSQL, through its own forms and classes.
@@ -15,24 +15,12 @@ using Xunit;
 public class DatabaseTests
 {
     static readonly string kPassword = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
-    const BindingFlags kAny = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-
-    static object Field(object o, string name)
-    {
-        return o.GetType().GetField(name, kAny).GetValue(o);
-    }
-
     static void Set(object form, string field, object value)
     {
-        object control = Field(form, field);
+        object control = Field<object>(form, field);
         if (control is CheckBox box) box.Checked = (bool)value;
         else if (control is ComboBox combo && combo.DropDownStyle == ComboBoxStyle.DropDownList) combo.SelectedIndex = combo.Items.IndexOf(value);
         else ((Control)control).Text = (string)value;
-    }
-
-    static void Call(object form, string method)
-    {
-        form.GetType().GetMethod(method, kAny).Invoke(form, new object[] { null, EventArgs.Empty });
     }
 
     /// <summary>
@@ -49,7 +37,7 @@ public class DatabaseTests
             {
                 timer.Stop();
                 fill(form);
-                Button ok = (Button)Field(form, button);
+                Button ok = Field<Button>(form, button);
                 if (ok.Enabled) ok.PerformClick(); else form.DialogResult = DialogResult.Cancel;
             }
         };
@@ -79,8 +67,8 @@ public class DatabaseTests
     static Options[] Listed(EventWindow window, Event ev, string season = "No Season")
     {
         SelectEvent select = new SelectEvent(window, ev);
-        ((ListBox)Field(select, "mSeasonList")).SelectedItem = season;
-        return ((ListView)Field(select, "mEvents")).Items.Cast<ListViewItem>().Select(i => (Options)i.Tag).ToArray();
+        Field<ListBox>(select, "mSeasonList").SelectedItem = season;
+        return Field<ListView>(select, "mEvents").Items.Cast<ListViewItem>().Select(i => (Options)i.Tag).ToArray();
     }
 
     /// <summary>
@@ -97,10 +85,9 @@ public class DatabaseTests
     /// <summary>
     /// A window and an event with one course, stored and opened in a fresh database.
     /// </summary>
-    static Event Opened(EventWindow window, string database)
+    static Event Open(string database, out EventWindow window)
     {
-        Event ev = Station.Event(window);
-        Station.Open(ev, database);
+        Event ev = Station.Open(database, out window);
         Options options = new Options();
         options.mName = database;
         Assert.True(ev.AddEvent(options));
@@ -118,7 +105,7 @@ public class DatabaseTests
             Set(d, "mFirstName", first);
             if (group != null) Set(d, "mGroup", group);
         }, "mOK");
-        Call(drivers, "DoAddRow");
+        Click(drivers, "DoAddRow");
     }
 
     [Fact]
@@ -130,7 +117,7 @@ public class DatabaseTests
             EventWindow window = new EventWindow();
             Event ev = Station.Event(window);
             Answer<GetPassword>(p => Set(p, "mPassword", kPassword), "mOK");
-            typeof(EventWindow).GetMethod("CreateDatabase", kAny).Invoke(window, null);
+            Call(window, "CreateDatabase");
             Assert.Equal("timing", Scalar("postgres", "select pg_get_userbyid(datdba) from pg_database where datname='timing'"));
 
             // The automatic connection lays the schema and advertises this machine's address.
@@ -139,7 +126,7 @@ public class DatabaseTests
             Assert.Equal("timing", Scalar("timing", "select tableowner from pg_tables where tablename='driver'"));
             Assert.NotNull(Scalar("timing", "select current from dataversion"));
             ev.InitBuffer(new Options(0));
-            string reply = Crypto.DecryptStringAES(Encoding.UTF8.GetString((byte[])Field(ev, "mBuffer")), Crypto.kSharedKey);
+            string reply = Crypto.DecryptStringAES(Encoding.UTF8.GetString(Field<byte[]>(ev, "mBuffer")), Crypto.kSharedKey);
             Assert.StartsWith("Connect~Server=" + ip + ";User Id=timing;Password=CHANGE_ME;Database=timing;~", reply);
 
             // The dialog's named server is used and advertised as typed.
@@ -147,7 +134,7 @@ public class DatabaseTests
             Set(dialog, "mServer", "localhost");
             Assert.True(ev.OpenDatabase(dialog.GetDBConnectString(), dialog.GetHost(), true));
             ev.InitBuffer(new Options(0));
-            reply = Crypto.DecryptStringAES(Encoding.UTF8.GetString((byte[])Field(ev, "mBuffer")), Crypto.kSharedKey);
+            reply = Crypto.DecryptStringAES(Encoding.UTF8.GetString(Field<byte[]>(ev, "mBuffer")), Crypto.kSharedKey);
             Assert.StartsWith("Connect~Server=localhost;User Id=timing;", reply);
         }
         finally
@@ -159,9 +146,7 @@ public class DatabaseTests
     [Fact]
     public void CreatesListsEditsAndOpensAnEventWithTwoCourses()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Station.Event(window);
-        Station.Open(ev, "timing_dbtests_event");
+        Event ev = Station.Open("timing_dbtests_event", out EventWindow window);
         Answer<EditEvent>(e =>
         {
             Set(e, "mEventName", "Autocross 1");
@@ -176,17 +161,17 @@ public class DatabaseTests
             Set(e, "mSplit1", true);
             Set(e, "mSplit1Name", "Slalom");
         }, "mOKButton");
-        Call(new SelectEvent(window, ev), "NewEvent_Click");
+        Click(new SelectEvent(window, ev), "NewEvent_Click");
 
         // An empty slot of a season is created through the same dialog.
         Assert.True(ev.AddSeason(new Season(ev.GetNextID("season"), "Spring", false, 1, 0, false)));
         SelectEvent select = new SelectEvent(window, ev);
-        ((ListBox)Field(select, "mSeasonList")).SelectedItem = "Spring";
-        ListView slots = (ListView)Field(select, "mEvents");
+        Field<ListBox>(select, "mSeasonList").SelectedItem = "Spring";
+        ListView slots = Field<ListView>(select, "mEvents");
         _ = slots.Handle; // Mono's ListView selects only once its handle exists.
         slots.Items[0].Selected = true;
         Answer<EditEvent>(e => Set(e, "mEventName", "Spring 1"), "mOKButton");
-        Call(select, "OKButton_Click");
+        Click(select, "OKButton_Click");
         Assert.Equal("Spring 1", Listed(window, ev, "Spring").Single().mName);
 
         Options listed = Listed(window, ev).Single();
@@ -209,13 +194,13 @@ public class DatabaseTests
             Set(e, "mSplit2", true);
             Set(e, "mSplit2Name", "Offset");
         }, "mOKButton");
-        Call(window, "EditEventMenuItem_Click");
+        Click(window, "EditEventMenuItem_Click");
         listed = Listed(window, ev).Single();
         Assert.Equal(1, listed.mCourseCount);
         Assert.Equal("Offset", listed.mSplit2Name);
         Assert.Equal(5, listed.mGatePenalty);
         Answer<EditEvent>(e => { Set(e, "mCourseCount", "2"); Set(e, "mCourse2Name", "East"); }, "mOKButton");
-        Call(window, "EditEventMenuItem_Click");
+        Click(window, "EditEventMenuItem_Click");
         Load(ev, Listed(window, ev).Single());
         Assert.Equal(new[] { "North", "East" }, ev.GetCourses());
         Assert.Equal("Heat 1", ev.GetRunGroups().Single().GetName());
@@ -224,24 +209,23 @@ public class DatabaseTests
     [Fact]
     public void ClassesAndRunGroupsAreWrittenAndReadBack()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Opened(window, "timing_dbtests_classes");
+        Event ev = Open("timing_dbtests_classes", out EventWindow window);
         EditRunGroups groups = new EditRunGroups(ev, window);
-        Call(groups, "mAdd_Click");
-        ((ListBox)Field(groups, "mGroups")).SelectedIndex = 1;
+        Click(groups, "mAdd_Click");
+        Field<ListBox>(groups, "mGroups").SelectedIndex = 1;
         Set(groups, "mName", "Novices");
-        Call(groups, "mRename_Click");
+        Click(groups, "mRename_Click");
 
         EditClasses classes = new EditClasses(ev, window);
         Set(classes, "mName", "str");
         Set(classes, "mIndex", "0.85");
         Set(classes, "mDescription", "Street");
         Set(classes, "mGroup", "Heat 1");
-        Call(classes, "mAdd_Click");
+        Click(classes, "mAdd_Click");
         Set(classes, "mName", "pro");
         Set(classes, "mIndexed", true);
         Set(classes, "mGroup", "Novices");
-        Call(classes, "mAdd_Click");
+        Click(classes, "mAdd_Click");
 
         // On a fresh registry a class made from typed text is neither indexed nor in a group.
         Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\SelbeBex\Classes", false);
@@ -261,13 +245,13 @@ public class DatabaseTests
 
         // A class renamed, and the last group removed with its class moved to the first.
         classes = new EditClasses(ev, window);
-        DataGridView grid = (DataGridView)Field(classes, "mClasses");
+        DataGridView grid = Field<DataGridView>(classes, "mClasses");
         _ = grid.Handle;
         grid.Rows.Cast<DataGridViewRow>().First(r => r.Tag == str).Selected = true;
         Set(classes, "mName", "sts");
         Set(classes, "mDescription", "Stock");
-        Call(classes, "mUpdate_Click");
-        Call(new EditRunGroups(ev, window), "mRemove_Click");
+        Click(classes, "mUpdate_Click");
+        Click(new EditRunGroups(ev, window), "mRemove_Click");
 
         Load(ev, ev.mOptions);
         Assert.Equal("Heat 1", ev.GetRunGroups().Single().GetName());
@@ -278,8 +262,7 @@ public class DatabaseTests
     [Fact]
     public void DriversAndCoDriversAreAddedEditedDeletedAndReloaded()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Opened(window, "timing_dbtests_drivers");
+        Event ev = Open("timing_dbtests_drivers", out EventWindow window);
         ev.AddRunGroup("Heat 2");
         RunGroup heat1 = ev.FindRunGroup("Heat 1");
         new CarClass(ev, "STR", 0.85, "Street", heat1, false);
@@ -304,18 +287,18 @@ public class DatabaseTests
         // Edits with the group box empty (a driver without a group, or whose group is no longer
         // listed) keep the group; the driver paired with 42 is deleted.
         drivers = new EditDrivers(ev, window);
-        DataGridView grid = (DataGridView)Field(drivers, "mDrivers");
+        DataGridView grid = Field<DataGridView>(drivers, "mDrivers");
         DataGridViewRow Row(string number) => grid.Rows.Cast<DataGridViewRow>().First(r => ((Driver)r.Tag).GetNumber() == number);
         foreach (string number in new[] { "9", "42" })
         {
             grid.ClearSelection();
             Row(number).Selected = true;
             Answer<EditDriver>(d => { Set(d, "mCity", "Town"); Set(d, "mGroup", ""); }, "mOK");
-            Call(drivers, "DoEditRow");
+            Click(drivers, "DoEditRow");
         }
         grid.ClearSelection();
         Row("142").Selected = true;
-        Call(drivers, "DoDeleteRow");
+        Click(drivers, "DoDeleteRow");
 
         Load(ev, ev.mOptions);
         Assert.Equal("Town", ev.FindDriver("SM", "9").GetDriverInfo().mCity);
@@ -329,8 +312,7 @@ public class DatabaseTests
     [Fact]
     public void ResetFinishesStagedAndOnCourseCars()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Opened(window, "timing_dbtests_reset");
+        Event ev = Open("timing_dbtests_reset", out _);
         CarClass str = new CarClass(ev, "STR", 1.0, "", ev.FindRunGroup("Heat 1"), false);
         new Driver(ev, str, "1").SetState(Driver.STATE_STAGED, false);
         new Driver(ev, str, "2").SetState(Driver.STATE_ONCOURSE, false);
@@ -345,15 +327,14 @@ public class DatabaseTests
     [Fact]
     public void DeleteArchivesTheEventOnlyFromThePrimaryStation()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Opened(window, "timing_dbtests_delete");
+        Event ev = Open("timing_dbtests_delete", out EventWindow window);
         int id = ev.mOptions.mEventID;
 
-        typeof(EventWindow).GetField("mInitialConnection", kAny).SetValue(window, false);
+        SetField(window, "mInitialConnection", false);
         ev.DeleteEvent(id);
         Assert.Single(Listed(window, ev));
 
-        typeof(EventWindow).GetField("mInitialConnection", kAny).SetValue(window, true);
+        SetField(window, "mInitialConnection", true);
         ev.DeleteEvent(id);
         Assert.Empty(Listed(window, ev));
         Assert.Equal(false, Scalar("timing_dbtests_delete", "select active from event where id=" + id));

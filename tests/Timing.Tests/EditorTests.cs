@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Timing;
 using TimingShared;
 using Xunit;
+using static Station;
 
 /// <summary>
 /// Timing's five editors, driven through their own handlers on an event the test opens behind
@@ -14,55 +13,16 @@ using Xunit;
 /// </summary>
 public class EditorTests
 {
-    const BindingFlags kPrivate = BindingFlags.NonPublic | BindingFlags.Instance;
-
-    class EventList : GetEventListInterface
-    {
-        public List<Options> mEvents = new List<Options>();
-        public void Event(Options options) { mEvents.Add(options); }
-    }
-
     /// <summary>
     /// A fresh database with one new event of one course, loaded as the station loads it.
     /// </summary>
     static Event Open(string db, out EventWindow window)
     {
-        window = new EventWindow();
-        Event ev = Station.Event(window);
-        Station.Open(ev, db);
+        Event ev = Station.Open(db, out window);
         Options options = new Options();
         options.mName = db;
         options.mCourse1Name = "Course A";
-        Assert.True(ev.AddEvent(options));
-        return Load(ev, options.mEventID);
-    }
-
-    /// <summary>
-    /// Reads the event back from the database into the station's event, as opening it does.
-    /// </summary>
-    static Event Load(Event ev, int id)
-    {
-        EventList list = new EventList();
-        ev.GetEventList(list);
-        Options options = list.mEvents.Single(o => o.mEventID == id);
-        ev.Init(options);
-        if (ev.GetRunGroupSize() < 1)
-        {
-            ev.AddRunGroup("Heat 1");
-        }
-        ev.SetRunGroup(ev.GetRunGroups()[0]);
-        ev.SetCourse(options.mCourse1ID);
-        return ev;
-    }
-
-    static T Field<T>(object form, string name)
-    {
-        return (T)form.GetType().GetField(name, kPrivate).GetValue(form);
-    }
-
-    static void Click(object form, string handler, EventArgs e = null)
-    {
-        form.GetType().GetMethod(handler, kPrivate).Invoke(form, new object[] { null, e ?? EventArgs.Empty });
+        return Station.Add(ev, options);
     }
 
     /// <summary>

@@ -5,12 +5,12 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Timing;
 using TimingShared;
 using Xunit;
+using static Station;
 
 /// <summary>
 /// Timing's results and files: printouts, text exports, labels, imports and season standings,
@@ -18,23 +18,13 @@ using Xunit;
 /// </summary>
 public class FileTests
 {
-    const BindingFlags kPrivate = BindingFlags.NonPublic | BindingFlags.Instance;
-
-    class EventList : GetEventListInterface
-    {
-        public List<Options> mEvents = new List<Options>();
-        public void Event(Options options) { mEvents.Add(options); }
-    }
-
     /// <summary>
     /// A fresh database with one new event, "North" and "South" when two courses are asked for,
     /// loaded as the station loads it.
     /// </summary>
     static Event Open(string db, int courses = 1)
     {
-        Event ev = Station.Event(new EventWindow());
-        Station.Open(ev, db);
-        return Add(ev, db, courses);
+        return Add(Station.Open(db, out _), db, courses);
     }
 
     static Event Add(Event ev, string name, int courses, int season = 0, int slot = 0)
@@ -47,34 +37,7 @@ public class FileTests
         options.mCourseCount = courses;
         options.mCourse1Name = "North";
         options.mCourse2Name = "South";
-        Assert.True(ev.AddEvent(options));
-        return Load(ev, options.mEventID);
-    }
-
-    /// <summary>
-    /// Reads the event back from the database into the station's event, as opening it does.
-    /// </summary>
-    static Event Load(Event ev, int id)
-    {
-        EventList list = new EventList();
-        ev.GetEventList(list);
-        Options options = list.mEvents.Single(o => o.mEventID == id);
-        ev.Init(options);
-        if (ev.GetRunGroupSize() < 1)
-        {
-            ev.AddRunGroup("Heat 1");
-        }
-        ev.SetRunGroup(ev.GetRunGroups()[0]);
-        ev.SetCourse(options.mCourse1ID);
-        return ev;
-    }
-
-    static object Call(object target, string method, params object[] args)
-    {
-        return target.GetType().GetMethods(kPrivate | BindingFlags.Public)
-            .Single(m => m.Name == method && m.GetParameters().Length == args.Length
-                && m.GetParameters().Zip(args, (p, a) => a == null || p.ParameterType.IsInstanceOfType(a)).All(x => x))
-            .Invoke(target, args);
+        return Station.Add(ev, options);
     }
 
     /// <summary>
@@ -212,7 +175,7 @@ public class FileTests
     /// </summary>
     static string Printed(Event ev)
     {
-        TimingShared.Print print = (TimingShared.Print)typeof(Event).GetField("mPrint", kPrivate).GetValue(ev);
+        TimingShared.Print print = Field<TimingShared.Print>(ev, "mPrint");
         IEnumerable<Driver> drivers = print.mClasses != null ? print.mClasses.SelectMany(c => c.GetDrivers()) : print.mDrivers;
         return string.Join(",", drivers.Select(d => d.GetNumber()));
     }
@@ -255,13 +218,13 @@ public class FileTests
         Event ev = Sample(("fil_print_" + course + result.Replace(" ", "")).ToLower());
         int north = ev.mOptions.mCourse1ID;
         Results form = new Results(ev);
-        ComboBox courses = (ComboBox)typeof(Results).GetField("mCourse", kPrivate).GetValue(form);
-        ComboBox results = (ComboBox)typeof(Results).GetField("mResult", kPrivate).GetValue(form);
+        ComboBox courses = Field<ComboBox>(form, "mCourse");
+        ComboBox results = Field<ComboBox>(form, "mResult");
         courses.SelectedItem = course;
         results.SelectedItem = result;
 
         string printed = null;
-        List<Bitmap>[] pages = Preview(() => Call(form, "mPrint_Click", null, EventArgs.Empty), d => printed = Printed(ev));
+        List<Bitmap>[] pages = Preview(() => Click(form, "mPrint_Click"), d => printed = Printed(ev));
 
         Assert.Equal(order, printed);
         Assert.Single(pages[0]);
@@ -280,16 +243,16 @@ public class FileTests
         string printer = PrinterSettings.InstalledPrinters.Cast<string>().Last();
         Microsoft.Win32.Registry.SetValue(Database.kKey, "printer", printer);
         Results form = new Results(ev);
-        ComboBox printers = (ComboBox)typeof(Results).GetField("mPrinters", kPrivate).GetValue(form);
+        ComboBox printers = Field<ComboBox>(form, "mPrinters");
         Assert.Equal(PrinterSettings.InstalledPrinters.Cast<string>(), printers.Items.Cast<string>());
         Assert.Equal(printer, printers.SelectedItem);
-        ((ComboBox)typeof(Results).GetField("mCourse", kPrivate).GetValue(form)).SelectedItem = "North";
-        ((ComboBox)typeof(Results).GetField("mResult", kPrivate).GetValue(form)).SelectedItem = "Raw";
+        Field<ComboBox>(form, "mCourse").SelectedItem = "North";
+        Field<ComboBox>(form, "mResult").SelectedItem = "Raw";
 
         // The preview's Print button prints the document on its printer.
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
         DateTime start = DateTime.Now.AddSeconds(-1);
-        Preview(() => Call(form, "mPrint_Click", null, EventArgs.Empty), d =>
+        Preview(() => Click(form, "mPrint_Click"), d =>
         {
             Assert.Equal(printer, d.PrinterSettings.PrinterName);
             d.PrintController = new StandardPrintController();
@@ -318,7 +281,7 @@ public class FileTests
             object code = null;
             List<Bitmap>[] pages = Preview(() => code = Activator.CreateInstance(typeof(Event).Assembly.GetType("Timing.BarCode"),
                 "Caption", driver, PrinterSettings.InstalledPrinters[0], false));
-            Assert.Equal(label.Value, (List<int>)code.GetType().GetField("mOutCodes", kPrivate).GetValue(code));
+            Assert.Equal(label.Value, Field<List<int>>(code, "mOutCodes"));
 
             // The bars drawn across the middle of the label, in modules of two pixels, are the
             // symbols' standard patterns.
@@ -351,10 +314,7 @@ public class FileTests
     [Fact]
     public void MsrImportGivesTheEntryListsDriversAndClasses()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Station.Event(window);
-        Station.Open(ev, "fil_msr");
-        ev = Add(ev, "fil_msr", 1);
+        Event ev = Add(Station.Open("fil_msr", out EventWindow window), "fil_msr", 1);
         // Quotes group a field across commas and lines; a number taken by another driver moves
         // up by 100; the same driver again is the same entry; an empty last field is a field.
         string csv =
@@ -386,10 +346,7 @@ public class FileTests
     [Fact]
     public void ProntoRunsGiveTimesAndCones()
     {
-        EventWindow window = new EventWindow();
-        Event ev = Station.Event(window);
-        Station.Open(ev, "fil_pronto");
-        ev = Add(ev, "fil_pronto", 1);
+        Event ev = Add(Station.Open("fil_pronto", out EventWindow window), "fil_pronto", 1);
         Driver driver = Entry(ev, "STR", "7", "Ann", false, ev.GetCurrentCourse(), 0);
         // A time, and a total with its cones in parentheses.
         foreach (string part in new[] { "45.123", "47.2(2)", "" })
@@ -437,8 +394,7 @@ public class FileTests
     [Fact]
     public void SeasonOfTwoEventsGivesPoints()
     {
-        Event ev = Station.Event(new EventWindow());
-        Station.Open(ev, "fil_season");
+        Event ev = Station.Open("fil_season", out _);
         Season season = new Season(ev, ev.GetNextID("season"));
         season.Setup("Summer", false, 2, 2, false);
         foreach (int points in new[] { 10, 8, 6 })

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Npgsql;
 using Timing;
 using TimingShared;
 using Xunit;
+using static Station;
 
 /// <summary>
 /// The timing station's timing jobs: the timer's records, staging, penalties, the finish times,
@@ -29,22 +29,6 @@ public class TimerTests
         "insert into driver (id, carclass, rungroup, number, member, firstname, lastname) values (40, 30, 20, '42', 'A12345', 'Ann', 'Driver');" +
         "insert into sequence (name, value) values ('run', 100), ('driver', 100), ('carclass', 100), ('rungroups', 100), ('course', 100);";
 
-    class Events : GetEventListInterface
-    {
-        public List<Options> mList = new List<Options>();
-        public void Event(Options options) { mList.Add(options); }
-    }
-
-    static object Call(EventWindow window, string method, params object[] args)
-    {
-        return typeof(EventWindow).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, args);
-    }
-
-    static T Field<T>(object o, string name)
-    {
-        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-    }
-
     /// <summary>
     /// A station with the event loaded as SetEvent loads it, behind the licence check, with a new
     /// time log.
@@ -55,9 +39,7 @@ public class TimerTests
         Event ev = Station.Event(window);
         connect = Station.Open(ev, db);
         Database.Execute(connect, string.Format(kEvent, id, db));
-        Events events = new Events();
-        ev.GetEventList(events);
-        Options options = events.mList[0];
+        Options options = Station.Events(ev)[0];
         File.Delete(TimeLog(options.mName));
         ev.OpenLog(options.mName);
         ev.Init(options);
@@ -66,7 +48,7 @@ public class TimerTests
         ev.InitBuffer(options);
         ev.SetRunGroup(ev.FindRunGroup(options.mCurrentRunGroup));
         ev.SetCourse(options.mCourse1Name);
-        typeof(EventWindow).GetField("mInSetup", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, false);
+        SetField(window, "mInSetup", false);
         return window;
     }
 
@@ -266,7 +248,7 @@ public class TimerTests
         Stage(window, "43 STR");
         Timer(window, "A999000", "B44333", "?32154", "T 0001      01 13:50:00.000", "T 0001      01 13:50:01.000", "T-0001      01 13:50:01.000");
         Event ev = Station.Event(window);
-        typeof(Event).GetMethod("FlushTimeLog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ev, null);
+        Call(ev, "FlushTimeLog");
 
         EventWindow again = new EventWindow();
         using (CloseMessages())
