@@ -31,6 +31,11 @@ public class EventTests
         timed.SetState(TimingDriver.STATE_FINISHED, true);
         Assert.True(Database.WaitFor(() => 0 == next.Rows.Count && 44.5 == driver.GetBest(1).GetRawTime()));
         Assert.Equal(1, driver.GetClass().GetPosition(driver).mPosition);
+
+        // Run group and course changes at the station arrive as notices.
+        station.GetRunGroups()[0].SetName("Heat A");
+        Database.Execute(TimingStation.sConnect, "update course set runs=5 where id=1");
+        Assert.True(Database.WaitFor(() => "Heat A" == ev.GetRunGroup().GetName() && 5 == ev.GetRunCount(1)));
     }
 
     [Fact]

@@ -42,6 +42,13 @@ public class EventTests
                 Database.Execute(TimingStation.sConnect, "update carclass set description='Street tires' where id=1");
                 Assert.True(Database.WaitFor(() => driver.GetClass().GetDescription() == "Street tires"));
                 Assert.Equal(1.0, driver.GetClass().GetIndex());
+
+                // Reset drops the event and reads it again.
+                typeof(EventWindow).GetMethod("mReset_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, null });
+                Driver reloaded = ev.FindDriver(1);
+                Assert.NotSame(driver, reloaded);
+                Assert.Equal(2, reloaded.GetRuns(1).Count);
+                Assert.Equal("Street tires", reloaded.GetClass().GetDescription());
             }
             finally
             {
