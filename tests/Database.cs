@@ -12,10 +12,14 @@ static class Database
 {
     public const string kKey = "HKEY_CURRENT_USER\\SOFTWARE\\SelbeBex";
 
-    static string Server(string database)
+    public static readonly string kPassword = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
+
+    /// <summary>
+    /// The connect string of a database as the postgres user.
+    /// </summary>
+    public static string Server(string database)
     {
-        string password = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
-        return "Server=127.0.0.1;User Id=postgres;Password=" + password + ";Database=" + database + ";";
+        return "Server=127.0.0.1;User Id=postgres;Password=" + kPassword + ";Database=" + database + ";";
     }
 
     /// <summary>

@@ -14,7 +14,6 @@ using static Station;
 /// </summary>
 public class DatabaseTests
 {
-    static readonly string kPassword = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
     static void Set(object form, string field, object value)
     {
         object control = Field<object>(form, field);
@@ -46,7 +45,7 @@ public class DatabaseTests
 
     static object Scalar(string database, string sql)
     {
-        using (var conn = new NpgsqlConnection("Server=127.0.0.1;User Id=postgres;Password=" + kPassword + ";Database=" + database))
+        using (var conn = new NpgsqlConnection(Database.Server(database)))
         {
             conn.Open();
             return new NpgsqlCommand(sql, conn).ExecuteScalar();
@@ -56,7 +55,7 @@ public class DatabaseTests
     static void DropTiming()
     {
         NpgsqlConnection.ClearAllPools();
-        string server = "Server=127.0.0.1;User Id=postgres;Password=" + kPassword + ";Database=postgres";
+        string server = Database.Server("postgres");
         Database.Execute(server, "drop database if exists timing with (force)");
         Database.Execute(server, "drop role if exists timing");
     }
@@ -116,7 +115,7 @@ public class DatabaseTests
         {
             EventWindow window = new EventWindow();
             Event ev = Station.Event(window);
-            Answer<GetPassword>(p => Set(p, "mPassword", kPassword), "mOK");
+            Answer<GetPassword>(p => Set(p, "mPassword", Database.kPassword), "mOK");
             Call(window, "CreateDatabase");
             Assert.Equal("timing", Scalar("postgres", "select pg_get_userbyid(datdba) from pg_database where datname='timing'"));
 
