@@ -188,12 +188,12 @@ namespace Timing
 
                 // Setup the log files
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-                path += "\\SelbeBex";
+                path = Path.Combine(path, "SelbeBex");
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
-                path += "\\" + name + "." + GetLogName() + GetLogID();
+                path = Path.Combine(path, name + "." + GetLogName() + GetLogID());
 
                 var timefilename = path + ".times.log.txt";
 

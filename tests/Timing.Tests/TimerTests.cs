@@ -54,7 +54,7 @@ public class TimerTests
 
     static string TimeLog(string name)
     {
-        return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\SelbeBex\\" + name + ".Timing.times.log.txt";
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SelbeBex", name + ".Timing.times.log.txt");
     }
 
     /// <summary>

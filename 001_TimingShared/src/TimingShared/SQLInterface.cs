@@ -876,13 +876,7 @@ namespace TimingShared
 		/// </summary>
 		static public void NotifyThread(object data)
 		{
-			NpgsqlConnection conn = new NpgsqlConnection((string)data);
-			conn.Open();
-
-			conn.Notification += new NotificationEventHandler(mInstance.OnNotification);
-
-			NpgsqlCommand cmd = new NpgsqlCommand("listen events", conn);
-			cmd.ExecuteNonQuery();
+			NpgsqlConnection conn = (NpgsqlConnection)data;
 
 			while (mRunning)
 			{
@@ -899,8 +893,17 @@ namespace TimingShared
 			// stored by Open.
 			if ((mThread == null) && (mOpen != null))
 			{
+				// The LISTEN is in place before this returns, so no notice after it is missed.
+				NpgsqlConnection conn = new NpgsqlConnection(mOpen);
+				conn.Open();
+
+				conn.Notification += new NotificationEventHandler(mInstance.OnNotification);
+
+				NpgsqlCommand cmd = new NpgsqlCommand("listen events", conn);
+				cmd.ExecuteNonQuery();
+
 				mThread = new Thread(new ParameterizedThreadStart(NotifyThread));
-				mThread.Start(mOpen);
+				mThread.Start(conn);
 			}
 		}
 
