@@ -5005,11 +5005,25 @@ namespace Timing
             }
         }
 
+        /// <summary>
+        /// Applies a notice on the window thread, marked as in notify there, so that what the window
+        /// writes meanwhile is not skipped.
+        /// </summary>
+        private void Apply(MethodInvoker notice)
+        {
+            mWindow.Invoke(new MethodInvoker(() =>
+            {
+                SetInNotify(true);
+                notice();
+                SetInNotify(false);
+            }));
+        }
+
         public override void NotifyEvent(string action, string name, int id, int currentRunGroup, int currentCourse, double lastTime)
         {
             if ("UPDATE" == action)
             {
-                mWindow.Invoke(new MethodInvoker(() => NotifyUpdateEvent(currentRunGroup, currentCourse)));
+                Apply(() => NotifyUpdateEvent(currentRunGroup, currentCourse));
             }
         }
 
@@ -5026,6 +5040,8 @@ namespace Timing
                 {
                     driver.GetTotals(course);
                 }
+                FindRunGroup(runGroup)?.AddRun(driver);
+                mWindow.FillRuns();
             }
         }
 
@@ -5056,13 +5072,13 @@ namespace Timing
                 switch (action)
                 {
                     case "INSERT":
-                        mWindow.Invoke(new MethodInvoker(() => NotifyInsertRun(runID, driver, runGroup, created, rawTime, cones, gates, dnf, course, split1, split2)));
+                        Apply(() => NotifyInsertRun(runID, driver, runGroup, created, rawTime, cones, gates, dnf, course, split1, split2));
                         break;
                     case "UPDATE":
-                        mWindow.Invoke(new MethodInvoker(() => NotifyUpdateRun(runID, driver, rawTime, cones, gates, dnf, split1, split2)));
+                        Apply(() => NotifyUpdateRun(runID, driver, rawTime, cones, gates, dnf, split1, split2));
                         break;
                     case "DELETE":
-                        mWindow.Invoke(new MethodInvoker(() => NotifyDeleteRun(runID, driver)));
+                        Apply(() => NotifyDeleteRun(runID, driver));
                         break;
                 }
                 Console.WriteLine("------ Run run: " + runID + " driver: " + driverID + " rawTime: " + rawTime.ToString("F3")
@@ -5099,6 +5115,7 @@ namespace Timing
                 driver.SetIndexClass(indexClass);
                 driver.SetDriverInfo(info);
                 driver.SetState(state, false);
+                mWindow.UpdateDriver(driver);
             }
         }
 
@@ -5122,13 +5139,13 @@ namespace Timing
                 switch (action)
                 {
                     case "INSERT":
-                        mWindow.Invoke(new MethodInvoker(() => NotifyInsertDriver(carClass, indexClass, driverID, number, runGroup, state, command, commandIndex, codriver, info)));
+                        Apply(() => NotifyInsertDriver(carClass, indexClass, driverID, number, runGroup, state, command, commandIndex, codriver, info));
                         break;
                     case "UPDATE":
-                        mWindow.Invoke(new MethodInvoker(() => NotifyUpdateDriver(driverID, number, carClass, indexClass, runGroup, state, info)));
+                        Apply(() => NotifyUpdateDriver(driverID, number, carClass, indexClass, runGroup, state, info));
                         break;
                     case "DELETE":
-                        mWindow.Invoke(new MethodInvoker(() => NotifyDeleteDriver(driverID)));
+                        Apply(() => NotifyDeleteDriver(driverID));
                         break;
                 }
                 Console.WriteLine("------ Driver driver: " + driverID + " class: " + carClassID + " number: " + number
@@ -5174,15 +5191,15 @@ namespace Timing
             switch (action)
             {
                 case "INSERT":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyInsertCarClass(carClassID, name,
-                        index, description, rungroup, novice)));
+                    Apply(() => NotifyInsertCarClass(carClassID, name,
+                        index, description, rungroup, novice));
                     break;
                 case "UPDATE":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyUpdateCarClass(carClassID,
-                        name, index, description, rungroup, novice)));
+                    Apply(() => NotifyUpdateCarClass(carClassID,
+                        name, index, description, rungroup, novice));
                     break;
                 case "DELETE":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyDeleteCarClass(carClassID)));
+                    Apply(() => NotifyDeleteCarClass(carClassID));
                     break;
             }
         }
@@ -5223,8 +5240,8 @@ namespace Timing
                     mOptions.mPractice2 = practice;
                     break;
                 case "UPDATE":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyUpdateCourse(id, name,
-                        runs, practice)));
+                    Apply(() => NotifyUpdateCourse(id, name,
+                        runs, practice));
                     break;
                 case "DELETE":
                     mOptions.mCourse2ID = -1;
@@ -5267,14 +5284,14 @@ namespace Timing
             switch (action)
             {
                 case "INSERT":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyInsertRunGroup(id, index,
-                        name)));
+                    Apply(() => NotifyInsertRunGroup(id, index,
+                        name));
                     break;
                 case "UPDATE":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyUpdateRunGroup(id, name)));
+                    Apply(() => NotifyUpdateRunGroup(id, name));
                     break;
                 case "DELETE":
-                    mWindow.Invoke(new MethodInvoker(() => NotifyDeleteRunGroup(id)));
+                    Apply(() => NotifyDeleteRunGroup(id));
                     break;
             }
         }

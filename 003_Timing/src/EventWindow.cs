@@ -697,6 +697,11 @@ namespace Timing
                         }
                     }
                 }
+                else
+                {
+                    // A run group never stored is stored as chosen, for the other stations.
+                    mEvent.SetRunGroup((RunGroup)mRunGroup.SelectedItem);
+                }
                 if (options.mCourseCount < 2 || options.mCurrentCourse != options.mCourse2ID)
                 {
                     mEvent.SetCourse(options.mCourse1Name);
@@ -1963,7 +1968,7 @@ namespace Timing
                 {
                     rowfirst = row;
                 }
-                else if (!item.mDriver.IsStaged())
+                else if (!item.mDriver.IsRunStaged(item.mRun))
                 {
                     break;
                 }
@@ -2128,6 +2133,7 @@ namespace Timing
                 item.mRunTime = time;
 
                 item.mDriver.ResetFinish(true);
+                mEvent.UpdateRun(item.mDriver, item.mRun);
 
                 item.mDriver.SetState(Driver.STATE_ONCOURSE, true);
 
@@ -2141,7 +2147,7 @@ namespace Timing
         {
             int time = (int)args;
 
-            int index = FindOnCourse();
+            int index = FindFirstOnCourse()?.Index ?? -1;
             while ((index >= 0) && (index < mRuns.RowCount))
             {
                 DataGridViewRow row = mRuns.Rows[index];
@@ -2167,7 +2173,7 @@ namespace Timing
                     --mChanging;
                     break;
                 }
-                index--;
+                index++;
             }
         }
 
@@ -2175,7 +2181,7 @@ namespace Timing
         {
             int time = (int)args;
 
-            int index = FindOnCourse();
+            int index = FindFirstOnCourse()?.Index ?? -1;
             while (index >= 0 && index < mRuns.RowCount)
             {
                 DataGridViewRow row = mRuns.Rows[index];
@@ -2195,7 +2201,7 @@ namespace Timing
                     --mChanging;
                     break;
                 }
-                index--;
+                index++;
             }
         }
 
@@ -2581,7 +2587,7 @@ namespace Timing
             }
         }
 
-        private void FillRuns()
+        public void FillRuns()
         {
             if (!mInSetup)
             {
@@ -2802,7 +2808,7 @@ namespace Timing
         private void OnCellEnter(object sender, DataGridViewCellEventArgs e)
         {
             bool noChange = true;
-            if (5 != e.ColumnIndex && 6 != e.ColumnIndex)
+            if (6 != e.ColumnIndex)
             {
                 DataGridViewRow row = FindFirstStaged();
                 if (row == null)
@@ -3011,13 +3017,14 @@ namespace Timing
                             {
                                 int idx = penalty.IndexOf('(');
                                 string conesText = (idx >= 0) ? penalty.Substring(0, idx).Trim() : penalty.Trim();
-                                cones = (conesText.Length > 0) ? int.Parse(conesText) : 0;
                                 gates = 0;
 
-                                if (idx >= 0)
+                                // Text that is no penalty puts the stored penalty back.
+                                if (!int.TryParse((conesText.Length > 0) ? conesText : "0", out cones) ||
+                                    ((idx >= 0) && !int.TryParse(penalty.Substring(idx + 1).TrimEnd(')', ' '), out gates)))
                                 {
-                                    penalty = penalty.Substring(idx + 1).TrimEnd(')', ' ');
-                                    gates = int.Parse(penalty);
+                                    cell.Value = item.mRun.GetPenalty();
+                                    break;
                                 }
 
                                 bDNF = false;

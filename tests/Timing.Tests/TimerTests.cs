@@ -118,11 +118,15 @@ public class TimerTests
         EventWindow window = Open("timer_records", out string connect);
         Stage(window, "42 STR");
         Assert.Equal("42,1,0.0000,0,0,False", Query(connect, kRuns));
-        Timer(window, "T 0001      01 13:45:07.123", "T 0001      03 13:45:20.000", "T 0001      04 13:45:30.000", "T 0001      99 13:45:31.000");
+        Stage(window, "43 STR");
+        // The splits go to the first car on course, 42, not to 43 started after it.
+        Timer(window, "T 0001      01 13:45:07.123", "T 0001      01 13:45:10.000", "T 0001      03 13:45:20.000", "T 0001      04 13:45:30.000", "T 0001      99 13:45:31.000");
         Assert.Equal("2", Query(connect, "select eventstate from driver where id = 40"));
         Timer(window, "T 0001      02 13:45:52.456");
-        Assert.Equal("42,3,45.3330,0,0,False,11.8770,22.8770,10,45.3330", Query(connect, "select d.number, d.eventstate, r.rawtime, r.cones, " +
-            "r.gates, r.dnf, r.split1, r.split2, r.course, e.lasttime from run r join driver d on d.id = r.driver join event e on true"));
+        Assert.Equal("42,3,45.3330,0,0,False,11.8770,22.8770,10,45.3330;43,2,0.0000,0,0,False,0.0000,0.0000,10,45.3330", Query(connect, "select d.number, d.eventstate, r.rawtime, r.cones, " +
+            "r.gates, r.dnf, r.split1, r.split2, r.course, e.lasttime from run r join driver d on d.id = r.driver join event e on true order by r.id"));
+        // The finish is the driver's best at once.
+        Assert.Equal(45.333, Station.Event(window).FindDriver(40).GetBest(10).GetRawTime());
     }
 
     [Fact]
@@ -133,7 +137,7 @@ public class TimerTests
         Timer(window, "T 0001      01 10:00:00.000", "T-0001      01 10:00:00.000");
         Assert.Equal("42,1,0.0000,0,0,False", Query(connect, kRuns));
         Timer(window, "T 0001      01 10:00:10.000", "T 0001      02 10:00:55.000", "T-0001      02 10:00:55.000");
-        Assert.Equal("2", Query(connect, "select eventstate from driver where id = 40"));
+        Assert.Equal("42,2,0.0000,0,0,False", Query(connect, kRuns));
         Timer(window, "T 0001      02 10:00:56.500");
         Assert.Equal("42,3,46.5000,0,0,False", Query(connect, kRuns));
     }
@@ -196,14 +200,25 @@ public class TimerTests
         window.HandleKey(Keys.Control | Keys.D);
         Assert.Equal("42,3,45.3330,1,1,True", Query(connect, kRuns));
 
-        // The cell takes the text the grid shows; the raw time stays.
-        string[] cells = { "2 (1)", "(3)", "4", "", "dnf" };
-        string[] rows = { "2,1,False", "0,3,False", "4,0,False", "0,0,False", "0,0,True" };
+        // The cell can be typed in and takes the text the grid shows; the raw time stays, and text
+        // that is no penalty gives the stored one back.
+        Call(window, "OnCellEnter", null, new DataGridViewCellEventArgs(5, 0));
+        Assert.False(runs.Rows[0].Cells[5].ReadOnly);
+        string[] cells = { "2 (1)", "(3)", "4", "", "dnf", "two" };
+        string[] rows = { "2,1,False", "0,3,False", "4,0,False", "0,0,False", "0,0,True", "0,0,True" };
         for (int i = 0; i < cells.Length; i++)
         {
             runs.Rows[0].Cells[5].Value = cells[i];
             Assert.Equal("42,3,45.3330," + rows[i], Query(connect, kRuns));
         }
+        Assert.Equal("DNF", runs.Rows[0].Cells[5].Value);
+
+        // A change made while a notice waits for the window is stored.
+        Database.Execute(connect, "update driver set firstname = 'Anne' where id = 40");
+        Thread.Sleep(1000);
+        runs.Rows[0].Cells[5].Value = "3";
+        Assert.Equal("42,3,45.3330,3,0,False", Query(connect, kRuns));
+        Assert.True(Database.WaitFor(() => "Anne" == Station.Event(window).FindDriver(40).GetDriverInfo().mFirstName));
     }
 
     [Fact]
@@ -237,6 +252,14 @@ public class TimerTests
         Field<ComboBox>(window, "mRunGroup").SelectedIndex = 1;
         Assert.Equal(0, runs.RowCount);
         Assert.Equal("21,10", Query(connect, "select currentrungroup, currentcourse from event"));
+
+        // 42 finishes and is staged again: 43 staged below 42's finished run stays there.
+        Field<ComboBox>(window, "mRunGroup").SelectedIndex = 0;
+        Timer(window, "T 0001      01 10:00:00.000", "T 0001      02 10:00:45.000");
+        Stage(window, "42 STR");
+        Select(window, 1);
+        Assert.True(window.HandleKey(Keys.Alt | Keys.Up));
+        Assert.Equal("42,1,45.0000,0,0,False;43,1,0.0000,0,0,False;42,1,0.0000,0,0,False", Query(connect, kRuns));
     }
 
     [Fact]
@@ -264,17 +287,24 @@ public class TimerTests
     [Fact]
     public void ASecondStationFindsTheFirstAndOpensItsEventReadOnly()
     {
-        // The Test event (id 0), as SetEvent opens only that one unlicensed. Under Mono the
-        // stations' responders share the port and the newest answers, so its thread is let bind;
-        // a newer station of another run on this machine may answer instead, so it asks again.
-        Open("timer_second", out _, 0);
+        // The Test event (id 0), as SetEvent opens only that one unlicensed, with no run group
+        // stored yet, as Timing stores a new event. Under Mono the stations' responders share the
+        // port and the newest answers, so its thread is let bind; a newer station of another run
+        // on this machine may answer instead, so it asks again.
+        EventWindow first = new EventWindow();
+        string connect = Station.Open(Station.Event(first), "timer_second");
+        Database.Execute(connect, string.Format(kEvent, 0, "timer_second") + "update event set currentrungroup = null;");
+        File.Delete(TimeLog("Timer timer_second"));
+        first.SetEvent(Station.Events(Station.Event(first))[0]);
+        SetField(first, "mInSetup", false);
+        EventWindow second = null;
         Event ev = null;
         using (CloseMessages())
         {
             for (int i = 0; i < 5 && "Timer timer_second" != ev?.mOptions.mName; i++)
             {
                 Thread.Sleep(500);
-                EventWindow second = new EventWindow();
+                second = new EventWindow();
                 Assert.True(second.FindExisting());
                 ev = Station.Event(second);
             }
@@ -283,5 +313,12 @@ public class TimerTests
         Assert.Equal(".1", ev.GetLogID());
         Assert.True(ev.IsReadOnly());
         Assert.Equal("Ann", ev.FindDriver(40).GetDriverInfo().mFirstName);
+        SetField(second, "mInSetup", false);
+
+        // A run timed at the first station shows in the second's grid.
+        Stage(first, "42 STR");
+        Timer(first, "T 0001      01 10:00:00.000", "T 0001      02 10:00:45.000");
+        DataGridView runs = Field<DataGridView>(second, "mRuns");
+        Assert.True(Database.WaitFor(() => 1 == runs.RowCount && "45.000" == (string)runs.Rows[0].Cells[2].Value));
     }
 }

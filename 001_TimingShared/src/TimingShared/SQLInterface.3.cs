@@ -20,9 +20,6 @@ namespace TimingShared
                 // moment.
                 if (mEvent.Notify())
                 {
-                    // tell the others we are in notify
-                    mEvent.SetInNotify(true);
-
                     // The payload is JSON with "table", "action" and "data"; "action" goes
                     // unchanged to each handler, which decides what to do with it.
                     dynamic din = JsonConvert.DeserializeObject(e.Payload);
@@ -31,8 +28,7 @@ namespace TimingShared
                     string ac = GetJsonString(din.action);
                     dynamic dat = din.data;
 
-                    // A table name matching no case is ignored, but the notice is still logged and
-                    // the flag still cleared.
+                    // A table name matching no case is ignored, but the notice is still logged.
                     switch(tab)
                     {
                       case "event":
@@ -160,7 +156,6 @@ namespace TimingShared
 
                     // Every handled notice is written to the console, whatever its table.
                     Console.WriteLine(e);
-                    mEvent.SetInNotify(false);
                 }
             }
         }

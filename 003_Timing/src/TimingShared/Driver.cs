@@ -580,7 +580,10 @@ namespace TimingShared
             if (driverTotals.mLast != null)
             {
                 mEvent.WriteLog("TIME FULL RUN " + GetStr() + " " + when.ToString());
+                mClass.RemoveDriver(this);
                 driverTotals.mLast.SetTime(when);
+                GetTotals(course);
+                mClass.AddDriver(this);
             }
         }
 
