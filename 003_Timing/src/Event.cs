@@ -794,6 +794,10 @@ namespace Timing
                         cones, gates, false, 0, 0, combinedOK, best1, best2);
                     combinedDriver.AddRun(combined, true, false);
                     combinedDriver.SetClass(combinedClass);
+                    if (combinedClass.FindDriver(driver.GetNumber()) == null)
+                    {
+                        combinedClass.AddDriver(combinedDriver);
+                    }
                 }
             }
         }
@@ -1346,7 +1350,7 @@ namespace Timing
                     carClass += "/" + indexClass.GetName();
                 }
 
-                if (best != null)
+                if (best != null && !best.GetDNF())
                 {
                     // Sorted list should already have removed these, but you never know.....
                     double time = best.GetTime(true, true);
@@ -1783,7 +1787,7 @@ namespace Timing
                 else
                 {
                     best = driver.GetBest(mOptions.mCurrentCourse);
-                    if (best != null)
+                    if (best != null && !best.GetDNF())
                     {
                         total = best.GetTime(true, true);
                         totalStr = best.GetTimeStr(false);
@@ -3047,7 +3051,7 @@ namespace Timing
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
                 }
-                if (null != best)
+                if (null != best && !best.GetDNF())
                 {
                     PrintRawLine(ev.Graphics, driver, info, carClass, best.GetTime(true, false), y);
                 }
@@ -3373,7 +3377,7 @@ namespace Timing
                     carClass += "/" + indexClass.GetName();
                 }
 
-                if (best != null)
+                if (best != null && !best.GetDNF())
                 {
                     double time = best.GetTime(true, false);
                     stream.Write(outputIndex.ToString() + "\t" + info.GetFullName() + "\t" + carClass + "\t" + driver.GetNumber()
@@ -4671,7 +4675,7 @@ namespace Timing
                 r.gates = run.GetGates();
                 r.dnf = run.GetDNF();
                 r.course = courseName;
-                r.rungroup = run.GetRunGroup().GetName();
+                r.rungroup = run.GetRunGroup()?.GetName();
                 r.created = run.GetCreated();
 
                 d.runs.Add(r);
@@ -4718,7 +4722,7 @@ namespace Timing
                     d.codriver = "";
                 }
 
-                d.runGroup = driver.GetRunGroup().GetName();
+                d.runGroup = driver.GetRunGroup()?.GetName();
                 d.number = driver.GetNumber();
                 d.firstName = info.mFirstName;
                 d.lastName = info.mLastName;
@@ -4749,7 +4753,7 @@ namespace Timing
                 c.index = carClass.GetIndex();
                 c.description = carClass.GetDescription();
                 c.category = "";
-                c.rungroup = carClass.GetRunGroup().GetName();
+                c.rungroup = carClass.GetRunGroup()?.GetName();
                 c.novice = carClass.IsNovice();
                 BuildJSONDrivers(c, carClass);
                 ev.carClasses.Add(c);

@@ -3116,6 +3116,7 @@ namespace Timing
                 if ("DNF" == part)
                 {
                     run.SetDNF(true);
+                    driver.AddRun(run, true, false);
                 }
                 else
                 {

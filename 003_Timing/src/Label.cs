@@ -12,6 +12,7 @@ namespace Timing
         public BarCode(string text, Driver driver, string printer, bool twoD)
         {
             mText = text;
+            mTwoD = twoD;
             mInfo = driver.GetDriverInfo();
             // Without a member number nothing is built or shown. The constructor returns with no
             // preview.
@@ -29,6 +30,7 @@ namespace Timing
         private int mWeight;
         private int mSum;
         private string mText;
+        private bool mTwoD;
         private int mWidth;
         private int mBarCodeWidth;
 
@@ -294,6 +296,25 @@ namespace Timing
             int h = ev.PageBounds.Height - 2 * (int)ev.PageSettings.HardMarginY - y;
             int sx = 2;
 
+            if (mTwoD)
+            {
+                // The member number as a QR code, its modules as squares filling the label's height,
+                // its shorter side (Mono gives a landscape page upright bounds).
+                ZXing.Common.BitMatrix matrix = new ZXing.QrCode.QRCodeWriter().encode(mInfo.mMember, ZXing.BarcodeFormat.QR_CODE, 0, 0);
+                int m = (Math.Min(ev.PageBounds.Width, ev.PageBounds.Height) - 2 * (int)ev.PageSettings.HardMarginY - y) / matrix.Height;
+                for (int r = 0; r < matrix.Height; r++)
+                {
+                    for (int c = 0; c < matrix.Width; c++)
+                    {
+                        if (matrix[c, r])
+                        {
+                            ev.Graphics.FillRectangle(Brushes.Black, c * m, y + r * m, m, m);
+                        }
+                    }
+                }
+                return;
+            }
+
             // mWidth equals mBarCodeWidth here, so this starts at 0 before the leading quiet
             // space.
             idx = (mWidth - mBarCodeWidth) / 2;
@@ -409,6 +430,10 @@ namespace Timing
                     char last = startDigits[startDigits.Length - 1];
                     digitsParam = last + digitsParam;
                     startDigits = startDigits.Substring(0, startDigits.Length - 1);
+                }
+                if (startDigits.Length == 0)
+                {
+                    alphaParam += digitsParam;
                 }
             }
 

@@ -204,6 +204,12 @@ public class FileTests
         Assert.Equal(new[] { "1T|9|105.500", "1T|8|106.000", "2|7|109.000" }, Rows(all, 0, 1, 7));
         Assert.Equal(new[] { "1|8|87.450|1000", "2|9|89.675|975", "3|7|89.925|972" }, Rows(Save(s => ev.SaveCombinedIndex(s, false)), 0, 3, 6, 9));
         Assert.Equal(new[] { "1|9|105.500", "2|8|106.000", "3|7|109.000" }, Rows(Save(s => ev.SaveCombinedRaw(s)), 0, 3, 4));
+
+        // Drivers without a counting run on South, Gus (a DNF on North) and Oda (no South run),
+        // stay in their combined classes.
+        Entry(ev, "STR", "44", "Gus", false, north, 0, -54.0);
+        Entry(ev, "SS", "18", "Oda", false, north, 0, 50.0);
+        Assert.Equal(new[] { "9", "18", "8", "7", "44" }, Rows(Save(s => ev.SaveAll(s)), 1));
     }
 
     [Theory]
@@ -237,6 +243,29 @@ public class FileTests
     }
 
     [Fact]
+    public void ADnfBestPrintsAndSavesAsNoTime()
+    {
+        Event ev = Sample("fil_dnf_best");
+        int north = ev.mOptions.mCourse1ID;
+        Entry(ev, "STR", "44", "Gus", false, north, 0);
+        Results form = new Results(ev);
+        Field<ComboBox>(form, "mCourse").SelectedItem = "North";
+        Func<int[][]> print = () => new[] { "Indexed", "Raw" }.Select(r =>
+        {
+            Field<ComboBox>(form, "mResult").SelectedItem = r;
+            return Pixels(Preview(() => Click(form, "mPrint_Click"))[0].Single());
+        }).ToArray();
+        int[][] none = print();
+
+        // Gus's only run, a DNF, is his best once loaded: it prints and saves as no run does.
+        Entry(ev, "STR", "44", "Gus", false, north, 0, -54.0);
+        Load(ev, ev.GetID());
+        Assert.True(none.Zip(print(), Enumerable.SequenceEqual).All(same => same));
+        Assert.Equal("4|44|No Time|No Time|0", Rows(Save(s => ev.SaveIndex(s, north, false)), 0, 3, 4, 6, 9).Last());
+        Assert.Equal("4|44|No Time", Rows(Save(s => ev.SaveRaw(s, north)), 0, 3, 4).Last());
+    }
+
+    [Fact]
     public void ResultsPrintsToTheChosenPrinter()
     {
         Event ev = Sample("fil_printer");
@@ -265,7 +294,7 @@ public class FileTests
     }
 
     [Fact]
-    public void LabelPrintsTheMemberNumberAsCode128()
+    public void LabelPrintsTheMemberNumberAsCode128OrQrCode()
     {
         Event ev = Open("fil_label");
         // The Code 128 symbols (values) of each member number: start, data, check, stop.
@@ -273,10 +302,11 @@ public class FileTests
         {
             { "AB12", new[] { 104, 33, 34, 99, 12, 35, 106 } },
             { "123456AB", new[] { 105, 12, 34, 56, 100, 33, 34, 92, 106 } },
+            { "9XYZ", new[] { 104, 25, 56, 57, 58, 26, 106 } },
         };
+        Driver driver = Entry(ev, "STR", "7", "Ann", false, ev.GetCurrentCourse(), 0);
         foreach (var label in labels)
         {
-            Driver driver = Entry(ev, "STR", "7", "Ann", false, ev.GetCurrentCourse(), 0);
             driver.GetDriverInfo().mMember = label.Key;
             object code = null;
             List<Bitmap>[] pages = Preview(() => code = Activator.CreateInstance(typeof(Event).Assembly.GetType("Timing.BarCode"),
@@ -300,6 +330,12 @@ public class FileTests
             }
             Assert.Equal(string.Concat(label.Value.Select(v => Code128[v])) + "2", widths);
         }
+
+        // With 2D ticked, the label holds the member number as a QR code.
+        Bitmap qr = Preview(() => Activator.CreateInstance(typeof(Event).Assembly.GetType("Timing.BarCode"),
+            "Caption", driver, PrinterSettings.InstalledPrinters[0], true))[0].Single();
+        ZXing.Result qrCode = new ZXing.BarcodeReader().Decode(qr);
+        Assert.Equal("QR_CODE 9XYZ", qrCode?.BarcodeFormat + " " + qrCode?.Text);
     }
 
     /// <summary>
@@ -307,8 +343,9 @@ public class FileTests
     /// </summary>
     static readonly Dictionary<int, string> Code128 = new Dictionary<int, string>
     {
-        { 12, "112232" }, { 33, "111323" }, { 34, "131123" }, { 35, "131321" }, { 56, "331121" }, { 92, "111143" },
-        { 99, "113141" }, { 100, "114131" }, { 104, "211214" }, { 105, "211232" }, { 106, "233111" },
+        { 12, "112232" }, { 25, "321122" }, { 26, "321221" }, { 33, "111323" }, { 34, "131123" }, { 35, "131321" }, { 56, "331121" },
+        { 57, "312113" }, { 58, "312311" }, { 92, "111143" }, { 99, "113141" }, { 100, "114131" }, { 104, "211214" },
+        { 105, "211232" }, { 106, "233111" },
     };
 
     [Fact]
@@ -348,16 +385,16 @@ public class FileTests
     {
         Event ev = Add(Station.Open("fil_pronto", out EventWindow window), "fil_pronto", 1);
         Driver driver = Entry(ev, "STR", "7", "Ann", false, ev.GetCurrentCourse(), 0);
-        // A time, and a total with its cones in parentheses.
-        foreach (string part in new[] { "45.123", "47.2(2)", "" })
+        // A time, a total with its cones in parentheses, and a DNF.
+        foreach (string part in new[] { "45.123", "47.2(2)", "DNF", "" })
         {
             Call(window, "ProntoRun", driver, ev.GetRunGroup(), part);
         }
         Assert.Equal("STR", Call(window, "ConvertClassName", "Street Touring Roadster"));
 
         Load(ev, ev.GetID());
-        Assert.Equal(new[] { "45.123/0", "43.200/2" },
-            ev.GetDrivers().Single().GetRuns(ev.GetCurrentCourse()).Select(r => r.GetRawTime(false).ToString("F3") + "/" + r.GetCones()));
+        Assert.Equal(new[] { "45.123/0/False", "43.200/2/False", "0.000/0/True" },
+            ev.GetDrivers().Single().GetRuns(ev.GetCurrentCourse()).Select(r => r.GetRawTime(false).ToString("F3") + "/" + r.GetCones() + "/" + r.GetDNF()));
     }
 
     [Fact]
@@ -372,6 +409,12 @@ public class FileTests
         new CarClass(ev, "NS", 0.8, "Novice Street", ev.GetRunGroup(), true);
         Entry(ev, "NS", "5", "Dee", false, options.mCourse2ID, 0, 62.0);
         Entry(ev, "STR", "107", "Eve", false, options.mCourse1ID, 0, 53.0);
+        // Edit Driver adds a driver in a class picked from its list, a class without a run group.
+        Microsoft.Win32.Registry.SetValue(Database.kKey + "\\Classes", "indexSM", "1.0");
+        EditDriver edit = new EditDriver(ev);
+        Field<TextBox>(edit, "mNumber").Text = "12";
+        Field<ComboBox>(edit, "mClass").SelectedItem = "SM";
+        Click(edit, "mOK_Click");
         ev = Load(ev, ev.GetID());
 
         // File->Export->Event and File->Import->Event into a new event, past their file dialogs.
