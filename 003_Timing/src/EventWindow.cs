@@ -3123,6 +3123,7 @@ namespace Timing
                 if ("DNF" == part)
                 {
                     run.SetDNF(true);
+                    driver.AddRun(run, true, false);
                 }
                 else
                 {
