@@ -17,12 +17,21 @@ public class EventTests
         Assert.True((bool)typeof(EventWindow).GetMethod("SetupNetwork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null));
         Event ev = (Event)typeof(EventWindow).GetField("mEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
         DataGridView next = (DataGridView)typeof(EventWindow).GetField("mNextFinish", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+        DataGridView results = (DataGridView)typeof(EventWindow).GetField("mClassResults", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+        // Once connected, the big time no longer shows the attempt count.
+        Assert.Equal("", ((Label)typeof(EventWindow).GetField("mTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Text);
         Driver driver = ev.FindDriver(1);
 
         // Staged at the station, the car shows as staged in "next to finish".
         TimingDriver timed = station.FindDriver(1);
         timed.SetState(TimingDriver.STATE_STAGED, true);
         Assert.True(Database.WaitFor(() => 1 == next.Rows.Count && ((string)next.Rows[0].Cells[0].Value).EndsWith("staged")));
+
+        // Another run group made current lists none of Heat 1's cars; back in Heat 1 the car is listed once.
+        station.SetRunGroup(station.AddRunGroup("Heat 2"));
+        Assert.True(Database.WaitFor(() => "Heat 2" == ev.GetRunGroup()?.GetName() && 0 == next.Rows.Count));
+        station.SetRunGroup(station.GetRunGroups()[0]);
+        Assert.True(Database.WaitFor(() => "Heat 1" == ev.GetRunGroup().GetName() && 1 == next.Rows.Count));
 
         // Its finish places it in its class with the new best.
         timed.SetState(TimingDriver.STATE_ONCOURSE, true);
@@ -31,11 +40,19 @@ public class EventTests
         timed.SetState(TimingDriver.STATE_FINISHED, true);
         Assert.True(Database.WaitFor(() => 0 == next.Rows.Count && 44.5 == driver.GetBest(1).GetRawTime()));
         Assert.Equal(1, driver.GetClass().GetPosition(driver).mPosition);
+        Assert.Equal(1, results.Rows.Count);
 
-        // Run group and course changes at the station arrive as notices.
+        // Run group and course changes at the station arrive as notices, and the window follows
+        // them: the title, one column per run, and no class results of another course.
         station.GetRunGroups()[0].SetName("Heat A");
+        Assert.True(Database.WaitFor(() => "Heat A" == ev.GetRunGroup().GetName() && window.Text.StartsWith("Test Event run group Heat A ")));
         Database.Execute(TimingStation.sConnect, "update course set runs=5 where id=1");
-        Assert.True(Database.WaitFor(() => "Heat A" == ev.GetRunGroup().GetName() && 5 == ev.GetRunCount(1)));
+        Assert.True(Database.WaitFor(() => 5 == ev.GetRunCount(1) && 9 == results.Columns.Count));
+        Database.Execute(TimingStation.sConnect, "insert into course (id, name, event, runs, practice) values (2, 'Course B', 1, 3, false)");
+        Assert.True(Database.WaitFor(() => 2 == station.mOptions.mCourseCount));
+        station.SetCourse(2);
+        Assert.True(Database.WaitFor(() => 2 == ev.GetCurrentCourse() && 7 == results.Columns.Count && 0 == results.Rows.Count));
+        Assert.StartsWith("Test Event run group Heat A ", window.Text);
     }
 
     [Fact]

@@ -147,18 +147,12 @@ public override void NotifyEvent( string action, string name, int id,
 		WaitForDisplay();
 
 		bool   bDoSetup = false;
-		string title = null;
 
 		RunGroup group = FindRunGroup( currentRunGroup );
 			
-		// If the group is not found, the title stays null and SetRunGroup receives null.
+		// If the group is not found, SetRunGroup receives null.
 		if( group != mCurrentRunGroup )
 		{
-			if( group != null )
-			{
-				title = mOptions.mName + " run group " + group.GetName();
-			}
-
 			SetRunGroup( group );
 
 			bDoSetup = true;
@@ -180,13 +174,48 @@ public override void NotifyEvent( string action, string name, int id,
 			bDoSetup = true;
 		}
 
+		// The window is set up through SetRunGroup, which titles it with the event and run group.
 		if( bDoSetup )
 		{
-			mWindow.Setup( mOptions.mName, title );
+			SetRunGroup( currentRunGroup );
 		}
 		
 		FinishDisplay();
 	}
+}
+
+//////////////////////////////////////////////////////////////////////
+
+/// <summary>
+/// A course edit can change the run count and a run group can be renamed, so after either the
+/// window is set up again, as after loading (which sets it up itself).
+/// </summary>
+public override void NotifyCourse( string action, int id, string name, int runs, bool practice )
+{
+	WaitForDisplay();
+
+	base.NotifyCourse( action, id, name, runs, practice );
+
+	if( ! mLoading )
+	{
+		SetRunGroup( ( mCurrentRunGroup != null ) ? mCurrentRunGroup.GetID() : 0 );
+	}
+
+	FinishDisplay();
+}
+
+public override void NotifyRunGroups( string action, int id, string name, int index )
+{
+	WaitForDisplay();
+
+	base.NotifyRunGroups( action, id, name, index );
+
+	if( ! mLoading )
+	{
+		SetRunGroup( ( mCurrentRunGroup != null ) ? mCurrentRunGroup.GetID() : 0 );
+	}
+
+	FinishDisplay();
 }
 
 //////////////////////////////////////////////////////////////////////

@@ -148,7 +148,7 @@ namespace Announcer
             // time text.
             if (0 == count)
             {
-                this.Invoke(() => { this.GotData(parts); });
+                this.GotData(parts);
             }
             else
             {
@@ -195,6 +195,8 @@ namespace Announcer
             this.mEvent.OpenLog(name);
             this.mRuns.Items.Clear();
             this.mMostRecent.Rows.Clear();
+            this.mNextFinish.Rows.Clear();
+            this.mClassResults.Rows.Clear();
 
             RunGroup runGroup = this.mEvent.GetRunGroup();
             Run mostRecent = null;

@@ -110,7 +110,7 @@ namespace TimingShared
             if (mSQL.Open(connect, ""))
             {
                 mNeedConnect = !mSQL.GetEvent(Convert.ToInt32(eventID), Convert.ToInt32(course));
-                if (!mNeedConnect && mWindow.IsHandleCreated)
+                if (!mNeedConnect)
                 {
                     GotData(new string[] { connect, eventID, course });
                 }
