@@ -229,11 +229,20 @@ namespace LiveTiming
         static async Task<string> PostURI(Uri u, HttpContent c, CancellationToken cancelToken)
         {
             string  response = string.Empty;
-            var result = await gClient.PostAsync(u, c, cancelToken);
+            HttpResponseMessage result = null;
+            try
+            {
+                result = await gClient.PostAsync(u, c, cancelToken);
+            }
+            catch (Exception) when (!cancelToken.IsCancellationRequested)
+            {
+                // A site that cannot be reached fails the post like an error status. Posts that
+                // Reset cancelled are not counted down, because Reset has cleared the count.
+            }
             // The in-flight count drops as soon as the response status arrives, before the body is
             // read, so the next queued post can start while this one is still reading.
-            --sWebUpdatesRunning;
-            if (result.IsSuccessStatusCode)
+            Interlocked.Decrement(ref sWebUpdatesRunning);
+            if (null != result && result.IsSuccessStatusCode)
             {
                 response = await result.Content.ReadAsStringAsync();
                 // This runs on a thread-pool continuation, so it reaches the form through the
@@ -242,7 +251,7 @@ namespace LiveTiming
             }
             else
             {
-                sInstance.AddMessage("Failed to access web '" + u.AbsolutePath + "' " + result.StatusCode);
+                sInstance.AddMessage("Failed to access web '" + u.AbsolutePath + "' " + result?.StatusCode);
             }
 
             // A queued update is started only when no post is in flight, so results reach the site
@@ -268,10 +277,10 @@ namespace LiveTiming
                 var                dataUrl = new Uri(path);
                 // The JSON body is sent with a text/plain content type.
                 HttpContent        dataContent = new StringContent(data, Encoding.UTF8, "text/plain");
-                Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
                 // The count goes up only after the Uri and the content are built. If the site path
                 // is not a valid Uri, the update is dropped and the count is unchanged.
-                ++sWebUpdatesRunning;
+                Interlocked.Increment(ref sWebUpdatesRunning);
+                Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
             }
             catch
             {
@@ -350,8 +359,7 @@ namespace LiveTiming
                 else
                 {
                     entry.indexClass = "";
-                    // A driver with no index class is sent at 1.000.
-                    entry.index = "1.000";
+                    entry.index = driver.GetClass().GetIndex().ToString("F3");
                 }
                 entry.car = driver.GetNumber();
                 entry.driver = info.mFirstName + " " + info.mLastName;
@@ -481,8 +489,8 @@ namespace LiveTiming
                 HttpContent        dataContent = new StringContent(data, Encoding.UTF8, "text/plain");
                 // Reset posts bypass the pending queue and start at once, even while other posts
                 // are in flight. With two courses, both reset posts can run together.
+                Interlocked.Increment(ref sWebUpdatesRunning);
                 Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
-                ++sWebUpdatesRunning;
             }
             catch
             {
@@ -499,8 +507,8 @@ namespace LiveTiming
                 {
                     var                dataUrl = new Uri(path);
                     HttpContent        dataContent = new StringContent(data, Encoding.UTF8, "text/plain");
+                    Interlocked.Increment(ref sWebUpdatesRunning);
                     Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
-                    ++sWebUpdatesRunning;
                 }
                 catch
                 {

@@ -30,18 +30,26 @@ public class EventTests
                 WebClient web = new WebClient();
                 Assert.True(Database.WaitFor(() => web.DownloadString("http://127.0.0.1:18732/").Contains("\"time\": \"45.123\"")));
 
-                // Timing stages the car and times its run; the run reaches LiveTiming and the site.
+                // A class edit arrives as a notice with the class's index.
+                Database.Execute(TimingStation.sConnect, "update carclass set description='Street tires', \"index\"=0.85 where id=1");
+                Assert.True(Database.WaitFor(() => driver.GetClass().GetDescription() == "Street tires"));
+                Assert.Equal(0.85, driver.GetClass().GetIndex());
+
+                // Timing stages the car while the site cannot be reached: that post fails, and does
+                // not hold up the later ones.
+                ev.mOptions.mSite = "http://127.0.0.1:1/";
                 TimingDriver timed = station.FindDriver(1);
                 timed.SetState(TimingDriver.STATE_STAGED, true);
+                var messages = (System.Windows.Forms.TextBox)typeof(EventWindow).GetField("mRuns", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+                Assert.True(Database.WaitFor(() => messages.Text.Contains("Failed to access web '/update.php'")));
+                ev.mOptions.mSite = "http://127.0.0.1:18732/";
+
+                // Timing times its run; the run reaches LiveTiming, and the site at its class's index.
                 timed.SetTime(44.5, 1);
                 station.UpdateRun(timed, timed.GetLastRun(1));
                 Assert.True(Database.WaitFor(() => driver.GetRuns(1).Count == 2 && 44.5 == driver.GetBest(1).GetRawTime()));
                 Assert.True(Database.WaitFor(() => web.DownloadString("http://127.0.0.1:18732/").Contains("\"time\": \"44.500\"")));
-
-                // A class edit arrives as a notice and keeps the class's index.
-                Database.Execute(TimingStation.sConnect, "update carclass set description='Street tires' where id=1");
-                Assert.True(Database.WaitFor(() => driver.GetClass().GetDescription() == "Street tires"));
-                Assert.Equal(1.0, driver.GetClass().GetIndex());
+                Assert.Matches("\"index\": \"0.850\",\\s*\"driver\"", web.DownloadString("http://127.0.0.1:18732/"));
 
                 // Reset drops the event and reads it again.
                 typeof(EventWindow).GetMethod("mReset_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, null });
