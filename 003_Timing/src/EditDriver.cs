@@ -366,14 +366,15 @@ namespace Timing
           {
             driver = new Driver( mEvent, carClass, iclass, mNumber.Text );
           }
-          // A picked codriver is set on the new driver only. With none picked, FindCodriver is
-          // left to set it.
+          // A picked codriver is linked both ways. With none picked, the one the constructor
+          // found by the number offset is stored on this side too.
           if ( mCodriverList.Text.Length > 0 )
           {
             var codriver = carClass.FindDriver( mCodriverList.Text );
             if ( codriver != null )
             {
               driver.SetCoDriver( codriver );
+              codriver.SetCoDriver( driver );
             }
             else
             {
@@ -382,7 +383,7 @@ namespace Timing
             }
           }
           else
-            driver.FindCodriver();
+            driver.SetCoDriver( driver.GetCodriver() );
 
           driver.SetDriverInfo( driverInfo );
           mEvent.AddDriver( driver );

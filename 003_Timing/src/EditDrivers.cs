@@ -265,6 +265,14 @@ namespace Timing
                 DriverInfo info = driver.GetDriverInfo();
                 RunGroup group = mEvent.GetRunGroups()[0];
                 AddDriver(driver, info, group.GetName());
+                // The codriver's row shows the new pairing too.
+                foreach (DataGridViewRow codriverRow in mDrivers.Rows)
+                {
+                    if (codriverRow.Tag != null && codriverRow.Tag == driver.GetCodriver())
+                    {
+                        UpdateRow(codriverRow, driver.GetCodriver());
+                    }
+                }
             }
         }
 
@@ -345,6 +353,8 @@ namespace Timing
                     if (driverDlg.ShowDialog() == DialogResult.OK)
                     {
                         UpdateRow(selected, driver);
+                        // The main window's rows show the driver's new number, class and name.
+                        mWindow.AuditDone();
                         if (origCodriver != null)
                         {
                             foreach (DataGridViewRow codriverRow in mDrivers.Rows)

@@ -123,7 +123,8 @@ namespace Timing
             RunGroup[] groups = mEvent.GetRunGroups();
             RunGroup last = groups[groups.Length - 1];
             // The database keeps a group that runs point to, and the current group is in use.
-            if (groups.Length < 2 || mEvent.IsReadOnly() || last.GetAudit().Count > 0 || last == mEvent.GetRunGroup())
+            if (groups.Length < 2 || mEvent.IsReadOnly() || mEvent.GetDrivers().Any(d => d.GetRuns(mEvent.mOptions.mCourse1ID)
+                .Concat(d.GetRuns(mEvent.mOptions.mCourse2ID)).Any(r => r.GetRunGroup() == last)) || last == mEvent.GetRunGroup())
             {
                 MessageBox.Show("The last run group cannot be removed while it is the only or the current group, or has runs.", "Run Groups");
                 return;

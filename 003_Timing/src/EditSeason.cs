@@ -79,12 +79,20 @@ namespace Timing
 
         private void mAdd_Click(object sender, EventArgs e)
         {
-
+            mPoints.Rows.Add();
+            ValidateValues();
         }
 
         private void mRemove_Click(object sender, EventArgs e)
         {
-
+            // The row of the current cell goes and the rest are renumbered; the grid's blank new
+            // row cannot be removed.
+            if (mPoints.CurrentRow != null && !mPoints.CurrentRow.IsNewRow)
+            {
+                mPoints.Rows.Remove(mPoints.CurrentRow);
+                OnRowsAdded(null, null);
+                ValidateValues();
+            }
         }
 
         private void mOK_Click(object sender, EventArgs e)

@@ -2159,7 +2159,7 @@ namespace Timing
 
             foreach (var className in sortClass)
             {
-                CarClass carClass = FindCarClass(className, true, null);
+                CarClass carClass = FindCarClass(className, false, null);
                 file.WriteLine(className);
                 WriteSeasonHeader(file, eventsTotal, true, true);
 
@@ -2189,7 +2189,7 @@ namespace Timing
                             file.Write("N");
                         }
 
-                        if (carClass.IsIndexed())
+                        if (carClass == null || carClass.IsIndexed())
                         {
                             car = results[className][it.name].className;
                         }
@@ -2676,9 +2676,9 @@ namespace Timing
             mWindow.Visible = true;
         }
 
-        public bool SetEventSeason(int eventID, int seasonID)
+        public bool SetEventSeason(int eventID, int seasonID, int order = 0)
         {
-            return mSQLUpdate.SetEventSeason(eventID, seasonID);
+            return mSQLUpdate.SetEventSeason(eventID, seasonID, order);
         }
 
         public bool UpdateSeason(TimingShared.Season season)
@@ -4942,11 +4942,12 @@ namespace Timing
                     }
                 }
             }
-            foreach (var have in mClasses) // Let drivers compute their codrivers
+            foreach (var have in mClasses) // Let drivers compute and store their codrivers
             {
                 foreach (Driver driver in have.GetDrivers())
                 {
                     driver.FindCodriver();
+                    driver.SetCoDriver(driver.GetCodriver());
                 }
             }
 

@@ -1119,7 +1119,7 @@ namespace Timing
 			return 1 == DoNonQuery("insert into season values (:id, :name, :useIndex, :count, :events, :multiple)", fields, false, true);
 		}
 
-		public bool SetEventSeason(int eventID, int seasonID)
+		public bool SetEventSeason(int eventID, int seasonID, int order = 0)
 		{
 			if (mEvent.InNotify())
 				return true;
@@ -1135,6 +1135,9 @@ namespace Timing
 			{
 				season = ":season";
 				fields.AddLast(new SQLParam("season", seasonID));
+				// The event's slot in the season, which the season's results and File->Open go by.
+				fields.AddLast(new SQLParam("order", order));
+				DoNonQuery("update event set seasonorder=:order where id=:id", fields, false, true);
 			}
 			else
 				season = "null";

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using TimingShared;
 
@@ -156,7 +157,7 @@ namespace Timing
             Season season = GetSelected();
             if (season != null)
             {
-                SetSeason(season.GetID(), season.GetName());
+                SetSeason(season.GetID(), season.GetName(), season.GetEventCount());
             }
         }
 
@@ -166,17 +167,28 @@ namespace Timing
         }
 
         /// <summary>
-        /// Puts the selected events into the season with this id; 0 takes them out of any season.
+        /// Puts the selected events into the season with this id, each in the season's first free
+        /// slot up to its number of events; 0 takes them out of any season.
         /// </summary>
-        private void SetSeason(int id, string name)
+        private void SetSeason(int id, string name, int slots = 0)
         {
             foreach (ListViewItem item in mEvents.SelectedItems)
             {
                 Options options = (Options)item.Tag;
-                if (mEvent.SetEventSeason(options.mEventID, id))
+                int slot = 1;
+                while (id != 0 && mEvents.Items.Cast<ListViewItem>().Any(i => i != item && ((Options)i.Tag).mSeasonID == id && ((Options)i.Tag).mSeasonEvent == slot))
+                {
+                    slot++;
+                }
+                if (id != 0 && slot > slots)
+                {
+                    MessageBox.Show("The season " + name + " has no free event left for " + options.mName + ".", "Seasons");
+                }
+                else if (mEvent.SetEventSeason(options.mEventID, id, slot))
                 {
                     options.mSeasonID = id;
                     options.mSeasonName = name;
+                    options.mSeasonEvent = slot;
                     item.SubItems[2].Text = name;
                 }
             }

@@ -94,7 +94,7 @@ public class DatabaseTests
         return ev;
     }
 
-    static void AddDriver(EditDrivers drivers, string number, string carClass, string index, string first, string group)
+    static void AddDriver(EditDrivers drivers, string number, string carClass, string index, string first, string group, string codriver = null)
     {
         Answer<EditDriver>(d =>
         {
@@ -103,6 +103,7 @@ public class DatabaseTests
             if (index != null) Set(d, "mIndex", index);
             Set(d, "mFirstName", first);
             if (group != null) Set(d, "mGroup", group);
+            if (codriver != null) Set(d, "mCodriverList", codriver);
         }, "mOK");
         Click(drivers, "DoAddRow");
     }
@@ -268,11 +269,19 @@ public class DatabaseTests
         new CarClass(ev, "PRO", 0.0, "Pro", heat1, false);
         Registry.SetValue(Database.kKey + "\\Classes", "indexSM", "1.0");
         EditDrivers drivers = new EditDrivers(ev, window);
+        DataGridView grid = Field<DataGridView>(drivers, "mDrivers");
+        DataGridViewRow Row(string number) => grid.Rows.Cast<DataGridViewRow>().First(r => ((Driver)r.Tag).GetNumber() == number);
         AddDriver(drivers, "42", "STR", null, "Ann", "Heat 2");
         AddDriver(drivers, "142", "STR", null, "Bob", null);
         AddDriver(drivers, "7", "PRO", "STR", "Cy", null);
         AddDriver(drivers, "9", "SM", null, "Di", null);
-        Assert.Equal(4, ev.GetDriverCount());
+        AddDriver(drivers, "44", "STR", null, "Eve", null);
+        AddDriver(drivers, "46", "STR", null, "Fay", null, "44");
+        Assert.Equal(6, ev.GetDriverCount());
+        // Both pairs are stored on both sides, and the partners' rows show them.
+        Assert.Equal(4L, Scalar("timing_dbtests_drivers", "select count(codriver) from driver"));
+        Assert.StartsWith("142", (string)Row("42").Cells[4].Value);
+        Assert.StartsWith("46", (string)Row("44").Cells[4].Value);
 
         Load(ev, ev.mOptions);
         Driver ann = ev.FindDriver("STR", "42");
@@ -280,21 +289,28 @@ public class DatabaseTests
         Assert.Equal("Heat 2", ann.GetRunGroup().GetName());
         Assert.Equal("142", ann.GetCodriver().GetNumber());
         Assert.Equal(ann, ev.FindDriver("STR", "142").GetCodriver());
+        Assert.Equal("44", ev.FindDriver("STR", "46").GetCodriver()?.GetNumber());
+        Assert.Equal("46", ev.FindDriver("STR", "44").GetCodriver()?.GetNumber());
         Assert.Equal("STR", ev.FindDriver("PRO", "7").GetIndexClass().GetName());
         Assert.Null(ev.FindDriver("SM", "9").GetRunGroup());
 
         // Edits with the group box empty (a driver without a group, or whose group is no longer
-        // listed) keep the group; the driver paired with 42 is deleted.
+        // listed) keep the group; the driver paired with 42 is deleted. 9, staged in the main
+        // window, shows there with the new name.
+        ev.SetRunGroup(ev.FindRunGroup("Heat 1"));
+        SetField(window, "mInSetup", false);
+        Field<TextBox>(window, "mNextCar").Text = "9 SM";
+        Click(window, "mStage_Click");
         drivers = new EditDrivers(ev, window);
-        DataGridView grid = Field<DataGridView>(drivers, "mDrivers");
-        DataGridViewRow Row(string number) => grid.Rows.Cast<DataGridViewRow>().First(r => ((Driver)r.Tag).GetNumber() == number);
+        grid = Field<DataGridView>(drivers, "mDrivers");
         foreach (string number in new[] { "9", "42" })
         {
             grid.ClearSelection();
             Row(number).Selected = true;
-            Answer<EditDriver>(d => { Set(d, "mCity", "Town"); Set(d, "mGroup", ""); }, "mOK");
+            Answer<EditDriver>(d => { Set(d, "mCity", "Town"); Set(d, "mLastName", "Lind"); Set(d, "mGroup", ""); }, "mOK");
             Click(drivers, "DoEditRow");
         }
+        Assert.Equal("Di Lind", Field<DataGridView>(window, "mRuns").Rows[0].Cells[7].Value);
         grid.ClearSelection();
         Row("142").Selected = true;
         Click(drivers, "DoDeleteRow");

@@ -122,6 +122,8 @@ public class EditorTests
         Click(form, "mMove_Click");
         Click(form, "EditRunGroups_FormClosed", new FormClosedEventArgs(CloseReason.UserClosing));
         Assert.Equal(new[] { "Heat 1", "Heat 2" }, ((RunGroup[])Field<ComboBox>(window, "mRunGroup").DataSource).Select(g => g.GetName()));
+        // The moved drivers' runs stay in Heat 1.
+        Assert.Equal(3, ev.FindRunGroup("Heat 1", false).GetRuns().Count);
 
         Load(ev, id);
         RunGroup heat2 = ev.FindRunGroup("Heat 2", false);
@@ -140,6 +142,23 @@ public class EditorTests
         Assert.Equal("Morning", ev.GetRunGroups().Single().GetName());
         Assert.All(ev.GetDrivers(), d => Assert.Equal("Morning", d.GetRunGroup().GetName()));
         Assert.Equal("Morning", ev.FindCarClass("STR", false, null).GetRunGroup().GetName());
+
+        // A last group keeps its runs after its class has moved away, so it is not removed.
+        form = new EditRunGroups(ev, window);
+        Click(form, "mAdd_Click");
+        ev.SetRunGroup(ev.FindRunGroup("Heat 2", false));
+        AddDriver(ev, "SM", "5", "Di", 52.0);
+        ev.SetRunGroup(ev.FindRunGroup("Morning", false));
+        form.UpdateCarClasses();
+        Select(Field<ListView>(form, "mClasses"), i => i.Text == "SM");
+        moveTo = Field<ComboBox>(form, "mMoveTo");
+        moveTo.SelectedItem = ev.FindRunGroup("Morning", false);
+        Click(form, "mMove_Click");
+        using (TimerTests.CloseMessages())
+        {
+            Click(form, "mRemove_Click");
+        }
+        Assert.Equal(2, ev.GetRunGroupSize());
     }
 
     [Fact]
@@ -155,10 +174,16 @@ public class EditorTests
         Field<NumericUpDown>(dialog, "mEvents").Value = 4;
         Field<NumericUpDown>(dialog, "mCount").Value = 3;
         DataGridView points = Field<DataGridView>(dialog, "mPoints");
-        foreach (int p in new[] { 10, 8, 6 })
+        int[] values = { 10, 9, 8, 6 };
+        for (int i = 0; i < values.Length; i++)
         {
-            points.Rows.Add(points.Rows.Count + 1, p);
+            Click(dialog, "mAdd_Click");
+            points.Rows[i].Cells[1].Value = values[i];
         }
+        // Remove takes the row of the current cell, and the rows are numbered again.
+        points.CurrentCell = points.Rows[1].Cells[1];
+        Click(dialog, "mRemove_Click");
+        Assert.Equal(new object[] { 1, 2, 3 }, points.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells[0].Value));
         Season season = new Season(ev, ev.GetNextID("season"));
         dialog.SetSeason(season);
         Assert.True(ev.AddSeason(season));
@@ -174,6 +199,8 @@ public class EditorTests
         Assert.Equal(3, loaded.GetCount());
         Assert.Equal(4, loaded.GetEventCount());
         Assert.Equal(id, loaded.GetEvents().Single().mEventID);
+        // The event takes the season's first free slot.
+        Assert.Equal(1, loaded.GetEvents().Single().mSeasonEvent);
     }
 
     [Fact]

@@ -370,12 +370,18 @@ public class FileTests
         options.mSplit2Name = "Slalom";
         Assert.True(ev.UpdateEvent(ev.mOptions, options));
         new CarClass(ev, "NS", 0.8, "Novice Street", ev.GetRunGroup(), true);
-        Entry(ev, "NS", "5", "Dee", false, options.mCourse2ID, 0, 62.0);
+        Driver dee = Entry(ev, "NS", "5", "Dee", false, options.mCourse2ID, 0, 62.0);
+        Driver fay = Entry(ev, "NS", "6", "Fay", false, options.mCourse2ID, 0, 63.0);
         Entry(ev, "STR", "107", "Eve", false, options.mCourse1ID, 0, 53.0);
+        // A pair picked in Edit Driver, stored on both sides.
+        dee.SetCoDriver(fay);
+        fay.SetCoDriver(dee);
         ev = Load(ev, ev.GetID());
 
         // File->Export->Event and File->Import->Event into a new event, past their file dialogs.
+        // Both pairs are written from both sides.
         string json = Newtonsoft.Json.JsonConvert.SerializeObject(Call(ev, "BuildJSONEvent"));
+        Assert.Equal(new[] { "107", "5", "6", "7" }, Newtonsoft.Json.Linq.JObject.Parse(json).SelectTokens("$..codriver").Select(t => (string)t).Where(c => c != "").OrderBy(c => c));
         ev = Add(ev, "fil_json_new", 2);
         ev.SetNotify(false);
         Call(ev, "ImportJSONEvent", Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json));
@@ -402,25 +408,32 @@ public class FileTests
             season.Count(points);
         }
         Assert.True(ev.AddSeason(season));
-        // Two rounds with the same entries: SeasonPoints opens each round through the window,
-        // which behind the licence check keeps the one loaded.
+        // Two rounds with the same entries, and HSX in round 1 only: SeasonPoints opens each
+        // round through the window, which behind the licence check keeps the one loaded unless
+        // it is event 0, as round 2 is here.
         for (int round = 1; round <= 2; round++)
         {
+            if (round == 2) Database.Execute(Database.Server("fil_season"), "update sequence set value=0 where name='event'");
             ev = Add(ev, "Round " + round, 1, season.GetID(), round);
             Entry(ev, "STR", "7", "Ann", true, ev.GetCurrentCourse(), 0, 50.0);
             Entry(ev, "STR", "8", "Bob", false, ev.GetCurrentCourse(), 0, 51.0);
             Entry(ev, "SS", "9", "Cy", false, ev.GetCurrentCourse(), 0, 48.0);
+            if (round == 1) Entry(ev, "HSX", "3", "Hal", false, ev.GetCurrentCourse(), 0, 55.0);
         }
-        ev = Load(ev, ev.GetID());
+        ev = Load(ev, 1);
 
         MemoryStream[] files = { new MemoryStream(), new MemoryStream(), new MemoryStream() };
         ev.SeasonPoints(new StreamWriter(files[0]), new StreamWriter(files[1]), new StreamWriter(files[2]), new Season(ev, season.GetID()));
         string[] text = files.Select(f => System.Text.Encoding.UTF8.GetString(f.ToArray())).ToArray();
 
-        Assert.Equal(new[] { "1T|Cy Driver||SS|2|10|10|20|10|yes", "1T|Ann Driver|N|STR|2|10|10|20|10|yes", "2T|Bob Driver||STR|2|8|8|16|8|yes" },
+        Assert.Equal(new[] { "1|Hal Driver||HSX|1|10||10|10|", "1T|Cy Driver||SS|2|10|10|20|10|yes", "1T|Ann Driver|N|STR|2|10|10|20|10|yes",
+            "2T|Bob Driver||STR|2|8|8|16|8|yes" },
             Rows(text[0], 0, 1, 2, 3, 4, 5, 6, 7, 8, 9));
         Assert.StartsWith("Pos\tName\tClass\tEvents Completed\t", text[2]);
         Assert.Equal(new[] { "1|Ann Driver|STR|2|10|10|20|10" }, Rows(text[2], 0, 1, 2, 3, 4, 5, 6, 7));
+        // Round 2, loaded as the standings are written, gains no class of round 1.
+        Assert.Equal(0, ev.GetID());
+        Assert.Null(ev.FindCarClass("HSX", false, null));
     }
 
     [Fact]

@@ -87,7 +87,7 @@ public class TimerTests
     /// Closes the message boxes shown meanwhile, so that a refusal fails the test instead of
     /// stopping it.
     /// </summary>
-    static IDisposable CloseMessages()
+    internal static IDisposable CloseMessages()
     {
         var timer = new System.Windows.Forms.Timer { Interval = 200 };
         timer.Tick += (s, e) => Array.ForEach(Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray(), f => f.Close());

@@ -458,7 +458,8 @@ namespace TimingShared
 
         public void RemoveDriver(Driver driver) {
             mDriversByNumber.Remove(driver);
-            if (mAudit.Contains(driver))
+            // A driver who has runs stays in the audit, since runs keep the group they were made in.
+            if (mAudit.Contains(driver) && !driver.MadeAnyRuns())
                 mAudit.Remove(driver);
         }
 

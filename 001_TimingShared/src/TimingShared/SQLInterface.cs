@@ -817,11 +817,13 @@ namespace TimingShared
 				dr.Close();
 
 				// Runs must all be loaded before SetupTotals and the per-course totals, and
-				// Reorder comes last so the order uses complete totals.
+				// Reorder comes last so the order uses complete totals. Codrivers, kept within a
+				// class, are paired by their stored ids once the whole class is loaded.
 				SortedSet<Driver> drivers = carClass.GetDrivers();
 				foreach (Driver d in drivers)
 				{
 					GetRuns(d);
+					d.FindCodriver();
 				}
 
 				carClass.SetupTotals();

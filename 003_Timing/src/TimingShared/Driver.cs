@@ -185,7 +185,8 @@ namespace TimingShared
         }
 
         /// <summary>
-        /// A known codriver ID takes precedence over the stored codriver number.
+        /// A known codriver ID takes precedence over the stored codriver number. With neither, the
+        /// codriver found by the number offset stays.
         /// </summary>
         public void FindCodriver()
         {
@@ -193,7 +194,7 @@ namespace TimingShared
             {
                 mCodriver = mClass.FindDriverByID(mCodriverID);
             }
-            else
+            else if (!string.IsNullOrEmpty(mCodriverNumber))
             {
                 mCodriver = mClass.FindDriver(mCodriverNumber);
                 
