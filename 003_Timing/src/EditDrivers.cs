@@ -406,10 +406,19 @@ namespace Timing
                     //
                     // delete the driver
                     //
+                    Driver codriver = driver.GetCodriver();
                     mEvent.DeleteDriver(driver);
                     // The grid row goes only after the event has dropped the driver, which keeps
                     // the two in step.
                     mDrivers.Rows.Remove(selected);
+                    // The former partner's row shows it unpaired.
+                    foreach (DataGridViewRow codriverRow in mDrivers.Rows)
+                    {
+                        if (codriverRow.Tag != null && codriverRow.Tag == codriver)
+                        {
+                            UpdateRow(codriverRow, codriver);
+                        }
+                    }
                 }
             }
         }

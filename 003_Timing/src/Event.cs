@@ -4339,6 +4339,8 @@ namespace Timing
 
         public override void DeleteDriver(Driver driver)
         {
+            // The partner is unlinked, as the database unlinks it on delete.
+            driver.SetCoDriver(null);
             RemoveDriver(driver);
             mSQLUpdate.DeleteDriver(driver);
             base.DeleteDriver(driver);

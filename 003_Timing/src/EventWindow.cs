@@ -1845,13 +1845,14 @@ namespace Timing
                 driver.mDriver.SetState(Driver.STATE_NONE, true);
             }
 
+            // The row goes first: the grid moves its current cell while removing it, and its
+            // handlers look up the driver's last run.
+            mRuns.Rows.Remove(item);
             driver.mDriver.RemoveRun(driver.mRun, false, false);
             if (!driver.mDriver.MadeAnyRuns() && !driver.mDriver.HasInfo())
             {
                 mEvent.RemoveDriver(driver.mDriver);
             }
-
-            mRuns.Rows.Remove(item);
         }
 
         private void Remove(bool force = false)

@@ -46,13 +46,15 @@ public class EventTests
         // them: the title, one column per run, and no class results of another course.
         station.GetRunGroups()[0].SetName("Heat A");
         Assert.True(Database.WaitFor(() => "Heat A" == ev.GetRunGroup().GetName() && window.Text.StartsWith("Test Event run group Heat A ")));
-        Database.Execute(TimingStation.sConnect, "update course set runs=5 where id=1");
-        Assert.True(Database.WaitFor(() => 5 == ev.GetRunCount(1) && 9 == results.Columns.Count));
-        Database.Execute(TimingStation.sConnect, "insert into course (id, name, event, runs, practice) values (2, 'Course B', 1, 3, false)");
+        Database.Execute(TimingStation.sConnect, "update course set runs=3 where id=1");
+        Assert.True(Database.WaitFor(() => 3 == ev.GetRunCount(1) && 7 == results.Columns.Count));
+        Database.Execute(TimingStation.sConnect, "insert into course (id, name, event, runs, practice) values (2, 'Course B', 1, 2, false)");
         Assert.True(Database.WaitFor(() => 2 == station.mOptions.mCourseCount));
         station.SetCourse(2);
-        Assert.True(Database.WaitFor(() => 2 == ev.GetCurrentCourse() && 7 == results.Columns.Count && 0 == results.Rows.Count));
+        Assert.True(Database.WaitFor(() => 2 == ev.GetCurrentCourse() && 6 == results.Columns.Count && 0 == results.Rows.Count));
         Assert.StartsWith("Test Event run group Heat A ", window.Text);
+        // Each set-up takes the most recent run out and puts it back; the one run stays the best.
+        Assert.Equal(44.5, driver.GetBest(1)?.GetRawTime());
     }
 
     [Fact]

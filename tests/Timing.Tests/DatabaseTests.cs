@@ -314,6 +314,8 @@ public class DatabaseTests
         grid.ClearSelection();
         Row("142").Selected = true;
         Click(drivers, "DoDeleteRow");
+        Assert.Null(ev.FindDriver("STR", "42").GetCodriver());
+        Assert.Equal("", Row("42").Cells[4].Value);
 
         Load(ev, ev.mOptions);
         Assert.Equal("Town", ev.FindDriver("SM", "9").GetDriverInfo().mCity);

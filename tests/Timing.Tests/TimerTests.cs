@@ -84,13 +84,13 @@ public class TimerTests
     }
 
     /// <summary>
-    /// Closes the message boxes shown meanwhile, so that a refusal fails the test instead of
-    /// stopping it.
+    /// Closes the message boxes shown meanwhile with the answer given, so that a refusal fails the
+    /// test instead of stopping it.
     /// </summary>
-    internal static IDisposable CloseMessages()
+    internal static IDisposable CloseMessages(DialogResult answer = DialogResult.Cancel)
     {
         var timer = new System.Windows.Forms.Timer { Interval = 200 };
-        timer.Tick += (s, e) => Array.ForEach(Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray(), f => f.Close());
+        timer.Tick += (s, e) => Array.ForEach(Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray(), f => f.DialogResult = answer);
         timer.Start();
         return timer;
     }
@@ -219,6 +219,28 @@ public class TimerTests
         runs.Rows[0].Cells[5].Value = "3";
         Assert.Equal("42,3,45.3330,3,0,False", Query(connect, kRuns));
         Assert.True(Database.WaitFor(() => "Anne" == Station.Event(window).FindDriver(40).GetDriverInfo().mFirstName));
+    }
+
+    [Fact]
+    public void RemoveTakesAnUntimedRunAndKeepsTheDriver()
+    {
+        EventWindow window = Open("timer_remove", out string connect);
+        Stage(window, "43 STR");
+        Timer(window, "T 0001      01 10:00:00.000", "T 0001      02 10:00:45.000");
+        Stage(window, "42 STR");
+        Timer(window, "T 0001      01 10:01:00.000", "T 0001      02 10:01:46.000");
+        // A penalty typed in, then the time cleared: the current cell stays in the Penalty column.
+        DataGridView runs = Field<DataGridView>(window, "mRuns");
+        runs.CurrentCell = runs.Rows[1].Cells[5];
+        runs.Rows[1].Cells[5].Value = "1";
+        using (CloseMessages(DialogResult.Yes))
+        {
+            Assert.True(window.HandleKey(Keys.Control | Keys.R));
+            Assert.True(window.HandleKey(Keys.Control | Keys.X));
+        }
+        Assert.Equal(1, runs.RowCount);
+        Assert.Equal("43,3,45.0000,0,0,False", Query(connect, kRuns));
+        Assert.NotNull(Station.Event(window).FindDriver(40));
     }
 
     [Fact]
