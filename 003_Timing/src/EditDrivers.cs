@@ -266,12 +266,17 @@ namespace Timing
                 RunGroup group = mEvent.GetRunGroups()[0];
                 AddDriver(driver, info, group.GetName());
                 // The codriver's row shows the new pairing too.
-                foreach (DataGridViewRow codriverRow in mDrivers.Rows)
+                UpdateCodriverRow(driver.GetCodriver());
+            }
+        }
+
+        private void UpdateCodriverRow(Driver codriver)
+        {
+            foreach (DataGridViewRow codriverRow in mDrivers.Rows)
+            {
+                if (codriverRow.Tag != null && codriverRow.Tag == codriver)
                 {
-                    if (codriverRow.Tag != null && codriverRow.Tag == driver.GetCodriver())
-                    {
-                        UpdateRow(codriverRow, driver.GetCodriver());
-                    }
+                    UpdateRow(codriverRow, codriver);
                 }
             }
         }
@@ -412,13 +417,7 @@ namespace Timing
                     // the two in step.
                     mDrivers.Rows.Remove(selected);
                     // The former partner's row shows it unpaired.
-                    foreach (DataGridViewRow codriverRow in mDrivers.Rows)
-                    {
-                        if (codriverRow.Tag != null && codriverRow.Tag == codriver)
-                        {
-                            UpdateRow(codriverRow, codriver);
-                        }
-                    }
+                    UpdateCodriverRow(codriver);
                 }
             }
         }
