@@ -53,14 +53,14 @@ namespace Timing
 
         /// <summary>
         /// Copies the dialog's fields into the given season. Points are passed one row at a time,
-        /// top to bottom, so grid order is the order received.
+        /// top to bottom, so grid order is the order received; the grid's blank new row is no place.
         /// </summary>
         public void SetSeason(Season season)
         {
             season.Setup(mName.Text, mIndex.Checked, Convert.ToInt32(mCount.Value), Convert.ToInt32(mEvents.Value), mMultiple.Checked);
             if (mIndex.Checked == false)
             {
-                for (int i = 0; i < mPoints.Rows.Count; i++)
+                for (int i = 0; i < mPoints.Rows.Count && !mPoints.Rows[i].IsNewRow; i++)
                 {
                     season.Count(Convert.ToInt32(mPoints.Rows[i].Cells[1].Value));
                 }
@@ -136,17 +136,21 @@ namespace Timing
                 }
                 else if (mPoints.Rows.Count > 0)
                 {
-                    int points = Convert.ToInt32(mPoints.Rows[0].Cells[1].Value);
+                    // A cell that holds no whole number reads as 0, which is refused like a
+                    // blank one.
+                    int points;
+                    int.TryParse(Convert.ToString(mPoints.Rows[0].Cells[1].Value), out points);
                     if (points > 0)
                     {
                         // Rows.Count includes the blank new-row placeholder that DataGridView adds
-                        // by default. Its null value converts to 0, so the loop stops there. For
+                        // by default. Its null value reads as 0, so the loop stops there. For
                         // example, with entries 10, 8 and 5 plus the placeholder, Count is 4, the
                         // loop breaks at i = 3, and 3 equals Count - 1.
                         int i = 1;
                         for (; i < mPoints.Rows.Count; i++)
                         {
-                            int next = Convert.ToInt32(mPoints.Rows[i].Cells[1].Value);
+                            int next;
+                            int.TryParse(Convert.ToString(mPoints.Rows[i].Cells[1].Value), out next);
                             // Each later row must be positive and no greater than the first row's
                             // points.
                             if ((next <= 0) || (next > points))

@@ -180,12 +180,19 @@ public class EditorTests
             Click(dialog, "mAdd_Click");
             points.Rows[i].Cells[1].Value = values[i];
         }
+        // A Points cell typed with no whole number is refused as a blank one is.
+        points.Rows[1].Cells[1].Value = "ten";
+        Assert.False(Field<Button>(dialog, "mOK").Enabled);
+        points.Rows[1].Cells[1].Value = "9";
+        Assert.True(Field<Button>(dialog, "mOK").Enabled);
         // Remove takes the row of the current cell, and the rows are numbered again.
         points.CurrentCell = points.Rows[1].Cells[1];
         Click(dialog, "mRemove_Click");
         Assert.Equal(new object[] { 1, 2, 3 }, points.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => r.Cells[0].Value));
         Season season = new Season(ev, ev.GetNextID("season"));
         dialog.SetSeason(season);
+        // The grid's blank new row is no place.
+        Assert.Equal(new[] { 10, 8, 6 }, season.GetPoints());
         Assert.True(ev.AddSeason(season));
 
         Seasons form = new Seasons(ev);
