@@ -431,6 +431,9 @@ namespace Timing
             var codriver = mDriver.GetClass().FindDriver(mCodriverList.Text );
             if ( codriver != null )
             {
+              // The codriver loaded in SetDriver lets go of this driver when another is picked.
+              if ( mCodriver != null && mCodriver != codriver )
+                mCodriver.SetCoDriver( null );
               mDriver.SetCoDriver( codriver );
               // Links both drivers to each other.
               codriver.SetCoDriver( mDriver );

@@ -324,6 +324,18 @@ public class DatabaseTests
         Assert.Equal("Heat 2", ann.GetRunGroup().GetName());
         Assert.Null(ann.GetCodriver());
         Assert.Null(ev.FindDriver("STR", "142"));
+
+        // 46, paired with 42 in place of 44, is paired with 44 again after its number is typed
+        // anew (which looks up the pairing it was loaded with): 42 lets go of it.
+        drivers = new EditDrivers(ev, window);
+        grid = Field<DataGridView>(drivers, "mDrivers");
+        Row("46").Selected = true;
+        Answer<EditDriver>(d => Set(d, "mCodriverList", "42"), "mOK");
+        Click(drivers, "DoEditRow");
+        Answer<EditDriver>(d => { Set(d, "mNumber", "4"); Set(d, "mNumber", "46"); Set(d, "mCodriverList", "44"); }, "mOK");
+        Click(drivers, "DoEditRow");
+        Assert.Null(ev.FindDriver("STR", "42").GetCodriver());
+        Assert.Equal(2L, Scalar("timing_dbtests_drivers", "select count(codriver) from driver"));
     }
 
     [Fact]
