@@ -3324,6 +3324,12 @@ namespace Timing
                     while (reader.Peek() != -1)
                     {
                         string line = reader.ReadLine()!;
+                        // A line too short for the fixed fields, up to the last run at 568, is no
+                        // driver's.
+                        if (line.Length < 581)
+                        {
+                            continue;
+                        }
 
                         Driver driver;
                         DriverInfo info;
@@ -3538,7 +3544,8 @@ namespace Timing
         {
             SerialPort sp = (SerialPort)sender;
             string indata = sp.ReadExisting();
-            HandleScanner(indata);
+            // The scan stages the car on the window's thread, as the timer's records do.
+            mSyncContext.Post(new SendOrPostCallback(o => HandleScanner((string)o)), indata);
         }
 
         private void openToolStripMenuItem1_Click(object sender, EventArgs e)
