@@ -95,6 +95,7 @@ namespace Timing
         {
           mIndex.Items.Add( iname.Value );
         }
+        key.Close();
       }
       foreach ( CarClass ci in mEvent.GetClasses() )
       {

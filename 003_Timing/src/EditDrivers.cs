@@ -186,7 +186,7 @@ namespace Timing
         /// </summary>
         private void DataError(object sender, System.Windows.Forms.DataGridViewDataErrorEventArgs e)
         {
-            mEvent.WriteLog(e.ToString());
+            mEvent.WriteLog("Row " + e.RowIndex + ", column " + e.ColumnIndex + ": " + e.Exception);
         }
 
         private void CellValueChanged(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
@@ -268,6 +268,7 @@ namespace Timing
                 // The codriver's row shows the new pairing too.
                 UpdateCodriverRow(driver.GetCodriver());
             }
+            driverDlg.Dispose();
         }
 
         private void UpdateCodriverRow(Driver codriver)
@@ -387,6 +388,7 @@ namespace Timing
                             }
                         }
                     }
+                    driverDlg.Dispose();
                 }
             }
         }

@@ -419,10 +419,11 @@ namespace Timing
         public bool FindExisting()
         {
             bool connected = false;
+            UdpClient client = null;
             
             try
             { 
-                UdpClient client = new UdpClient();
+                client = new UdpClient();
                 client.Client.SendTimeout = 2000;
                 client.Client.ReceiveTimeout = 2000;
 
@@ -449,12 +450,15 @@ namespace Timing
                     SetEvent(options);
 
                     connected = true;
-
-                    client.Close();
                 }
             }
             catch
             {
+            }
+            finally
+            {
+                // Closed also when no station answers in time or the answer is no Connect.
+                client?.Close();
             }
 
             return connected;
@@ -1193,7 +1197,7 @@ namespace Timing
                         part.Append(' ');
                     }
                 }
-            } while (inQuote);
+            } while (inQuote && reader.Peek() != -1);
 
             return parts;
         }
@@ -3674,12 +3678,12 @@ namespace Timing
 
         public static void ThreadException(object sender, ThreadExceptionEventArgs t)
         {
-            sEvent.WriteLog(t.ToString());
+            sEvent.WriteLog(t.Exception.ToString());
         }
 
         public static void UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            sEvent.WriteLog(e.ToString());
+            sEvent.WriteLog(e.ExceptionObject.ToString());
         }
 
         private void shortcutsToolStripMenuItem_Click(object sender, EventArgs e)

@@ -168,14 +168,14 @@ namespace Timing
             PrintPreviewDialog ppd = new PrintPreviewDialog();
             ppd.Document = pd;
 
-            // Errors from the preview dialog are discarded, so a failed print shows nothing to the
-            // user.
+            // Errors from the preview dialog are shown to the user.
             try
             {
                 ppd.ShowDialog();
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Cannot print label");
             }
         }
 
@@ -285,6 +285,9 @@ namespace Timing
 
             idx = (int)((ev.PageBounds.Width - ev.PageSettings.HardMarginX * 2) - size.Width);
             ev.Graphics.DrawString(mInfo.mMember, barCodeIdFont, Brushes.Black, idx, y);
+            font.Dispose();
+            barCodeIdFont.Dispose();
+            family.Dispose();
 
             if (heightIds > overallHeight)
             {
