@@ -419,10 +419,11 @@ namespace Timing
         public bool FindExisting()
         {
             bool connected = false;
+            UdpClient client = null;
             
             try
             { 
-                UdpClient client = new UdpClient();
+                client = new UdpClient();
                 client.Client.SendTimeout = 2000;
                 client.Client.ReceiveTimeout = 2000;
 
@@ -449,12 +450,15 @@ namespace Timing
                     SetEvent(options);
 
                     connected = true;
-
-                    client.Close();
                 }
             }
             catch
             {
+            }
+            finally
+            {
+                // Closed also when no station answers in time or the answer is no Connect.
+                client?.Close();
             }
 
             return connected;
@@ -1193,7 +1197,7 @@ namespace Timing
                         part.Append(' ');
                     }
                 }
-            } while (inQuote);
+            } while (inQuote && reader.Peek() != -1);
 
             return parts;
         }
@@ -3324,6 +3328,12 @@ namespace Timing
                     while (reader.Peek() != -1)
                     {
                         string line = reader.ReadLine()!;
+                        // A line too short for the fixed fields, up to the last run at 568, is no
+                        // driver's.
+                        if (line.Length < 581)
+                        {
+                            continue;
+                        }
 
                         Driver driver;
                         DriverInfo info;
@@ -3538,7 +3548,8 @@ namespace Timing
         {
             SerialPort sp = (SerialPort)sender;
             string indata = sp.ReadExisting();
-            HandleScanner(indata);
+            // The scan stages the car on the window's thread, as the timer's records do.
+            mSyncContext.Post(new SendOrPostCallback(o => HandleScanner((string)o)), indata);
         }
 
         private void openToolStripMenuItem1_Click(object sender, EventArgs e)
@@ -3667,12 +3678,12 @@ namespace Timing
 
         public static void ThreadException(object sender, ThreadExceptionEventArgs t)
         {
-            sEvent.WriteLog(t.ToString());
+            sEvent.WriteLog(t.Exception.ToString());
         }
 
         public static void UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            sEvent.WriteLog(e.ToString());
+            sEvent.WriteLog(e.ExceptionObject.ToString());
         }
 
         private void shortcutsToolStripMenuItem_Click(object sender, EventArgs e)
