@@ -115,13 +115,14 @@ namespace LiveTiming
         }
 
         /// <summary>
-        /// The driver is taken out of its class and both driver lists before the base removal runs.
+        /// The driver is taken out of its class and every driver list before the base removal runs.
         /// </summary>
         public override void DeleteDriver(Driver driver)
         {
             driver.GetClass().RemoveDriver(driver);
             mDrivers.Remove(driver);
             mDriversByClass.Remove(driver);
+            mDriversByIndex.Remove(driver);
             base.DeleteDriver(driver);
         }
 
@@ -349,9 +350,11 @@ namespace LiveTiming
                             Run best = driver.GetBest(course);
 
                             // The index is marked changed only when the edited run is or was the
-                            // course best. Unlike INSERT and DELETE, this assignment can also
-                            // clear a flag that an earlier notice set.
-                            mIndexChanged = updated == best || updated == current;
+                            // course best.
+                            if (updated == best || updated == current)
+                            {
+                                mIndexChanged = true;
+                            }
 
                             mDriversByIndex.Add(driver);
 
@@ -364,7 +367,7 @@ namespace LiveTiming
 
                             mDriversByIndex.Remove(driver);
 
-                            if (driver.RemoveRun(run, false, false))
+                            if (driver.RemoveRun(run, true, true))
                             {
                                 mIndexChanged = true;
                             }
@@ -482,6 +485,8 @@ namespace LiveTiming
         /// </summary>
         public void Reset()
         {
+            // Notices queue from here until the reload sets the run group.
+            mLoading = true;
             mCurrentRunGroup = null;
 
             mRunGroups.Clear();

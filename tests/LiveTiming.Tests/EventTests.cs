@@ -57,6 +57,22 @@ public class EventTests
                 Assert.NotSame(driver, reloaded);
                 Assert.Equal(2, reloaded.GetRuns(1).Count);
                 Assert.Equal("Street tires", reloaded.GetClass().GetDescription());
+
+                // A car staged under an unknown number and taken off again: Timing deletes its run
+                // and then its placeholder driver, who leaves the index standings.
+                Database.Execute(TimingStation.sConnect, "insert into driver (id, carclass, rungroup, number) values (2, 1, 1, '43')");
+                Assert.True(Database.WaitFor(() => null != ev.FindDriver(2)));
+                Database.Execute(TimingStation.sConnect, "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (10, 2, 1, 0, 0, 0, false, 1)");
+                Assert.True(Database.WaitFor(() => 1 == ev.FindDriver(2).GetRuns(1).Count));
+                Database.Execute(TimingStation.sConnect, "delete from run where id=10; delete from driver where id=2");
+                Assert.True(Database.WaitFor(() => null == ev.FindDriver(2)));
+                Assert.DoesNotContain(ev.GetIndex(), i => "43" == i.car);
+
+                // Timing's audit removes the timed run; its best goes with it.
+                Database.Execute(TimingStation.sConnect, "delete from run where driver=1 and rawtime=44.5");
+                Assert.True(Database.WaitFor(() => 1 == reloaded.GetRuns(1).Count));
+                Assert.Equal(45.123, reloaded.GetBest(1).GetRawTime(), 3);
+
             }
             finally
             {
