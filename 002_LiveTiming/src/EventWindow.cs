@@ -460,8 +460,8 @@ namespace LiveTiming
             List<string> odds = new List<string>();
             if (mEvent.mOptions.mCourseCount > 1)
             {
-                // This list is based on the event's current course, not the course passed in.
-                if (mEvent.GetCurrentCourse() == mEvent.mOptions.mCourse1ID)
+                // This lists the course that the course passed in is not.
+                if (course == mEvent.mOptions.mCourse1ID)
                 {
                     odds.Add(mEvent.mOptions.mCourse2Name);
                 }

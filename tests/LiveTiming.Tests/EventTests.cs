@@ -73,6 +73,11 @@ public class EventTests
                 Assert.True(Database.WaitFor(() => 1 == reloaded.GetRuns(1).Count));
                 Assert.Equal(45.123, reloaded.GetBest(1).GetRawTime(), 3);
 
+                // With a second course, the reset payload of course two names course one as the other.
+                Database.Execute(TimingStation.sConnect, "insert into course (id, name, event, runs, practice) values (2, 'Course B', 1, 4, false)");
+                Assert.True(Database.WaitFor(() => 2 == ev.mOptions.mCourseCount));
+                LiveEvent course2 = (LiveEvent)typeof(EventWindow).GetMethod("GetLiveEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { 2, "Course B" });
+                Assert.Equal(new[] { "Course A" }, course2.otherCourses);
             }
             finally
             {
