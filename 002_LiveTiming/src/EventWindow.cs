@@ -180,11 +180,12 @@ namespace LiveTiming
 
         public bool SetupNetwork()
         {
+            UdpClient senderUDP = null;
             try
             {
                 // With the 2-second timeouts, Receive throws when no station replies. The catch
-                // below absorbs that.
-                UdpClient senderUDP = new UdpClient
+                // below absorbs that and closes the socket.
+                senderUDP = new UdpClient
                 {
                     Client = { SendTimeout = 2000, ReceiveTimeout = 2000 }
                 };
@@ -212,6 +213,7 @@ namespace LiveTiming
             catch
             {
                 // Squash
+                senderUDP?.Close();
             }
 
             // Success is read from the event's state, not from the reply, so any exception above
