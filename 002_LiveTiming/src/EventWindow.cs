@@ -39,6 +39,11 @@ namespace LiveTiming
         /// FIFO of updates waiting for the in-flight count to reach zero.
         /// </summary>
         static List<SendUpdate> sPendingUpdate = new List<SendUpdate>();
+        /// <summary>
+        /// Guards the in-flight count and the queue, which the notice thread, the UI thread and
+        /// post continuations all change.
+        /// </summary>
+        static readonly object sUpdateLock = new object();
 
         private IContainer components;
         private TextBox mRuns;
@@ -242,8 +247,15 @@ namespace LiveTiming
                 // Reset cancelled are not counted down, because Reset has cleared the count.
             }
             // The in-flight count drops as soon as the response status arrives, before the body is
-            // read, so the next queued post can start while this one is still reading.
-            Interlocked.Decrement(ref sWebUpdatesRunning);
+            // read, so the next queued post can start while this one is still reading. A post that
+            // Reset cancelled, even one whose response had arrived, is not counted down either.
+            lock (sUpdateLock)
+            {
+                if (!cancelToken.IsCancellationRequested)
+                {
+                    Interlocked.Decrement(ref sWebUpdatesRunning);
+                }
+            }
             if (null != result && result.IsSuccessStatusCode)
             {
                 response = await result.Content.ReadAsStringAsync();
@@ -259,11 +271,14 @@ namespace LiveTiming
             // A queued update is started only when no post is in flight, so results reach the site
             // one at a time and in the order they were queued. Each finished post starts at most
             // one queued update.
-            if ((0 == sWebUpdatesRunning) && (0 < sPendingUpdate.Count()))
+            lock (sUpdateLock)
             {
-                SendUpdate nextUpdate = sPendingUpdate[0];
-                sPendingUpdate.RemoveAt(0);
-                DoSendResult(nextUpdate.data, nextUpdate.page);
+                if ((0 == sWebUpdatesRunning) && (0 < sPendingUpdate.Count()))
+                {
+                    SendUpdate nextUpdate = sPendingUpdate[0];
+                    sPendingUpdate.RemoveAt(0);
+                    DoSendResult(nextUpdate.data, nextUpdate.page);
+                }
             }
 
             return response;
@@ -280,9 +295,11 @@ namespace LiveTiming
                 // The JSON body is sent with a text/plain content type.
                 HttpContent        dataContent = new StringContent(data, Encoding.UTF8, "text/plain");
                 // The count goes up only after the Uri and the content are built. If the site path
-                // is not a valid Uri, the update is dropped and the count is unchanged.
+                // is not a valid Uri, the update is dropped and the count is unchanged. The post
+                // keeps the token of the count it was counted in.
+                CancellationToken cancelToken = sCancelToken;
                 Interlocked.Increment(ref sWebUpdatesRunning);
-                Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
+                Task.Run(() => { return PostURI(dataUrl, dataContent, cancelToken); });
             }
             catch
             {
@@ -293,13 +310,16 @@ namespace LiveTiming
         private void UpdateIndex()
         {
             string data = Newtonsoft.Json.JsonConvert.SerializeObject(mEvent.GetIndex());
-            if (0 == sWebUpdatesRunning)
+            lock (sUpdateLock)
             {
-                DoSendResult(data, "pax.php");
-            }
-            else
-            {
-                sPendingUpdate.Add(new SendUpdate(data, "pax.php"));
+                if (0 == sWebUpdatesRunning)
+                {
+                    DoSendResult(data, "pax.php");
+                }
+                else
+                {
+                    sPendingUpdate.Add(new SendUpdate(data, "pax.php"));
+                }
             }
         }
 
@@ -381,13 +401,16 @@ namespace LiveTiming
                 liveEvent.useGates = mEvent.mOptions.mUseGate;
                 liveEvent.runs = runs.ToArray();
                 string data = Newtonsoft.Json.JsonConvert.SerializeObject(liveEvent);
-                if (0 == sWebUpdatesRunning)
+                lock (sUpdateLock)
                 {
-                    DoSendResult(data, "update.php");
-                }
-                else
-                {
-                    sPendingUpdate.Add(new SendUpdate(data, "update.php"));
+                    if (0 == sWebUpdatesRunning)
+                    {
+                        DoSendResult(data, "update.php");
+                    }
+                    else
+                    {
+                        sPendingUpdate.Add(new SendUpdate(data, "update.php"));
+                    }
                 }
                 // The index standings are sent after the run update, through the same queue.
                 if (mEvent.NeedIndexUpdate())
@@ -491,8 +514,9 @@ namespace LiveTiming
                 HttpContent        dataContent = new StringContent(data, Encoding.UTF8, "text/plain");
                 // Reset posts bypass the pending queue and start at once, even while other posts
                 // are in flight. With two courses, both reset posts can run together.
+                CancellationToken cancelToken = sCancelToken;
                 Interlocked.Increment(ref sWebUpdatesRunning);
-                Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
+                Task.Run(() => { return PostURI(dataUrl, dataContent, cancelToken); });
             }
             catch
             {
@@ -509,8 +533,9 @@ namespace LiveTiming
                 {
                     var                dataUrl = new Uri(path);
                     HttpContent        dataContent = new StringContent(data, Encoding.UTF8, "text/plain");
+                    CancellationToken cancelToken = sCancelToken;
                     Interlocked.Increment(ref sWebUpdatesRunning);
-                    Task.Run(() => { return PostURI(dataUrl, dataContent, sCancelToken); });
+                    Task.Run(() => { return PostURI(dataUrl, dataContent, cancelToken); });
                 }
                 catch
                 {
@@ -615,14 +640,17 @@ namespace LiveTiming
         private void mReset_Click(object sender, EventArgs e)
         {
             // Cancelling ends the posts that are in flight. The count and queue are cleared
-            // directly, because cancelled posts never reach the decrement.
-            mCancelTokenSource.Cancel();
-            sWebUpdatesRunning = 0;
-            sPendingUpdate.Clear();
-            // The token is replaced so that posts started after the reset do not begin already
-            // cancelled.
-            mCancelTokenSource = new CancellationTokenSource();
-            sCancelToken = mCancelTokenSource.Token;
+            // directly, because cancelled posts are not counted down.
+            lock (sUpdateLock)
+            {
+                mCancelTokenSource.Cancel();
+                sWebUpdatesRunning = 0;
+                sPendingUpdate.Clear();
+                // The token is replaced so that posts started after the reset do not begin already
+                // cancelled.
+                mCancelTokenSource = new CancellationTokenSource();
+                sCancelToken = mCancelTokenSource.Token;
+            }
             mEvent.Reset();
         }
     }
