@@ -70,8 +70,7 @@ public class EventTests
 
                 // Timing's audit removes the timed run; its best goes with it.
                 Database.Execute(TimingStation.sConnect, "delete from run where driver=1 and rawtime=44.5");
-                Assert.True(Database.WaitFor(() => 1 == reloaded.GetRuns(1).Count));
-                Assert.Equal(45.123, reloaded.GetBest(1).GetRawTime(), 3);
+                Assert.True(Database.WaitFor(() => 1 == reloaded.GetRuns(1).Count && 45.123 == reloaded.GetBest(1).GetRawTime()));
 
                 // With a second course, the reset payload of course two names course one as the other.
                 Database.Execute(TimingStation.sConnect, "insert into course (id, name, event, runs, practice) values (2, 'Course B', 1, 4, false)");
