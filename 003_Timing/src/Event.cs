@@ -129,13 +129,14 @@ namespace Timing
             if (mTimeFileMutex.WaitOne(1000))
             {
                 Console.WriteLine(message);
+                string fullLog = outputLine;
                 try
                 {
                     // Try not to keep anyone waiting to log, even for a short time
                     // get the log data and clear it out while we have the memory mutex, then
                     // if necessary, release it so others can log while we wait on the disk
                     mTimeDataMutex.WaitOne();
-                    string fullLog = mTimeLogData;
+                    fullLog = mTimeLogData;
                     mTimeLogData = "";
                     mTimeDataMutex.ReleaseMutex();
 
@@ -153,7 +154,8 @@ namespace Timing
                 }
                 catch
                 {
-                    SaveTimeLog(outputLine, true);
+                    // The cached lines were taken out above, so they are kept again with this one
+                    SaveTimeLog(fullLog, true);
                 }
                 mTimeFileMutex.ReleaseMutex();
             }
@@ -165,7 +167,7 @@ namespace Timing
 
         protected void FlushTimeLog()
         {
-            WriteLog("");
+            WriteTimeLog("");
             // If, for some reason, something wasn't logged before, print it out for debugging
             if (mTimeLogData.Length > 0)
             {
@@ -202,10 +204,11 @@ namespace Timing
                     List<TimingShared.RunTime> uploaded = new List<TimingShared.RunTime>();
                     List<TimingShared.RunTime> finished = new List<TimingShared.RunTime>();
                     bool good = true;
+                    System.IO.StreamReader file = null;
 
                     try
                     {
-                        System.IO.StreamReader file = new System.IO.StreamReader(timefilename);
+                        file = new System.IO.StreamReader(timefilename);
                         string line;
                         while ((line = file.ReadLine()) != null)
                         {
@@ -282,6 +285,12 @@ namespace Timing
                     }
                     catch
                     {
+                        // A line that cannot be read is a problem with the log; a missing file is none
+                        if (file != null)
+                        {
+                            file.Close();
+                            good = false;
+                        }
                     }
 
                     if (!good)

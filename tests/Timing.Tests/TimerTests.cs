@@ -304,6 +304,40 @@ public class TimerTests
         ListBox finished = Field<ListBox>(Field<FinishTimes>(again, "mFinishTimes"), "mRunTimes");
         Assert.Equal(new object[] { "45.123", "45.333", "45.333" }, finished.Items.Cast<object>());
         Assert.Equal(49800000, Field<List<RunTime>>(again, "mRunningTimes").Single().start);
+
+        // A line cut short, as a crash leaves it, still lets the log be opened to write on.
+        Call(Station.Event(again), "FlushTimeLog");
+        string log = TimeLog(ev.mOptions.mName);
+        File.AppendAllText(log, "2024-05-04 13:5");
+        Event third = Station.Event(new EventWindow());
+        using (CloseMessages())
+        {
+            third.OpenLog(ev.mOptions.mName);
+        }
+        third.WriteTimeLog("Start 1000");
+        Call(third, "FlushTimeLog");
+        Assert.EndsWith(" Start 1000\r\n", File.ReadAllText(log));
+    }
+
+    [Fact]
+    public void TheTimeLogKeepsItsLinesThroughFailedWrites()
+    {
+        EventWindow window = Open("timer_log_fail", out _);
+        Event ev = Station.Event(window);
+        string log = TimeLog(ev.mOptions.mName);
+        // The disk takes none of the start's two lines, then takes the finish.
+        FileStream file = Field<FileStream>(ev, "mTimeLog");
+        using (FileStream refusing = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            SetField(ev, "mTimeLog", refusing);
+            Stage(window, "42 STR");
+            Timer(window, "T 0001      01 10:00:00.000");
+        }
+        SetField(ev, "mTimeLog", file);
+        Timer(window, "T 0001      02 10:00:45.000");
+        Call(ev, "FlushTimeLog");
+        Assert.Equal(new[] { "Start", "Offset", "Finish", "Total" },
+            File.ReadAllLines(log).Select(l => l.Split(' ')).Where(t => t.Length == 4).Select(t => t[2]));
     }
 
     [Fact]
