@@ -58,9 +58,10 @@ namespace Timing
 
         protected void NetworkThread()
         {
+            UdpClient listener = null;
             try
             {
-                UdpClient listener = new UdpClient(kPort);
+                listener = new UdpClient(kPort);
                 while (mRunning)
                 {
                     IPEndPoint target = new IPEndPoint(IPAddress.Any, 0);
@@ -71,9 +72,11 @@ namespace Timing
                         listener.Send(mBuffer, mBuffer.Length, target);
                     }
                 }
+                listener.Close();
             }
             catch
             {
+                listener?.Close();
                 System.Windows.Forms.MessageBox.Show("Unable to listen for connections from other applications.");
                 mNetworkThread = null;
             }
