@@ -822,7 +822,8 @@ namespace Timing
 			LinkedList<SQLParam> sqlFields = new LinkedList<SQLParam>();
 			sqlFields.AddLast(new SQLParam("event", eventID));
 
-			return 1 == DoNonQuery("delete from category where event=:event", sqlFields, false, true);
+			// An event may have no categories or several; only a failed delete is a failure.
+			return 0 <= DoNonQuery("delete from category where event=:event", sqlFields, false, true);
 		}
 
 		public bool AddCategory(int eventID, string name)
@@ -831,10 +832,11 @@ namespace Timing
 				return true;
 
 			LinkedList<SQLParam> sqlFields = new LinkedList<SQLParam>();
+			sqlFields.AddLast(new SQLParam("id", GetNextID("category")));
 			sqlFields.AddLast(new SQLParam("event", eventID));
 			sqlFields.AddLast(new SQLParam("name", name));
 
-			return 1 == DoNonQuery("insert into category (event,name) values (:event,:name)", sqlFields, false, true);
+			return 1 == DoNonQuery("insert into category (id,event,name) values (:id,:event,:name)", sqlFields, false, true);
 		}
 
 		public bool SetDriverNumber(int id, string value)

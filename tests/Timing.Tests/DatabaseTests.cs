@@ -257,6 +257,13 @@ public class DatabaseTests
         Assert.Equal("Heat 1", ev.GetRunGroups().Single().GetName());
         Assert.Equal("Stock", ev.FindCarClass("STS", false, null).GetDescription());
         Assert.Equal("Heat 1", ev.FindCarClass("PRO", false, null).GetRunGroup().GetName());
+
+        // A category of the event is stored.
+        using (TimerTests.CloseMessages())
+        {
+            Assert.True((bool)Call(Field<object>(ev, "mSQLUpdate"), "AddCategory", ev.GetID(), "Ladies"));
+        }
+        Assert.Equal("Ladies", Scalar("timing_dbtests_classes", "select name from category where event=" + ev.GetID()));
     }
 
     [Fact]
