@@ -175,6 +175,7 @@ namespace Timing
                     int newEvent = options.mSeasonEvent;
                     mEvent.DeleteEvent(options.mEventID);
                     mEvents.Items.Remove(item);
+                    mSeasonEvents[options.mSeasonName].Remove(options);
                     // The archived slot comes back as an empty placeholder at its own position.
                     // Archiving #3 inserts at index 2.
                     if (mInSeason)
@@ -261,13 +262,12 @@ namespace Timing
                         comment.Text = eventOptions.mCreated.ToString("MM/dd/yyyy hh:mm tt");
                         item.SubItems.Add(comment);
                         mEvents.Items.Add(item);
-                        // A slot above the season's count is clamped so it stays inside the array.
-                        // With count 4, slot 6 becomes 4. This also changes the cached Options.
-                        if (eventOptions.mSeasonEvent > count)
+                        // A slot above the season's count is outside the array and uses no slot.
+                        // With count 4, slot 6 leaves slot 4 empty.
+                        if (eventOptions.mSeasonEvent <= count)
                         {
-                            eventOptions.mSeasonEvent = count;
+                            used[eventOptions.mSeasonEvent] = true;
                         }
-                        used[eventOptions.mSeasonEvent] = true;
                     }
                 }
                 // Inserting at i - 1 in rising order puts each gap at its slot position when the

@@ -362,5 +362,21 @@ public class DatabaseTests
         ev.DeleteEvent(id);
         Assert.Empty(Listed(window, ev));
         Assert.Equal(false, Scalar("timing_dbtests_delete", "select active from event where id=" + id));
+
+        // Archived in Select Event, an event stays off its season's list when the season is picked again.
+        Assert.True(ev.AddEvent(new Options { mName = "Second" }));
+        SelectEvent select = new SelectEvent(window, ev);
+        ListBox seasons = Field<ListBox>(select, "mSeasonList");
+        seasons.SelectedItem = "No Season";
+        ListView events = Field<ListView>(select, "mEvents");
+        _ = events.Handle;
+        events.Items[0].Selected = true;
+        using (TimerTests.CloseMessages(DialogResult.Yes))
+        {
+            Click(select, "mDelete_Click");
+        }
+        seasons.SelectedIndex = -1;
+        seasons.SelectedItem = "No Season";
+        Assert.Empty(events.Items);
     }
 }
