@@ -4996,15 +4996,21 @@ namespace Timing
 
                 if (openFile != null)
                 {
-                    string json = openFile.ReadToEnd();
-                    JSONEvent ev = Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json);
-                    SetNotify(false);
-                    mWindow.StopAutoComplete();
-                    ImportJSONEvent(ev);
-                    mWindow.StartAutoComplete();
-                    SetNotify(true);
+                    try
+                    {
+                        string json = openFile.ReadToEnd();
+                        JSONEvent ev = Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json);
+                        SetNotify(false);
+                        mWindow.StopAutoComplete();
+                        ImportJSONEvent(ev);
+                    }
+                    finally
+                    {
+                        mWindow.StartAutoComplete();
+                        SetNotify(true);
 
-                    openFile.Close();
+                        openFile.Close();
+                    }
                 }
             }
         }
@@ -5252,20 +5258,26 @@ namespace Timing
             {
                 case "INSERT":
                     // Only two courses supported for now, adding and already exising uses INSERT like the DB does
-                    mOptions.mCourse2ID = id;
-                    mOptions.mCourse2Name = name;
-                    mOptions.mCourseCount = 2;
-                    mOptions.mRuns2 = runs;
-                    mOptions.mPractice2 = practice;
+                    Apply(() =>
+                    {
+                        mOptions.mCourse2ID = id;
+                        mOptions.mCourse2Name = name;
+                        mOptions.mCourseCount = 2;
+                        mOptions.mRuns2 = runs;
+                        mOptions.mPractice2 = practice;
+                    });
                     break;
                 case "UPDATE":
                     Apply(() => NotifyUpdateCourse(id, name,
                         runs, practice));
                     break;
                 case "DELETE":
-                    mOptions.mCourse2ID = -1;
-                    mOptions.mCourse2Name = "";
-                    mOptions.mCourseCount = 1;
+                    Apply(() =>
+                    {
+                        mOptions.mCourse2ID = -1;
+                        mOptions.mCourse2Name = "";
+                        mOptions.mCourseCount = 1;
+                    });
                     break;
             }
         }

@@ -108,6 +108,7 @@ namespace Timing
 			this.Controls.Add(this.label1);
 			this.Name = "ExportGrid";
 			this.Text = "Export Grid";
+			this.KeyPreview = true;
 			this.KeyDown += new KeyEventHandler(this.OnKeyDown);
 			this.ResumeLayout(false);
 			this.PerformLayout();
