@@ -58,9 +58,10 @@ namespace Timing
 
         protected void NetworkThread()
         {
+            UdpClient listener = null;
             try
             {
-                UdpClient listener = new UdpClient(kPort);
+                listener = new UdpClient(kPort);
                 while (mRunning)
                 {
                     IPEndPoint target = new IPEndPoint(IPAddress.Any, 0);
@@ -71,9 +72,11 @@ namespace Timing
                         listener.Send(mBuffer, mBuffer.Length, target);
                     }
                 }
+                listener.Close();
             }
             catch
             {
+                listener?.Close();
                 System.Windows.Forms.MessageBox.Show("Unable to listen for connections from other applications.");
                 mNetworkThread = null;
             }
@@ -129,13 +132,14 @@ namespace Timing
             if (mTimeFileMutex.WaitOne(1000))
             {
                 Console.WriteLine(message);
+                string fullLog = outputLine;
                 try
                 {
                     // Try not to keep anyone waiting to log, even for a short time
                     // get the log data and clear it out while we have the memory mutex, then
                     // if necessary, release it so others can log while we wait on the disk
                     mTimeDataMutex.WaitOne();
-                    string fullLog = mTimeLogData;
+                    fullLog = mTimeLogData;
                     mTimeLogData = "";
                     mTimeDataMutex.ReleaseMutex();
 
@@ -153,7 +157,8 @@ namespace Timing
                 }
                 catch
                 {
-                    SaveTimeLog(outputLine, true);
+                    // The cached lines were taken out above, so they are kept again with this one
+                    SaveTimeLog(fullLog, true);
                 }
                 mTimeFileMutex.ReleaseMutex();
             }
@@ -165,7 +170,7 @@ namespace Timing
 
         protected void FlushTimeLog()
         {
-            WriteLog("");
+            WriteTimeLog("");
             // If, for some reason, something wasn't logged before, print it out for debugging
             if (mTimeLogData.Length > 0)
             {
@@ -202,10 +207,11 @@ namespace Timing
                     List<TimingShared.RunTime> uploaded = new List<TimingShared.RunTime>();
                     List<TimingShared.RunTime> finished = new List<TimingShared.RunTime>();
                     bool good = true;
+                    System.IO.StreamReader file = null;
 
                     try
                     {
-                        System.IO.StreamReader file = new System.IO.StreamReader(timefilename);
+                        file = new System.IO.StreamReader(timefilename);
                         string line;
                         while ((line = file.ReadLine()) != null)
                         {
@@ -282,6 +288,12 @@ namespace Timing
                     }
                     catch
                     {
+                        // A line that cannot be read is a problem with the log; a missing file is none
+                        if (file != null)
+                        {
+                            file.Close();
+                            good = false;
+                        }
                     }
 
                     if (!good)
@@ -4984,15 +4996,21 @@ namespace Timing
 
                 if (openFile != null)
                 {
-                    string json = openFile.ReadToEnd();
-                    JSONEvent ev = Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json);
-                    SetNotify(false);
-                    mWindow.StopAutoComplete();
-                    ImportJSONEvent(ev);
-                    mWindow.StartAutoComplete();
-                    SetNotify(true);
+                    try
+                    {
+                        string json = openFile.ReadToEnd();
+                        JSONEvent ev = Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json);
+                        SetNotify(false);
+                        mWindow.StopAutoComplete();
+                        ImportJSONEvent(ev);
+                    }
+                    finally
+                    {
+                        mWindow.StartAutoComplete();
+                        SetNotify(true);
 
-                    openFile.Close();
+                        openFile.Close();
+                    }
                 }
             }
         }
@@ -5240,20 +5258,26 @@ namespace Timing
             {
                 case "INSERT":
                     // Only two courses supported for now, adding and already exising uses INSERT like the DB does
-                    mOptions.mCourse2ID = id;
-                    mOptions.mCourse2Name = name;
-                    mOptions.mCourseCount = 2;
-                    mOptions.mRuns2 = runs;
-                    mOptions.mPractice2 = practice;
+                    Apply(() =>
+                    {
+                        mOptions.mCourse2ID = id;
+                        mOptions.mCourse2Name = name;
+                        mOptions.mCourseCount = 2;
+                        mOptions.mRuns2 = runs;
+                        mOptions.mPractice2 = practice;
+                    });
                     break;
                 case "UPDATE":
                     Apply(() => NotifyUpdateCourse(id, name,
                         runs, practice));
                     break;
                 case "DELETE":
-                    mOptions.mCourse2ID = -1;
-                    mOptions.mCourse2Name = "";
-                    mOptions.mCourseCount = 1;
+                    Apply(() =>
+                    {
+                        mOptions.mCourse2ID = -1;
+                        mOptions.mCourse2Name = "";
+                        mOptions.mCourseCount = 1;
+                    });
                     break;
             }
         }

@@ -257,6 +257,13 @@ public class DatabaseTests
         Assert.Equal("Heat 1", ev.GetRunGroups().Single().GetName());
         Assert.Equal("Stock", ev.FindCarClass("STS", false, null).GetDescription());
         Assert.Equal("Heat 1", ev.FindCarClass("PRO", false, null).GetRunGroup().GetName());
+
+        // A category of the event is stored.
+        using (TimerTests.CloseMessages())
+        {
+            Assert.True((bool)Call(Field<object>(ev, "mSQLUpdate"), "AddCategory", ev.GetID(), "Ladies"));
+        }
+        Assert.Equal("Ladies", Scalar("timing_dbtests_classes", "select name from category where event=" + ev.GetID()));
     }
 
     [Fact]
@@ -367,5 +374,21 @@ public class DatabaseTests
         ev.DeleteEvent(id);
         Assert.Empty(Listed(window, ev));
         Assert.Equal(false, Scalar("timing_dbtests_delete", "select active from event where id=" + id));
+
+        // Archived in Select Event, an event stays off its season's list when the season is picked again.
+        Assert.True(ev.AddEvent(new Options { mName = "Second" }));
+        SelectEvent select = new SelectEvent(window, ev);
+        ListBox seasons = Field<ListBox>(select, "mSeasonList");
+        seasons.SelectedItem = "No Season";
+        ListView events = Field<ListView>(select, "mEvents");
+        _ = events.Handle;
+        events.Items[0].Selected = true;
+        using (TimerTests.CloseMessages(DialogResult.Yes))
+        {
+            Click(select, "mDelete_Click");
+        }
+        seasons.SelectedIndex = -1;
+        seasons.SelectedItem = "No Season";
+        Assert.Empty(events.Items);
     }
 }
