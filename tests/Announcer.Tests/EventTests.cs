@@ -1,5 +1,6 @@
 extern alias timing;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Announcer;
 using TimingShared;
@@ -13,6 +14,12 @@ public class EventTests
     public void FindsTimingAndFollowsItsStagingAndFinishes()
     {
         var station = TimingStation.Start("announcer_test");
+        // Another event in the same database, with a car of its own.
+        Database.Execute(TimingStation.sConnect, "insert into event (id, name) values (90, 'Other Event');" +
+            "insert into course (id, name, event, runs, practice) values (90, 'Course A', 90, 4, false);" +
+            "insert into rungroups (id, event, name, \"index\") values (90, 90, 'Heat 1', 0);" +
+            "insert into carclass (id, event, name, \"index\", description, rungroup, novice) values (90, 90, 'SS', 1.0, 'Super Street', 90, false);" +
+            "insert into driver (id, carclass, rungroup, number) values (90, 90, 90, '7');");
         EventWindow window = new EventWindow();
         Assert.True((bool)typeof(EventWindow).GetMethod("SetupNetwork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null));
         Event ev = (Event)typeof(EventWindow).GetField("mEvent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
@@ -22,10 +29,19 @@ public class EventTests
         Assert.Equal("", ((Label)typeof(EventWindow).GetField("mTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Text);
         Driver driver = ev.FindDriver(1);
 
+        // A run of the other event's car changes nothing here, and later notices still show.
+        Database.Execute(TimingStation.sConnect, "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (90, 90, 90, 50.0, 0, 0, false, 90)");
+
         // Staged at the station, the car shows as staged in "next to finish".
         TimingDriver timed = station.FindDriver(1);
         timed.SetState(TimingDriver.STATE_STAGED, true);
         Assert.True(Database.WaitFor(() => 1 == next.Rows.Count && ((string)next.Rows[0].Cells[0].Value).EndsWith("staged")));
+        // The display lock is free for the window's handlers and other announcer screens.
+        using (Mutex display = new Mutex(false, "TimingDataMutex"))
+        {
+            Assert.True(display.WaitOne(1000));
+            display.ReleaseMutex();
+        }
 
         // Another run group made current lists none of Heat 1's cars; back in Heat 1 the car is listed once.
         station.SetRunGroup(station.AddRunGroup("Heat 2"));

@@ -252,6 +252,14 @@ public override void NotifyRun( string action, int runID, int driverID,
 
 	Driver driver = FindDriver( driverID );
 
+	// A run of a driver not loaded here, such as one of another event, changes nothing shown.
+	if( driver == null )
+	{
+		FinishDisplay();
+
+		return;
+	}
+
 	if( action == "INSERT" )
 	{
 		// A repeated INSERT for a run the driver already has is ignored.
