@@ -7,6 +7,7 @@ using TimingShared;
 using Xunit;
 using TimingCrypto = timing::TimingShared.Crypto;
 using TimingDriver = timing::TimingShared.Driver;
+using TimingRun = timing::TimingShared.Run;
 
 public class EventTests
 {
@@ -71,6 +72,16 @@ public class EventTests
         Assert.StartsWith("Test Event run group Heat A ", window.Text);
         // Each set-up takes the most recent run out and puts it back; the one run stays the best.
         Assert.Equal(44.5, driver.GetBest(1)?.GetRawTime());
+
+        // Timed runs made at the station on Course A, then one on Course B of two runs: it is
+        // Course B's best.
+        foreach (var made in new[] { (1, 46.0), (1, 47.0), (2, 48.0) })
+        {
+            TimingRun run = new TimingRun(station, timed, station.GetRunGroup(), made.Item1);
+            run.SetTime(made.Item2);
+            timed.AddRun(run, true, false);
+        }
+        Assert.True(Database.WaitFor(() => 48.0 == driver.GetBest(2)?.GetRawTime()));
     }
 
     [Fact]

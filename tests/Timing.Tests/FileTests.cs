@@ -410,6 +410,8 @@ public class FileTests
         Driver dee = Entry(ev, "NS", "5", "Dee", false, options.mCourse2ID, 0, 62.0);
         Driver fay = Entry(ev, "NS", "6", "Fay", false, options.mCourse2ID, 0, 63.0);
         Entry(ev, "STR", "107", "Eve", false, options.mCourse1ID, 0, 53.0);
+        // Ann's third run on North, every run it counts.
+        Entry(ev, "STR", "7", "Ann", false, options.mCourse1ID, 0, 51.0);
         // A pair picked in Edit Driver, stored on both sides.
         dee.SetCoDriver(fay);
         fay.SetCoDriver(dee);
@@ -429,6 +431,8 @@ public class FileTests
         ev.SetNotify(false);
         Call(ev, "ImportJSONEvent", Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json));
         ev.SetNotify(true);
+        // Ann's runs on South, imported after her three on North, give South its best.
+        Assert.Equal(60.0, ev.FindCarClass("STR", false, null).FindDriver("7").GetBest(ev.mOptions.mCourse2ID)?.GetRawTime(false));
 
         ev = Load(ev, ev.GetID());
         Assert.True(ev.FindCarClass("NS", false, null).IsNovice());

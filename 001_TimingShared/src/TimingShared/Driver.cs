@@ -469,8 +469,8 @@ namespace TimingShared
                 if (!run.GetDNF())
                 {
                     // Runs past the event's run count for the course still get stored but never
-                    // become the best.
-                    if ((mEvent == null) || mRunCount <= mEvent.GetRunCount(course))
+                    // become the best; the count is of the timed runs already on this course.
+                    if ((mEvent == null) || FindRun(course, mEvent.GetRunCount(course) - 1) == null)
                     {
                         if (t.mBest == null || run.GetTime().CompareTo(t.mBest.GetTime()) < 0)
                         {

@@ -474,8 +474,9 @@ namespace TimingShared
                 if (!run.GetDNF())
                 {
                     // Runs beyond the event's run count for this course are stored but never
-                    // become best; with no event every run may become best.
-                    if (mEvent == null || mRunCount <= mEvent.GetRunCount(course))
+                    // become best, counting the timed runs already on this course; with no event
+                    // every run may become best.
+                    if (mEvent == null || FindRun(course, mEvent.GetRunCount(course) - 1) == null)
                     {
                         if (driverTotals.mBest == null || run.GetTime(true, false).CompareTo(driverTotals.mBest.GetTime(true, false)) < 0)
                         {
