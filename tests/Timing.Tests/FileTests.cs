@@ -212,6 +212,24 @@ public class FileTests
         Assert.Equal(new[] { "9", "18", "8", "7", "44" }, Rows(Save(s => ev.SaveAll(s)), 1));
     }
 
+    [Fact]
+    public void AllRunsTotalsCountTheRunsMadeSinceAnExport()
+    {
+        Event ev = Open("fil_all_runs");
+        Options options = new Options(ev.mOptions);
+        options.mUseRuns = Options.kUseAllRuns;
+        Assert.True(ev.UpdateEvent(ev.mOptions, options));
+        ev = Load(ev, ev.GetID());
+        new CarClass(ev, "STR", 0.825, "Street Touring", ev.GetRunGroup(), false);
+        int north = ev.mOptions.mCourse1ID;
+
+        // Two of three runs have no total yet; with the third the total is their sum.
+        Entry(ev, "STR", "7", "Ann", false, north, 0, 50.0, 49.0);
+        Assert.Equal(new[] { "1T|7|9999.000" }, Rows(Save(s => ev.Save(s, north)), 0, 1, 12));
+        Entry(ev, "STR", "7", "Ann", false, north, 0, 51.0);
+        Assert.Equal(new[] { "1T|7|150.000" }, Rows(Save(s => ev.Save(s, north)), 0, 1, 12));
+    }
+
     [Theory]
     [InlineData("North", "By Class", "9,7,8")]
     [InlineData("Combined", "By Class", "9,8,7")]

@@ -1119,8 +1119,9 @@ namespace TimingShared
                 t = new DriverTotals();
                 mTotals[mCurrentCourse] = t;
             }
-            // Only the total is reset here; a DNF flag set on an earlier call stays set.
+            // The total and the DNF flag are reset here, so runs added since an earlier call count.
             t.mTotal = 0.0;
+            t.mDNF = false;
             if (mCourses.ContainsKey(mCurrentCourse))
             {
                 for (LinkedListNode<Run> runnode = mCourses[mCurrentCourse].First;

@@ -1162,6 +1162,7 @@ namespace TimingShared
                 mTotals[mCurrentCourse] = driverTotals;
             }
             driverTotals.mTotal = 0;
+            driverTotals.mDNF = false;
 
             if (mCourses.ContainsKey(mCurrentCourse))
             {
@@ -1198,8 +1199,8 @@ namespace TimingShared
                     }
                 }
             }
-            // Fewer timed runs than counts marks the course DNF. mDNF is never reset to false
-            // here, so it stays set once raised.
+            // Fewer timed runs than counts marks the course DNF. mDNF is reset above, so a
+            // course is DNF only for the runs it has now.
             while (i < counts)
             {
                 i++;
