@@ -221,8 +221,8 @@ namespace TimingShared
         /// <summary>
         /// Pairs drivers whose numbers differ by the double-driver offset. A number below the
         /// offset looks up number+offset; otherwise number-offset is tried first and then
-        /// number+offset. A non-numeric or empty number falls back to 999. Example: offset 100, car
-        /// 105 looks for 5, then 205.
+        /// number+offset. An empty number falls back to 999; a non-numeric one is not paired.
+        /// Example: offset 100, car 105 looks for 5, then 205.
         /// </summary>
         void FindCoDriver()
         {
@@ -237,7 +237,8 @@ namespace TimingShared
                     }
                     catch
                     {
-
+                        // A number that is not numeric has no partner by offset.
+                        return;
                     }
                 }
                 if (number < mEvent.mOptions.mDoubleDriverOffset)

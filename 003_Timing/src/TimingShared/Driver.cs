@@ -228,8 +228,8 @@ namespace TimingShared
 
             if (mEvent != null)
             {
-                // A number that is empty or not numeric falls back to 999 and is paired as if it
-                // were that number.
+                // An empty number falls back to 999 and is paired as if it were that number; a
+                // number that is not numeric is not paired.
                 int number = 999;
                 if (mNumber.Length > 0)
                 {
@@ -237,7 +237,7 @@ namespace TimingShared
                     {
                         number = Convert.ToInt32(mNumber);
                     }
-                    catch { }
+                    catch { return; }
                 }
                 if (number < mEvent.mOptions.mDoubleDriverOffset)
                 {
