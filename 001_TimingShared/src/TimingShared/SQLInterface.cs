@@ -40,6 +40,8 @@ namespace TimingShared
 
 			try
 			{
+				// A connection opened before, as on a reconnect, is released first.
+				mConn?.Close();
 				if (connect.Contains("Server="))
 				{
 					mConn = new NpgsqlConnection(connect);
@@ -153,11 +155,10 @@ namespace TimingShared
 					if (retry)
 					{
 						// Reconnect reuses mOpen, so any server address saved at first open is
-						// kept. The retried reader is discarded, so this call still returns null
-						// and the caller sees a failure even when the retry worked.
+						// kept. The retried reader is returned, null if the retry failed too.
 						if (Open(mOpen, "", false, true))
 						{
-							DoQuery(sql, fields, false, true);
+							dr = DoQuery(sql, fields, false, true);
 						}
 						else if (warn)
 						{
@@ -240,10 +241,10 @@ namespace TimingShared
 					{
 						// This path passes check=false, unlike the query and scalar retries, so
 						// reconnecting from a non-query skips CheckSchema. The retried count is
-						// dropped and -1 is still returned.
+						// returned, -1 if the retry failed too.
 						if (Open(mOpen, "", false, false))
 						{
-							DoNonQuery(sql, fields, false, true);
+							count = DoNonQuery(sql, fields, false, true);
 						}
 						else if (warn)
 						{
@@ -316,8 +317,8 @@ namespace TimingShared
 					{
 						if (Open(mOpen, "", false, true))
 						{
-							// The retried value is discarded; the caller still gets null.
-							DoScalar(sql, fields, false, true);
+							// The retried value is returned, null if the retry failed too.
+							o = DoScalar(sql, fields, false, true);
 						}
 						else if (warn)
 						{
@@ -884,6 +885,7 @@ namespace TimingShared
 			{
 				conn.Wait(new TimeSpan(0,0,1));
 			}
+			conn.Close();
 		}
 		public int mDataVersion = 2;
 
