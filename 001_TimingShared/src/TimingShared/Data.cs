@@ -51,8 +51,7 @@ namespace TimingShared
             mCones = cones;
             mGates = gates;
             mDNF = dnf;
-            // A group ID of 0 leaves the run without a group, and GetRunGroupID would then fail on
-            // the null group.
+            // A group ID of 0 leaves the run without a group, and GetRunGroupID then returns 0.
             if (0 != groupID)
                 mGroup = ev.FindRunGroup(groupID);
             mCourseID = courseID;
@@ -81,7 +80,7 @@ namespace TimingShared
         }
 
         public int GetRunGroupID() {
-            return mGroup.GetID();
+            return (null != mGroup) ? mGroup.GetID() : 0;
         }
 
         public Driver GetDriver() {
