@@ -87,9 +87,10 @@ namespace Announcer
 
         protected bool SetupNetwork()
         {
+            UdpClient udpClient = null;
             try
             {
-                UdpClient udpClient = new UdpClient();
+                udpClient = new UdpClient();
                 udpClient.Client.SendTimeout = 2000;
                 udpClient.Client.ReceiveTimeout = 2000;
                 byte[] sendBytes = Encoding.ASCII.GetBytes(Crypto.EncryptStringAES("Name~" + this.mEvent.GetAppName(), kSecurityKey));
@@ -121,7 +122,8 @@ namespace Announcer
             }
             catch
             {
-                // Not much to do if this fails
+                // Not much to do if this fails, but the socket is closed.
+                udpClient?.Close();
             }
 
             // Timeouts, decryption errors and short replies all fall here. The result comes only
