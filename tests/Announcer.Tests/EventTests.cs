@@ -30,7 +30,9 @@ public class EventTests
         Assert.Equal("", ((Label)typeof(EventWindow).GetField("mTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Text);
         Driver driver = ev.FindDriver(1);
 
-        // A run of the other event's car changes nothing here, and later notices still show.
+        // A car added to the other event and a run of its car change nothing here, and later
+        // notices still show.
+        Database.Execute(TimingStation.sConnect, "insert into driver (id, carclass, rungroup, number) values (91, 90, 90, '8')");
         Database.Execute(TimingStation.sConnect, "insert into run (id, driver, course, rawtime, cones, gates, dnf, rungroup) values (90, 90, 90, 50.0, 0, 0, false, 90)");
 
         // Staged at the station, the car shows as staged in "next to finish".

@@ -409,8 +409,9 @@ public override void NotifyDriver( string action, int driverID, int carClassID, 
 		{
 			Driver driver = FindDriver( driverID );
 
-			// A repeated INSERT leaves the existing driver and its info untouched.
-			if( driver == null )
+			// A repeated INSERT leaves the existing driver and its info untouched, and a driver of a
+			// class not loaded here, such as one of another event, is not added.
+			if( ( driver == null ) && ( carClass != null ) )
 			{
 				driver = new Driver( this, carClass, indexClass, driverID, number, group, state, command, commandIndex, codriver );
 				driver.SetDriverInfo( info );
