@@ -212,6 +212,24 @@ public class FileTests
         Assert.Equal(new[] { "9", "18", "8", "7", "44" }, Rows(Save(s => ev.SaveAll(s)), 1));
     }
 
+    [Fact]
+    public void AllRunsTotalsCountTheRunsMadeSinceAnExport()
+    {
+        Event ev = Open("fil_all_runs");
+        Options options = new Options(ev.mOptions);
+        options.mUseRuns = Options.kUseAllRuns;
+        Assert.True(ev.UpdateEvent(ev.mOptions, options));
+        ev = Load(ev, ev.GetID());
+        new CarClass(ev, "STR", 0.825, "Street Touring", ev.GetRunGroup(), false);
+        int north = ev.mOptions.mCourse1ID;
+
+        // Two of three runs have no total yet; with the third the total is their sum.
+        Entry(ev, "STR", "7", "Ann", false, north, 0, 50.0, 49.0);
+        Assert.Equal(new[] { "1T|7|9999.000" }, Rows(Save(s => ev.Save(s, north)), 0, 1, 12));
+        Entry(ev, "STR", "7", "Ann", false, north, 0, 51.0);
+        Assert.Equal(new[] { "1T|7|150.000" }, Rows(Save(s => ev.Save(s, north)), 0, 1, 12));
+    }
+
     [Theory]
     [InlineData("North", "By Class", "9,7,8")]
     [InlineData("Combined", "By Class", "9,8,7")]
@@ -410,6 +428,8 @@ public class FileTests
         Driver dee = Entry(ev, "NS", "5", "Dee", false, options.mCourse2ID, 0, 62.0);
         Driver fay = Entry(ev, "NS", "6", "Fay", false, options.mCourse2ID, 0, 63.0);
         Entry(ev, "STR", "107", "Eve", false, options.mCourse1ID, 0, 53.0);
+        // Ann's third run on North, every run it counts.
+        Entry(ev, "STR", "7", "Ann", false, options.mCourse1ID, 0, 51.0);
         // A pair picked in Edit Driver, stored on both sides.
         dee.SetCoDriver(fay);
         fay.SetCoDriver(dee);
@@ -429,6 +449,8 @@ public class FileTests
         ev.SetNotify(false);
         Call(ev, "ImportJSONEvent", Newtonsoft.Json.JsonConvert.DeserializeObject<JSONEvent>(json));
         ev.SetNotify(true);
+        // Ann's runs on South, imported after her three on North, give South its best.
+        Assert.Equal(60.0, ev.FindCarClass("STR", false, null).FindDriver("7").GetBest(ev.mOptions.mCourse2ID)?.GetRawTime(false));
 
         ev = Load(ev, ev.GetID());
         Assert.True(ev.FindCarClass("NS", false, null).IsNovice());

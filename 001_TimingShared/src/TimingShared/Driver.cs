@@ -221,8 +221,8 @@ namespace TimingShared
         /// <summary>
         /// Pairs drivers whose numbers differ by the double-driver offset. A number below the
         /// offset looks up number+offset; otherwise number-offset is tried first and then
-        /// number+offset. A non-numeric or empty number falls back to 999. Example: offset 100, car
-        /// 105 looks for 5, then 205.
+        /// number+offset. An empty number falls back to 999; a non-numeric one is not paired.
+        /// Example: offset 100, car 105 looks for 5, then 205.
         /// </summary>
         void FindCoDriver()
         {
@@ -237,7 +237,8 @@ namespace TimingShared
                     }
                     catch
                     {
-
+                        // A number that is not numeric has no partner by offset.
+                        return;
                     }
                 }
                 if (number < mEvent.mOptions.mDoubleDriverOffset)
@@ -469,8 +470,8 @@ namespace TimingShared
                 if (!run.GetDNF())
                 {
                     // Runs past the event's run count for the course still get stored but never
-                    // become the best.
-                    if ((mEvent == null) || mRunCount <= mEvent.GetRunCount(course))
+                    // become the best; the count is of the timed runs already on this course.
+                    if ((mEvent == null) || FindRun(course, mEvent.GetRunCount(course) - 1) == null)
                     {
                         if (t.mBest == null || run.GetTime().CompareTo(t.mBest.GetTime()) < 0)
                         {
@@ -1119,8 +1120,9 @@ namespace TimingShared
                 t = new DriverTotals();
                 mTotals[mCurrentCourse] = t;
             }
-            // Only the total is reset here; a DNF flag set on an earlier call stays set.
+            // The total and the DNF flag are reset here, so runs added since an earlier call count.
             t.mTotal = 0.0;
+            t.mDNF = false;
             if (mCourses.ContainsKey(mCurrentCourse))
             {
                 for (LinkedListNode<Run> runnode = mCourses[mCurrentCourse].First;

@@ -228,8 +228,8 @@ namespace TimingShared
 
             if (mEvent != null)
             {
-                // A number that is empty or not numeric falls back to 999 and is paired as if it
-                // were that number.
+                // An empty number falls back to 999 and is paired as if it were that number; a
+                // number that is not numeric is not paired.
                 int number = 999;
                 if (mNumber.Length > 0)
                 {
@@ -237,7 +237,7 @@ namespace TimingShared
                     {
                         number = Convert.ToInt32(mNumber);
                     }
-                    catch { }
+                    catch { return; }
                 }
                 if (number < mEvent.mOptions.mDoubleDriverOffset)
                 {
@@ -474,8 +474,9 @@ namespace TimingShared
                 if (!run.GetDNF())
                 {
                     // Runs beyond the event's run count for this course are stored but never
-                    // become best; with no event every run may become best.
-                    if (mEvent == null || mRunCount <= mEvent.GetRunCount(course))
+                    // become best, counting the timed runs already on this course; with no event
+                    // every run may become best.
+                    if (mEvent == null || FindRun(course, mEvent.GetRunCount(course) - 1) == null)
                     {
                         if (driverTotals.mBest == null || run.GetTime(true, false).CompareTo(driverTotals.mBest.GetTime(true, false)) < 0)
                         {
@@ -1161,6 +1162,7 @@ namespace TimingShared
                 mTotals[mCurrentCourse] = driverTotals;
             }
             driverTotals.mTotal = 0;
+            driverTotals.mDNF = false;
 
             if (mCourses.ContainsKey(mCurrentCourse))
             {
@@ -1197,8 +1199,8 @@ namespace TimingShared
                     }
                 }
             }
-            // Fewer timed runs than counts marks the course DNF. mDNF is never reset to false
-            // here, so it stays set once raised.
+            // Fewer timed runs than counts marks the course DNF. mDNF is reset above, so a
+            // course is DNF only for the runs it has now.
             while (i < counts)
             {
                 i++;
