@@ -534,11 +534,6 @@ namespace TimingShared
             {
                 if (mRuns.Remove(run))
                 {
-                    // A timed run was counted when added, so it is uncounted here.
-                    if (0.0 != run.GetRawTime())
-                    {
-                        mRunCount--;
-                    }
                     if (!dontRemove)
                     {
                         mEvent.RemoveRun(this, run);
