@@ -418,9 +418,9 @@ namespace LiveTiming
                         driver.SetDriverInfo(info);
                         driver.SetState(state, false);
 
-                        // For state 2 the window redraws the driver's last run on the current
-                        // course.
-                        if (2 == state)
+                        // For a driver on course the window redraws the driver's last run on the
+                        // current course.
+                        if (Driver.STATE_ONCOURSE == state)
                         {
                             mWindow.UpdateRun(driver, driver.GetLastRun(mOptions.mCurrentCourse));
                         }

@@ -393,8 +393,8 @@ namespace LiveTiming
                 entry.gates = run.GetGates();
                 entry.remove = remove;
                 entry.dnf = run.GetDNF();
-                // Only mUseRuns == 2 turns best-run scoring off.
-                entry.useBest = mEvent.mOptions.mUseRuns != 2;
+                // Only all-runs scoring (kUseAllRuns) turns best-run scoring off.
+                entry.useBest = mEvent.mOptions.mUseRuns != Options.kUseAllRuns;
                 entry.split1 = run.GetSplit1Str();
                 entry.split2 = run.GetSplit2Str();
                 runs.Add(entry);
@@ -466,7 +466,7 @@ namespace LiveTiming
                     entry.gates = run.GetGates();
                     entry.remove = false;
                     entry.dnf = run.GetDNF();
-                    entry.useBest = mEvent.mOptions.mUseRuns != 2;
+                    entry.useBest = mEvent.mOptions.mUseRuns != Options.kUseAllRuns;
                     runs.Add(entry);
                 }
             }
