@@ -176,7 +176,7 @@ namespace LiveTiming
                         {
                             Close();
                             mLoading = true;
-                            mSQL.GetEvent(System.Convert.ToInt32(id), System.Convert.ToInt32(currentCourse));
+                            mSQL.GetEvent(id, currentCourse);
                         }
                     }
                 }
@@ -286,7 +286,7 @@ namespace LiveTiming
                     }
                     else
                     {
-                        score = (int)System.Math.Round(fastest / run.GetTime(true, true) * (double)(mOptions.mPoints));
+                        score = (int)System.Math.Round(fastest / run.GetTime(true, true) * mOptions.mPoints);
                     }
 
                     index.points = score.ToString();
