@@ -343,20 +343,20 @@ namespace LiveTiming
                     liveEvent.course = mEvent.mOptions.mCourse2Name;
                 }
 
-                List<string> odds = new List<string>();
+                List<string> otherCourses = new List<string>();
                 // With more than one course, this lists the course that this run is not on.
                 if (mEvent.mOptions.mCourseCount > 1)
                 {
                     if (run.GetCourse() == mEvent.mOptions.mCourse1ID)
                     {
-                        odds.Add(mEvent.mOptions.mCourse2Name);
+                        otherCourses.Add(mEvent.mOptions.mCourse2Name);
                     }
                     else
                     {
-                        odds.Add(mEvent.mOptions.mCourse1Name);
+                        otherCourses.Add(mEvent.mOptions.mCourse1Name);
                     }
                 }
-                liveEvent.otherCourses = odds.ToArray();
+                liveEvent.otherCourses = otherCourses.ToArray();
 
                 liveEvent.split1 = mEvent.mOptions.mSplit1;
                 liveEvent.split1Name = mEvent.mOptions.mSplit1Name;
@@ -482,20 +482,20 @@ namespace LiveTiming
                     split1Name = mEvent.mOptions.mSplit1Name,
                     split2Name = mEvent.mOptions.mSplit2Name
                 };
-            List<string> odds = new List<string>();
+            List<string> otherCourses = new List<string>();
             if (mEvent.mOptions.mCourseCount > 1)
             {
                 // This lists the course that the course passed in is not.
                 if (course == mEvent.mOptions.mCourse1ID)
                 {
-                    odds.Add(mEvent.mOptions.mCourse2Name);
+                    otherCourses.Add(mEvent.mOptions.mCourse2Name);
                 }
                 else
                 {
-                    odds.Add(mEvent.mOptions.mCourse1Name);
+                    otherCourses.Add(mEvent.mOptions.mCourse1Name);
                 }
             }
-            liveEvent.otherCourses = odds.ToArray();
+            liveEvent.otherCourses = otherCourses.ToArray();
 
             liveEvent.runs = runs.ToArray();
 
