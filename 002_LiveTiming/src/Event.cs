@@ -160,14 +160,14 @@ namespace LiveTiming
                         // queue meanwhile.
                         if (SetCourse(currentCourse) && null != runGroup)
                         {
-                            string currentCourse2 = GetCurrentCourseName();
+                            string currentCourseName = GetCurrentCourseName();
 
-                            if (currentCourse2.Length > 0)
+                            if (currentCourseName.Length > 0)
                             {
-                                currentCourse2 = " course: " + currentCourse2;
+                                currentCourseName = " course: " + currentCourseName;
                             }
 
-                            string pageTitle = mOptions.mName + " run group " + runGroup.GetName() + currentCourse2;
+                            string pageTitle = mOptions.mName + " run group " + runGroup.GetName() + currentCourseName;
                             SetRunGroup(runGroup);
                             runGroup.GetRuns();
                             mWindow.Setup(pageTitle, courseChanged);
