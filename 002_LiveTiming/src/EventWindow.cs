@@ -428,11 +428,9 @@ namespace LiveTiming
         private LiveEvent GetLiveEvent(int course, string courseName)
         {
             List<LiveTimingRun> runs = new List<LiveTimingRun>();
-            Driver[] drivers = mEvent.GetDrivers();
-            foreach (Driver driver in drivers)
+            foreach (Driver driver in mEvent.GetDrivers())
             {
-                LinkedList<Run> new_runs = driver.GetRuns(course);
-                foreach (Run run in new_runs)
+                foreach (Run run in driver.GetRuns(course))
                 {
                     RunGroup rungroup = run.GetRunGroup();
                     DriverInfo info = driver.GetDriverInfo();
