@@ -160,14 +160,14 @@ namespace LiveTiming
                         // queue meanwhile.
                         if (SetCourse(currentCourse) && null != runGroup)
                         {
-                            string currentCourse2 = GetCurrentCourseName();
+                            string currentCourseName = GetCurrentCourseName();
 
-                            if (currentCourse2.Length > 0)
+                            if (currentCourseName.Length > 0)
                             {
-                                currentCourse2 = " course: " + currentCourse2;
+                                currentCourseName = " course: " + currentCourseName;
                             }
 
-                            string pageTitle = mOptions.mName + " run group " + runGroup.GetName() + currentCourse2;
+                            string pageTitle = mOptions.mName + " run group " + runGroup.GetName() + currentCourseName;
                             SetRunGroup(runGroup);
                             runGroup.GetRuns();
                             mWindow.Setup(pageTitle, courseChanged);
@@ -176,7 +176,7 @@ namespace LiveTiming
                         {
                             Close();
                             mLoading = true;
-                            mSQL.GetEvent(System.Convert.ToInt32(id), System.Convert.ToInt32(currentCourse));
+                            mSQL.GetEvent(id, currentCourse);
                         }
                     }
                 }
@@ -286,7 +286,7 @@ namespace LiveTiming
                     }
                     else
                     {
-                        score = (int)System.Math.Round(fastest / run.GetTime(true, true) * (double)(mOptions.mPoints));
+                        score = (int)System.Math.Round(fastest / run.GetTime(true, true) * mOptions.mPoints);
                     }
 
                     index.points = score.ToString();
@@ -418,9 +418,9 @@ namespace LiveTiming
                         driver.SetDriverInfo(info);
                         driver.SetState(state, false);
 
-                        // For state 2 the window redraws the driver's last run on the current
-                        // course.
-                        if (2 == state)
+                        // For a driver on course the window redraws the driver's last run on the
+                        // current course.
+                        if (Driver.STATE_ONCOURSE == state)
                         {
                             mWindow.UpdateRun(driver, driver.GetLastRun(mOptions.mCurrentCourse));
                         }

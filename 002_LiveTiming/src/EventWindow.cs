@@ -343,20 +343,20 @@ namespace LiveTiming
                     liveEvent.course = mEvent.mOptions.mCourse2Name;
                 }
 
-                List<string> odds = new List<string>();
+                List<string> otherCourses = new List<string>();
                 // With more than one course, this lists the course that this run is not on.
                 if (mEvent.mOptions.mCourseCount > 1)
                 {
                     if (run.GetCourse() == mEvent.mOptions.mCourse1ID)
                     {
-                        odds.Add(mEvent.mOptions.mCourse2Name);
+                        otherCourses.Add(mEvent.mOptions.mCourse2Name);
                     }
                     else
                     {
-                        odds.Add(mEvent.mOptions.mCourse1Name);
+                        otherCourses.Add(mEvent.mOptions.mCourse1Name);
                     }
                 }
-                liveEvent.otherCourses = odds.ToArray();
+                liveEvent.otherCourses = otherCourses.ToArray();
 
                 liveEvent.split1 = mEvent.mOptions.mSplit1;
                 liveEvent.split1Name = mEvent.mOptions.mSplit1Name;
@@ -393,8 +393,8 @@ namespace LiveTiming
                 entry.gates = run.GetGates();
                 entry.remove = remove;
                 entry.dnf = run.GetDNF();
-                // Only mUseRuns == 2 turns best-run scoring off.
-                entry.useBest = mEvent.mOptions.mUseRuns != 2;
+                // Only all-runs scoring (kUseAllRuns) turns best-run scoring off.
+                entry.useBest = mEvent.mOptions.mUseRuns != Options.kUseAllRuns;
                 entry.split1 = run.GetSplit1Str();
                 entry.split2 = run.GetSplit2Str();
                 runs.Add(entry);
@@ -428,11 +428,9 @@ namespace LiveTiming
         private LiveEvent GetLiveEvent(int course, string courseName)
         {
             List<LiveTimingRun> runs = new List<LiveTimingRun>();
-            Driver[] drivers = mEvent.GetDrivers();
-            foreach (Driver driver in drivers)
+            foreach (Driver driver in mEvent.GetDrivers())
             {
-                LinkedList<Run> new_runs = driver.GetRuns(course);
-                foreach (Run run in new_runs)
+                foreach (Run run in driver.GetRuns(course))
                 {
                     RunGroup rungroup = run.GetRunGroup();
                     DriverInfo info = driver.GetDriverInfo();
@@ -466,7 +464,7 @@ namespace LiveTiming
                     entry.gates = run.GetGates();
                     entry.remove = false;
                     entry.dnf = run.GetDNF();
-                    entry.useBest = mEvent.mOptions.mUseRuns != 2;
+                    entry.useBest = mEvent.mOptions.mUseRuns != Options.kUseAllRuns;
                     runs.Add(entry);
                 }
             }
@@ -482,20 +480,20 @@ namespace LiveTiming
                     split1Name = mEvent.mOptions.mSplit1Name,
                     split2Name = mEvent.mOptions.mSplit2Name
                 };
-            List<string> odds = new List<string>();
+            List<string> otherCourses = new List<string>();
             if (mEvent.mOptions.mCourseCount > 1)
             {
                 // This lists the course that the course passed in is not.
                 if (course == mEvent.mOptions.mCourse1ID)
                 {
-                    odds.Add(mEvent.mOptions.mCourse2Name);
+                    otherCourses.Add(mEvent.mOptions.mCourse2Name);
                 }
                 else
                 {
-                    odds.Add(mEvent.mOptions.mCourse1Name);
+                    otherCourses.Add(mEvent.mOptions.mCourse1Name);
                 }
             }
-            liveEvent.otherCourses = odds.ToArray();
+            liveEvent.otherCourses = otherCourses.ToArray();
 
             liveEvent.runs = runs.ToArray();
 
