@@ -122,12 +122,12 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             string name = GetJsonString(dat.name);
                             double index = GetJsonDouble(dat.index, 0);
-                            string cat = GetJsonString(dat.description);
-                            string desc = GetJsonString(dat.category);
+                            string description = GetJsonString(dat.description);
+                            string category = GetJsonString(dat.category);
                             int rund = GetJsonInt(dat.rungroup, 0);
                             bool nov = GetJsonBool(dat.novice, false);
 
-                            mEvent.NotifyCarClass(ac, id, name, index, cat,desc, rund, nov);
+                            mEvent.NotifyCarClass(ac, id, name, index, description,category, rund, nov);
                         }
                         break;
                        case "course":
