@@ -37,11 +37,11 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             // A default of -1 means no run group or course was sent, which keeps
                             // it apart from a real id of 0.
-                            int pen = GetJsonInt(dat.currentrungroup, -1);
-                            int pencr = GetJsonInt(dat.currentcourse, -1);
+                            int currentRunGroup = GetJsonInt(dat.currentrungroup, -1);
+                            int currentCourse = GetJsonInt(dat.currentcourse, -1);
                             double last = GetJsonDouble(dat.lasttime, 0.0);
 
-                            mEvent.NotifyEvent(ac,name,id,pen,pencr,last);
+                            mEvent.NotifyEvent(ac,name,id,currentRunGroup,currentCourse,last);
                         }
                         break;
                        case "settings":
