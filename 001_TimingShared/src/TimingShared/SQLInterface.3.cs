@@ -74,12 +74,12 @@ namespace TimingShared
                             double split2 = GetJsonDouble(dat.split2, 0.0);
                             int cones = GetJsonInt(dat.cones, 0);
                             int gates = GetJsonInt(dat.gates, 0);
-                            bool ds = GetJsonBool(dat.dnf, false);
+                            bool dnf = GetJsonBool(dat.dnf, false);
                             // The created time is cast directly with no fallback, unlike the other
                             // run fields.
                             DateTime cre = (DateTime)(dat.created);
 
-                            mEvent.NotifyRun(ac, id, driv, rund, cre, time, cones, gates, ds, cour, split1, split2);
+                            mEvent.NotifyRun(ac, id, driv, rund, cre, time, cones, gates, dnf, cour, split1, split2);
                         }
                         break;
 
