@@ -798,15 +798,15 @@ namespace TimingShared
 					info.mCar = GetString(dr, 16);
 					info.mNovice = GetBool(dr, 17);
 					info.mMember = GetString(dr, 6);
-					int id = GetInt(dr, 18);
+					int indexClassID = GetInt(dr, 18);
 					int codriver = GetInt(dr, 19);
-					CarClass c = null;
+					CarClass indexClass = null;
 					// 0 means no index class, so the lookup is skipped and null is passed.
-					if (id != 0)
+					if (indexClassID != 0)
 					{
-						c = mEvent.FindCarClass(id);
+						indexClass = mEvent.FindCarClass(indexClassID);
 					}
-					mEvent.InitDriver(carClass, c, info,
+					mEvent.InitDriver(carClass, indexClass, info,
 										GetInt(dr, 0),
 										GetString(dr, 1),
 										GetInt(dr, 2),
