@@ -14,10 +14,8 @@ namespace TimingShared
         {
             if (json != null)
             {
-                var jsonType = json.Type;
-
                 // Checked before the cast because casting a JSON null token to int throws.
-                if (JTokenType.Null != jsonType)
+                if (JTokenType.Null != json.Type)
                 {
                     return (int)json;
                 }
@@ -30,9 +28,7 @@ namespace TimingShared
         {
             if (json != null)
             {
-                var jsonType = json.Type;
-
-                if (JTokenType.Null != jsonType)
+                if (JTokenType.Null != json.Type)
                 {
                     return (double)json;
                 }
@@ -45,9 +41,7 @@ namespace TimingShared
         {
             if (json != null)
             {
-                var jsonType = json.Type;
-
-                if (JTokenType.Null != jsonType)
+                if (JTokenType.Null != json.Type)
                 {
                     return (bool)json;
                 }
