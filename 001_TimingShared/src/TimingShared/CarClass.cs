@@ -62,7 +62,7 @@ namespace TimingShared
         {
             // Summing all runs (option 2), or a forced all-runs pass, needs the comparator that
             // sorts on totals.
-            if (useAll || mEvent.mOptions.mUseRuns == 2)
+            if (useAll || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
             {
                 return new SortedSet<Driver>(new AllTimeComparator());
             }
@@ -382,7 +382,7 @@ namespace TimingShared
         {
             SortedSet<Driver> list = CreateDrivers(useAll);
             Run[] worst = null;
-            if (mEvent.mOptions.mUseRuns == 2)
+            if (mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
             {
                 // When we're summing up all the runs in a class, we also have to consider worst runs on a per-run
                 // basis.  If someone in the class doesn't have a particular run (for whatever reason, most likely
@@ -425,7 +425,7 @@ namespace TimingShared
             foreach (Driver driver in mDrivers)
             {
                 driver.SetCurrentCourse(course);
-                if (useAll || mEvent.mOptions.mUseRuns == 2)
+                if (useAll || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                 {
                     // Totals are computed here, before the drivers are added to the new set,
                     // because the all-time comparator sorts on them.

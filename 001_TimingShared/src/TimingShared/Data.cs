@@ -190,7 +190,7 @@ namespace TimingShared
         public double GetTime(bool useDNF = true, bool indexed = false) {
             double time;
             if (useDNF && mDNF) {
-                if (1 == mEvent.mOptions.mUseRuns)
+                if (Options.kUseBestRunOnly == mEvent.mOptions.mUseRuns)
                     return 0;
                 int runNum = mDriver.GetRunNumber(mCourseID, this);
                 Run run = mDriver.GetClass().GetWorstRun(mCourseID, runNum);

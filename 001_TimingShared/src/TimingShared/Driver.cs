@@ -481,7 +481,7 @@ namespace TimingShared
                         // With mUseRuns equal to 2 the class is reordered after every counted run,
                         // not only when the best improves, since standings then depend on more
                         // than the best run.
-                        if (changedOrder || (mEvent == null) || mEvent.mOptions.mUseRuns == 2)
+                        if (changedOrder || (mEvent == null) || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                         {
                             if (mClass != null)
                             {
@@ -694,7 +694,7 @@ namespace TimingShared
                 }
                 else
                 {
-                    if (mEvent.mOptions.mUseRuns == 2)
+                    if (mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                     {
                         mClass.RemoveDriver(this);
                         mClass.AddDriver(this);
