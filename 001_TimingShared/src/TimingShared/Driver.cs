@@ -500,17 +500,17 @@ namespace TimingShared
             // The last run is set even for untimed or uncounted runs, so staged and on-course
             // lookups see the newest entry.
             t.mLast = run;
-            LinkedList<Run> _runs;
+            LinkedList<Run> runs;
             if (mCourses.ContainsKey(course))
             {
-                _runs = mCourses[course];
+                runs = mCourses[course];
             }
             else
             {
-                _runs = new LinkedList<Run>();
-                mCourses[course] = _runs;
+                runs = new LinkedList<Run>();
+                mCourses[course] = runs;
             }
-            _runs.AddLast(run);
+            runs.AddLast(run);
             mEvent?.UpdateRun(this, run);
 
             return changedOrder;
@@ -527,20 +527,20 @@ namespace TimingShared
 
             // Both dictionaries are indexed directly, so the run's course must already have runs
             // and totals for this driver or this throws.
-            LinkedList<Run> mRuns = mCourses[run.GetCourse()];
+            LinkedList<Run> runs = mCourses[run.GetCourse()];
             DriverTotals totals = mTotals[run.GetCourse()];
 
-            if (mRuns != null && (force || run.GetRawTime() <= 0))
+            if (runs != null && (force || run.GetRawTime() <= 0))
             {
-                if (mRuns.Remove(run))
+                if (runs.Remove(run))
                 {
                     if (!dontRemove)
                     {
                         mEvent.RemoveRun(this, run);
                     }
-                    if (mRuns.Count > 0)
+                    if (runs.Count > 0)
                     {
-                        totals.mLast = mRuns.Last.Value;
+                        totals.mLast = runs.Last.Value;
                     }
                     else
                     {
