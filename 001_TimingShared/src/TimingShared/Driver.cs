@@ -1095,15 +1095,15 @@ namespace TimingShared
         public void GetTotalTime(Run[] worst)
         {
 
-            int _runs;
+            int maxRuns;
             int runCount = 0;
             if (mEvent != null)
             {
-                _runs = mEvent.GetRunCount(mCurrentCourse);
+                maxRuns = mEvent.GetRunCount(mCurrentCourse);
             }
             else
             {
-                _runs = 2;
+                maxRuns = 2;
             }
             DriverTotals t;
             if (mTotals.ContainsKey(mCurrentCourse))
@@ -1126,7 +1126,7 @@ namespace TimingShared
                     if (runnode.Value.GetRawTime() != 0)
                     {
                         runCount++;
-                        if (runCount <= _runs)
+                        if (runCount <= maxRuns)
                         {
                             if (!runnode.Value.GetDNF())
                             {
@@ -1141,7 +1141,7 @@ namespace TimingShared
                                 t.mDNF = true;
                             }
                         }
-                        if (runCount >= _runs)
+                        if (runCount >= maxRuns)
                         {
                             break;
                         }
@@ -1151,7 +1151,7 @@ namespace TimingShared
 
             // Fewer timed runs than N marks the course DNF, so a driver with 2 of 3 runs never
             // gets a comparable total.
-            for (; runCount < _runs; runCount++)
+            for (; runCount < maxRuns; runCount++)
             {
                 t.mDNF = true;
             }
@@ -1185,15 +1185,15 @@ namespace TimingShared
         public void GetTotals(int course)
         {
             Run lowestRun = null;
-            int _runs;
+            int maxRuns;
             int runCount = 0;
             if (mEvent != null)
             {
-                _runs = mEvent.GetRunCount(course);
+                maxRuns = mEvent.GetRunCount(course);
             }
             else
             {
-                _runs = 4;
+                maxRuns = 4;
             }
             DriverTotals t;
             if (mTotals.ContainsKey(course))
@@ -1231,7 +1231,7 @@ namespace TimingShared
                             lowestRun = value;
                         }
                     }
-                    if (runCount >= _runs)
+                    if (runCount >= maxRuns)
                         break;
                 }
             }
