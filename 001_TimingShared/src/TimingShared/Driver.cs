@@ -710,9 +710,9 @@ namespace TimingShared
         public Run FindRunByID(int id)
         {
             Run found = null;
-            foreach (KeyValuePair<int, LinkedList<Run>> run in mCourses)
+            foreach (KeyValuePair<int, LinkedList<Run>> course in mCourses)
             {
-                foreach (Run r in run.Value)
+                foreach (Run r in course.Value)
                 {
                     if (id == r.GetID())
                     {
