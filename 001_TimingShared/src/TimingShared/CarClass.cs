@@ -495,7 +495,7 @@ namespace TimingShared
                 if (driver.GetID() == d.GetID())
                 {
                     // This is our man...
-                    Run bestIndex = driver.GetBest(course);
+                    Run best = driver.GetBest(course);
                     // Uses the driver's index class when one is set, otherwise the driver's own
                     // class.
                     CarClass use = driver.GetIndexClass();
@@ -505,10 +505,10 @@ namespace TimingShared
                     }
                     double index = use.GetIndex();
 
-                    if (bestIndex != null)
+                    if (best != null)
                     {
-                        pos.mBest = bestIndex.GetTime(true);
-                        pos.mBestIndex = bestIndex.GetTime(true, true);
+                        pos.mBest = best.GetTime(true);
+                        pos.mBestIndex = best.GetTime(true, true);
                         if (firstbest != null)
                         {
                             // Dividing the leader's indexed time by this driver's index gives the
