@@ -220,7 +220,7 @@ public override void NotifyRunGroups( string action, int id, string name, int in
 
 //////////////////////////////////////////////////////////////////////
 
-Driver FindRun( int runID )
+Driver FindDriverByRun( int runID )
 {
 	foreach( Driver d in mDrivers )
 	{
@@ -278,7 +278,7 @@ public override void NotifyRun( string action, int runID, int driverID,
 		{
 			// The run was not under this driver, so it is being reassigned. Find which driver
 			// currently holds it.
-			Driver oldDriver = FindRun( runID );
+			Driver oldDriver = FindDriverByRun( runID );
 
 			if( oldDriver != null )
 			{
