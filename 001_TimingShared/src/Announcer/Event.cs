@@ -428,8 +428,6 @@ public override void NotifyDriver( string action, int driverID, int carClassID, 
 				// is unchanged in the same notice.
 				if( ! driver.IsInState( state ) )
 				{
-					int currentCourse = GetCurrentCourse();
-
 					driver.SetState( state, true );
 					mWindow.ChangeDriverState( driver, state );
 				}
