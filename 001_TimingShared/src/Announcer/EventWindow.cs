@@ -232,17 +232,17 @@ namespace Announcer
                 }
             }
 
-            // Positions are taken with and without the latest run. The local named now holds the
-            // position without it, and the call below passes it as the earlier position, so the
-            // Was/Now columns still read old then new.
+            // Positions are taken with and without the latest run: was holds the position
+            // without it and now the position with it, so the Was/Now columns read old then
+            // new.
             if (null != mostRecent)
             {
                 Driver driver = mostRecent.GetDriver();
                 CarClass carClass = driver.GetClass();
                 int courseIndex = this.mEvent.GetCurrentCourse();
                 Run best = driver.GetBest(courseIndex);
-                DriverPosition now;
-                DriverPosition was = carClass.GetPosition(driver);
+                DriverPosition was;
+                DriverPosition now = carClass.GetPosition(driver);
                 if (best == mostRecent)
                 {
                     // The driver leaves the class before its runs change and is put back after, so
@@ -251,7 +251,7 @@ namespace Announcer
                     carClass.RemoveDriver(driver);
                     driver.RemoveRun(mostRecent, true, true);
                     carClass.AddDriver(driver);
-                    now = carClass.GetPosition(driver);
+                    was = carClass.GetPosition(driver);
 
                     carClass.RemoveDriver(driver);
                     driver.AddRun(mostRecent, true, false);
@@ -259,10 +259,10 @@ namespace Announcer
                 }
                 else
                 {
-                    now = was;
+                    was = now;
                 }
 
-                this.AddFinish(now, was, false, mostRecent.GetID());
+                this.AddFinish(was, now, false, mostRecent.GetID());
             }
 
             int count = this.mEvent.GetRunCount(this.mEvent.GetCurrentCourse());
