@@ -530,7 +530,7 @@ namespace Announcer
             // handlers.
             this.mMostRecent.Rows.Clear();
 
-            FinalRun now2 = new FinalRun(was, now, id);
+            FinalRun finalRun = new FinalRun(was, now, id);
             object[] row = new object[7];
             row[0] = was.mDriver.GetClass().GetName();
             row[1] = was.mDriver.GetNumber();
@@ -562,7 +562,7 @@ namespace Announcer
             row[6] = now.mPosition;
 
             this.mMostRecent.Rows.Insert(0, row);
-            this.mMostRecent.Rows[0].Tag = now2;
+            this.mMostRecent.Rows[0].Tag = finalRun;
         }
 
         private void DeleteDriverInternal(Driver driver)
