@@ -305,13 +305,13 @@ namespace Announcer
             this.mClassResults.Rows.Clear();
             SortedSet<Driver> results = carClass.GetDrivers();
             int count = this.mEvent.GetRunCount(this.mEvent.GetCurrentCourse());
-            bool index = false;
+            bool indexed = false;
 
             this.mClassResultsLabel.Text = "Class results for " + carClass.GetName();
             if (carClass.IsIndexed())
             {
                 this.mClassResultsLabel.Text += " (Indexed)";
-                index = true;
+                indexed = true;
             }
 
             int position = 1;
@@ -326,7 +326,7 @@ namespace Announcer
                 // any stored position.
                 row[0] = position++;
                 row[1] = driver.GetNumber();
-                if (index)
+                if (indexed)
                 {
                     indexClass = driver.GetIndexClass();
                     row[1] += "\n" + carClass.GetName();
@@ -357,10 +357,10 @@ namespace Announcer
                         row[3 + num] += run.GetRawTimeStr(false);
                         // In an indexed class the cell holds the raw time and then the indexed
                         // time on a second line.
-                        if (index)
+                        if (indexed)
                         {
                             row[3 + num] += "\n";
-                            row[3 + num] += run.GetRawTimeStr(index);
+                            row[3 + num] += run.GetRawTimeStr(indexed);
                         }
 
                         if (run.GetDNF())
@@ -396,7 +396,7 @@ namespace Announcer
                 Run bestRun = driver.GetBest(courseIndex);
                 if (null != bestRun)
                 {
-                    row[3 + count] = bestRun.GetTimeStr(index);
+                    row[3 + count] = bestRun.GetTimeStr(indexed);
 
                     if (null == previousBestRun)
                     {
@@ -406,7 +406,7 @@ namespace Announcer
                     {
                         // The gap is to the row above. For example, 45.210 after 44.980 shows
                         // (0.230). The first driver with a best run gets no gap.
-                        double delta = bestRun.GetTime(true, index) - previousBestRun.GetTime(true, index);
+                        double delta = bestRun.GetTime(true, indexed) - previousBestRun.GetTime(true, indexed);
                         row[3 + count] += "\n(" + delta.ToString("F3") + ")";
                         previousBestRun = bestRun;
                     }
@@ -416,11 +416,11 @@ namespace Announcer
                     row[3 + count] = "";
                 }
 
-                int index3 = this.mClassResults.Rows.Add(row);
-                this.mClassResults.Rows[index3].Tag = driver;
+                int rowIndex = this.mClassResults.Rows.Add(row);
+                this.mClassResults.Rows[rowIndex].Tag = driver;
                 if (driver == driverhighlight)
                 {
-                    this.mClassResults.Rows[index3].Selected = true;
+                    this.mClassResults.Rows[rowIndex].Selected = true;
                 }
             }
         }
