@@ -591,15 +591,15 @@ namespace Announcer
             for (int i = this.mClassResults.Rows.Count - 1; i >= 0; --i)
             {
                 // Rows removed from the bottom up keep the remaining indexes valid.
-                Driver results = (Driver)this.mClassResults.Rows[i].Tag;
-                if (null != results)
+                Driver rowDriver = (Driver)this.mClassResults.Rows[i].Tag;
+                if (null != rowDriver)
                 {
-                    if (results.GetClass() != driver.GetClass())
+                    if (rowDriver.GetClass() != driver.GetClass())
                     {
                         break;
                     }
 
-                    if (results == driver)
+                    if (rowDriver == driver)
                     {
                         this.mClassResults.Rows.RemoveAt(i);
                         break;
@@ -1024,10 +1024,10 @@ namespace Announcer
                     lockHeld = true;
                 }
 
-                DriverPosition driver = (DriverPosition)this.mNextFinish.Rows[e.RowIndex].Tag;
-                if (null != driver)
+                DriverPosition position = (DriverPosition)this.mNextFinish.Rows[e.RowIndex].Tag;
+                if (null != position)
                 {
-                    this.SetupCarClass(driver.mDriver.GetClass(), driver.mDriver);
+                    this.SetupCarClass(position.mDriver.GetClass(), position.mDriver);
                 }
 
                 if (lockHeld)
