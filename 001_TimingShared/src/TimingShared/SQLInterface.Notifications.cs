@@ -102,7 +102,7 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             // The index class defaults to -1 when absent, while the other ids here
                             // default to 0.
-                            int index = GetJsonInt(dat.indexclass, -1);
+                            int indexclass = GetJsonInt(dat.indexclass, -1);
                             int codriver = GetJsonInt(dat.codriver, 0);
                             string number = GetJsonString(dat.number);
                             int rund = GetJsonInt(dat.rungroup, 0);
@@ -114,7 +114,7 @@ namespace TimingShared
                             // default value.
                             int cclass = (int)(dat.carclass);
 
-                            mEvent.NotifyDriver(ac, id, cclass, index, number, rund, eventstate, command, cind, codriver, d);
+                            mEvent.NotifyDriver(ac, id, cclass, indexclass, number, rund, eventstate, command, cind, codriver, d);
                          }
                         break;
                         case "carclass":
