@@ -232,17 +232,17 @@ namespace Announcer
                 }
             }
 
-            // Positions are taken with and without the latest run. The local named now holds the
-            // position without it, and the call below passes it as the earlier position, so the
-            // Was/Now columns still read old then new.
+            // Positions are taken with and without the latest run: was holds the position
+            // without it and now the position with it, so the Was/Now columns read old then
+            // new.
             if (null != mostRecent)
             {
                 Driver driver = mostRecent.GetDriver();
                 CarClass carClass = driver.GetClass();
                 int courseIndex = this.mEvent.GetCurrentCourse();
                 Run best = driver.GetBest(courseIndex);
-                DriverPosition now;
-                DriverPosition was = carClass.GetPosition(driver);
+                DriverPosition was;
+                DriverPosition now = carClass.GetPosition(driver);
                 if (best == mostRecent)
                 {
                     // The driver leaves the class before its runs change and is put back after, so
@@ -251,7 +251,7 @@ namespace Announcer
                     carClass.RemoveDriver(driver);
                     driver.RemoveRun(mostRecent, true, true);
                     carClass.AddDriver(driver);
-                    now = carClass.GetPosition(driver);
+                    was = carClass.GetPosition(driver);
 
                     carClass.RemoveDriver(driver);
                     driver.AddRun(mostRecent, true, false);
@@ -259,10 +259,10 @@ namespace Announcer
                 }
                 else
                 {
-                    now = was;
+                    was = now;
                 }
 
-                this.AddFinish(now, was, false, mostRecent.GetID());
+                this.AddFinish(was, now, false, mostRecent.GetID());
             }
 
             int count = this.mEvent.GetRunCount(this.mEvent.GetCurrentCourse());
@@ -305,13 +305,13 @@ namespace Announcer
             this.mClassResults.Rows.Clear();
             SortedSet<Driver> results = carClass.GetDrivers();
             int count = this.mEvent.GetRunCount(this.mEvent.GetCurrentCourse());
-            bool index = false;
+            bool indexed = false;
 
             this.mClassResultsLabel.Text = "Class results for " + carClass.GetName();
             if (carClass.IsIndexed())
             {
                 this.mClassResultsLabel.Text += " (Indexed)";
-                index = true;
+                indexed = true;
             }
 
             int position = 1;
@@ -326,7 +326,7 @@ namespace Announcer
                 // any stored position.
                 row[0] = position++;
                 row[1] = driver.GetNumber();
-                if (index)
+                if (indexed)
                 {
                     indexClass = driver.GetIndexClass();
                     row[1] += "\n" + carClass.GetName();
@@ -357,10 +357,10 @@ namespace Announcer
                         row[3 + num] += run.GetRawTimeStr(false);
                         // In an indexed class the cell holds the raw time and then the indexed
                         // time on a second line.
-                        if (index)
+                        if (indexed)
                         {
                             row[3 + num] += "\n";
-                            row[3 + num] += run.GetRawTimeStr(index);
+                            row[3 + num] += run.GetRawTimeStr(indexed);
                         }
 
                         if (run.GetDNF())
@@ -396,7 +396,7 @@ namespace Announcer
                 Run bestRun = driver.GetBest(courseIndex);
                 if (null != bestRun)
                 {
-                    row[3 + count] = bestRun.GetTimeStr(index);
+                    row[3 + count] = bestRun.GetTimeStr(indexed);
 
                     if (null == previousBestRun)
                     {
@@ -406,7 +406,7 @@ namespace Announcer
                     {
                         // The gap is to the row above. For example, 45.210 after 44.980 shows
                         // (0.230). The first driver with a best run gets no gap.
-                        double delta = bestRun.GetTime(true, index) - previousBestRun.GetTime(true, index);
+                        double delta = bestRun.GetTime(true, indexed) - previousBestRun.GetTime(true, indexed);
                         row[3 + count] += "\n(" + delta.ToString("F3") + ")";
                         previousBestRun = bestRun;
                     }
@@ -416,11 +416,11 @@ namespace Announcer
                     row[3 + count] = "";
                 }
 
-                int index3 = this.mClassResults.Rows.Add(row);
-                this.mClassResults.Rows[index3].Tag = driver;
+                int rowIndex = this.mClassResults.Rows.Add(row);
+                this.mClassResults.Rows[rowIndex].Tag = driver;
                 if (driver == driverhighlight)
                 {
-                    this.mClassResults.Rows[index3].Selected = true;
+                    this.mClassResults.Rows[rowIndex].Selected = true;
                 }
             }
         }
@@ -530,7 +530,7 @@ namespace Announcer
             // handlers.
             this.mMostRecent.Rows.Clear();
 
-            FinalRun now2 = new FinalRun(was, now, id);
+            FinalRun finalRun = new FinalRun(was, now, id);
             object[] row = new object[7];
             row[0] = was.mDriver.GetClass().GetName();
             row[1] = was.mDriver.GetNumber();
@@ -562,7 +562,7 @@ namespace Announcer
             row[6] = now.mPosition;
 
             this.mMostRecent.Rows.Insert(0, row);
-            this.mMostRecent.Rows[0].Tag = now2;
+            this.mMostRecent.Rows[0].Tag = finalRun;
         }
 
         private void DeleteDriverInternal(Driver driver)
@@ -591,15 +591,15 @@ namespace Announcer
             for (int i = this.mClassResults.Rows.Count - 1; i >= 0; --i)
             {
                 // Rows removed from the bottom up keep the remaining indexes valid.
-                Driver results = (Driver)this.mClassResults.Rows[i].Tag;
-                if (null != results)
+                Driver rowDriver = (Driver)this.mClassResults.Rows[i].Tag;
+                if (null != rowDriver)
                 {
-                    if (results.GetClass() != driver.GetClass())
+                    if (rowDriver.GetClass() != driver.GetClass())
                     {
                         break;
                     }
 
-                    if (results == driver)
+                    if (rowDriver == driver)
                     {
                         this.mClassResults.Rows.RemoveAt(i);
                         break;
@@ -1024,10 +1024,10 @@ namespace Announcer
                     lockHeld = true;
                 }
 
-                DriverPosition driver = (DriverPosition)this.mNextFinish.Rows[e.RowIndex].Tag;
-                if (null != driver)
+                DriverPosition position = (DriverPosition)this.mNextFinish.Rows[e.RowIndex].Tag;
+                if (null != position)
                 {
-                    this.SetupCarClass(driver.mDriver.GetClass(), driver.mDriver);
+                    this.SetupCarClass(position.mDriver.GetClass(), position.mDriver);
                 }
 
                 if (lockHeld)

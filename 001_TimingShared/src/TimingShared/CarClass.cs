@@ -62,7 +62,7 @@ namespace TimingShared
         {
             // Summing all runs (option 2), or a forced all-runs pass, needs the comparator that
             // sorts on totals.
-            if (useAll || mEvent.mOptions.mUseRuns == 2)
+            if (useAll || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
             {
                 return new SortedSet<Driver>(new AllTimeComparator());
             }
@@ -382,7 +382,7 @@ namespace TimingShared
         {
             SortedSet<Driver> list = CreateDrivers(useAll);
             Run[] worst = null;
-            if (mEvent.mOptions.mUseRuns == 2)
+            if (mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
             {
                 // When we're summing up all the runs in a class, we also have to consider worst runs on a per-run
                 // basis.  If someone in the class doesn't have a particular run (for whatever reason, most likely
@@ -425,7 +425,7 @@ namespace TimingShared
             foreach (Driver driver in mDrivers)
             {
                 driver.SetCurrentCourse(course);
-                if (useAll || mEvent.mOptions.mUseRuns == 2)
+                if (useAll || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                 {
                     // Totals are computed here, before the drivers are added to the new set,
                     // because the all-time comparator sorts on them.
@@ -495,7 +495,7 @@ namespace TimingShared
                 if (driver.GetID() == d.GetID())
                 {
                     // This is our man...
-                    Run bestIndex = driver.GetBest(course);
+                    Run best = driver.GetBest(course);
                     // Uses the driver's index class when one is set, otherwise the driver's own
                     // class.
                     CarClass use = driver.GetIndexClass();
@@ -505,10 +505,10 @@ namespace TimingShared
                     }
                     double index = use.GetIndex();
 
-                    if (bestIndex != null)
+                    if (best != null)
                     {
-                        pos.mBest = bestIndex.GetTime(true);
-                        pos.mBestIndex = bestIndex.GetTime(true, true);
+                        pos.mBest = best.GetTime(true);
+                        pos.mBestIndex = best.GetTime(true, true);
                         if (firstbest != null)
                         {
                             // Dividing the leader's indexed time by this driver's index gives the

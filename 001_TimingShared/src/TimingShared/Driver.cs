@@ -481,7 +481,7 @@ namespace TimingShared
                         // With mUseRuns equal to 2 the class is reordered after every counted run,
                         // not only when the best improves, since standings then depend on more
                         // than the best run.
-                        if (changedOrder || (mEvent == null) || mEvent.mOptions.mUseRuns == 2)
+                        if (changedOrder || (mEvent == null) || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                         {
                             if (mClass != null)
                             {
@@ -500,17 +500,17 @@ namespace TimingShared
             // The last run is set even for untimed or uncounted runs, so staged and on-course
             // lookups see the newest entry.
             t.mLast = run;
-            LinkedList<Run> _runs;
+            LinkedList<Run> runs;
             if (mCourses.ContainsKey(course))
             {
-                _runs = mCourses[course];
+                runs = mCourses[course];
             }
             else
             {
-                _runs = new LinkedList<Run>();
-                mCourses[course] = _runs;
+                runs = new LinkedList<Run>();
+                mCourses[course] = runs;
             }
-            _runs.AddLast(run);
+            runs.AddLast(run);
             mEvent?.UpdateRun(this, run);
 
             return changedOrder;
@@ -527,20 +527,20 @@ namespace TimingShared
 
             // Both dictionaries are indexed directly, so the run's course must already have runs
             // and totals for this driver or this throws.
-            LinkedList<Run> mRuns = mCourses[run.GetCourse()];
+            LinkedList<Run> runs = mCourses[run.GetCourse()];
             DriverTotals totals = mTotals[run.GetCourse()];
 
-            if (mRuns != null && (force || run.GetRawTime() <= 0))
+            if (runs != null && (force || run.GetRawTime() <= 0))
             {
-                if (mRuns.Remove(run))
+                if (runs.Remove(run))
                 {
                     if (!dontRemove)
                     {
                         mEvent.RemoveRun(this, run);
                     }
-                    if (mRuns.Count > 0)
+                    if (runs.Count > 0)
                     {
-                        totals.mLast = mRuns.Last.Value;
+                        totals.mLast = runs.Last.Value;
                     }
                     else
                     {
@@ -694,7 +694,7 @@ namespace TimingShared
                 }
                 else
                 {
-                    if (mEvent.mOptions.mUseRuns == 2)
+                    if (mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                     {
                         mClass.RemoveDriver(this);
                         mClass.AddDriver(this);
@@ -710,9 +710,9 @@ namespace TimingShared
         public Run FindRunByID(int id)
         {
             Run found = null;
-            foreach (KeyValuePair<int, LinkedList<Run>> run in mCourses)
+            foreach (KeyValuePair<int, LinkedList<Run>> course in mCourses)
             {
-                foreach (Run r in run.Value)
+                foreach (Run r in course.Value)
                 {
                     if (id == r.GetID())
                     {
@@ -1095,15 +1095,15 @@ namespace TimingShared
         public void GetTotalTime(Run[] worst)
         {
 
-            int _runs;
+            int maxRuns;
             int runCount = 0;
             if (mEvent != null)
             {
-                _runs = mEvent.GetRunCount(mCurrentCourse);
+                maxRuns = mEvent.GetRunCount(mCurrentCourse);
             }
             else
             {
-                _runs = 2;
+                maxRuns = 2;
             }
             DriverTotals t;
             if (mTotals.ContainsKey(mCurrentCourse))
@@ -1126,7 +1126,7 @@ namespace TimingShared
                     if (runnode.Value.GetRawTime() != 0)
                     {
                         runCount++;
-                        if (runCount <= _runs)
+                        if (runCount <= maxRuns)
                         {
                             if (!runnode.Value.GetDNF())
                             {
@@ -1141,7 +1141,7 @@ namespace TimingShared
                                 t.mDNF = true;
                             }
                         }
-                        if (runCount >= _runs)
+                        if (runCount >= maxRuns)
                         {
                             break;
                         }
@@ -1151,7 +1151,7 @@ namespace TimingShared
 
             // Fewer timed runs than N marks the course DNF, so a driver with 2 of 3 runs never
             // gets a comparable total.
-            for (; runCount < _runs; runCount++)
+            for (; runCount < maxRuns; runCount++)
             {
                 t.mDNF = true;
             }
@@ -1185,15 +1185,15 @@ namespace TimingShared
         public void GetTotals(int course)
         {
             Run lowestRun = null;
-            int _runs;
+            int maxRuns;
             int runCount = 0;
             if (mEvent != null)
             {
-                _runs = mEvent.GetRunCount(course);
+                maxRuns = mEvent.GetRunCount(course);
             }
             else
             {
-                _runs = 4;
+                maxRuns = 4;
             }
             DriverTotals t;
             if (mTotals.ContainsKey(course))
@@ -1231,7 +1231,7 @@ namespace TimingShared
                             lowestRun = value;
                         }
                     }
-                    if (runCount >= _runs)
+                    if (runCount >= maxRuns)
                         break;
                 }
             }

@@ -37,11 +37,11 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             // A default of -1 means no run group or course was sent, which keeps
                             // it apart from a real id of 0.
-                            int pen = GetJsonInt(dat.currentrungroup, -1);
-                            int pencr = GetJsonInt(dat.currentcourse, -1);
+                            int currentRunGroup = GetJsonInt(dat.currentrungroup, -1);
+                            int currentCourse = GetJsonInt(dat.currentcourse, -1);
                             double last = GetJsonDouble(dat.lasttime, 0.0);
 
-                            mEvent.NotifyEvent(ac,name,id,pen,pencr,last);
+                            mEvent.NotifyEvent(ac,name,id,currentRunGroup,currentCourse,last);
                         }
                         break;
                        case "settings":
@@ -74,12 +74,12 @@ namespace TimingShared
                             double split2 = GetJsonDouble(dat.split2, 0.0);
                             int cones = GetJsonInt(dat.cones, 0);
                             int gates = GetJsonInt(dat.gates, 0);
-                            bool ds = GetJsonBool(dat.dnf, false);
+                            bool dnf = GetJsonBool(dat.dnf, false);
                             // The created time is cast directly with no fallback, unlike the other
                             // run fields.
                             DateTime cre = (DateTime)(dat.created);
 
-                            mEvent.NotifyRun(ac, id, driv, rund, cre, time, cones, gates, ds, cour, split1, split2);
+                            mEvent.NotifyRun(ac, id, driv, rund, cre, time, cones, gates, dnf, cour, split1, split2);
                         }
                         break;
 
@@ -102,7 +102,7 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             // The index class defaults to -1 when absent, while the other ids here
                             // default to 0.
-                            int index = GetJsonInt(dat.indexclass, -1);
+                            int indexclass = GetJsonInt(dat.indexclass, -1);
                             int codriver = GetJsonInt(dat.codriver, 0);
                             string number = GetJsonString(dat.number);
                             int rund = GetJsonInt(dat.rungroup, 0);
@@ -114,7 +114,7 @@ namespace TimingShared
                             // default value.
                             int cclass = (int)(dat.carclass);
 
-                            mEvent.NotifyDriver(ac, id, cclass, index, number, rund, eventstate, command, cind, codriver, d);
+                            mEvent.NotifyDriver(ac, id, cclass, indexclass, number, rund, eventstate, command, cind, codriver, d);
                          }
                         break;
                         case "carclass":
@@ -122,12 +122,12 @@ namespace TimingShared
                             int id = GetJsonInt(dat.id, 0);
                             string name = GetJsonString(dat.name);
                             double index = GetJsonDouble(dat.index, 0);
-                            string cat = GetJsonString(dat.description);
-                            string desc = GetJsonString(dat.category);
+                            string description = GetJsonString(dat.description);
+                            string category = GetJsonString(dat.category);
                             int rund = GetJsonInt(dat.rungroup, 0);
                             bool nov = GetJsonBool(dat.novice, false);
 
-                            mEvent.NotifyCarClass(ac, id, name, index, cat,desc, rund, nov);
+                            mEvent.NotifyCarClass(ac, id, name, index, description,category, rund, nov);
                         }
                         break;
                        case "course":
