@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stands in for the serial timer device (and for a serial barcode scanner) that Timing reads
-# through System.IO.Ports (GAPS 6.6, 6.7). It makes a pseudo-terminal, links it to a name that
+# through System.IO.Ports. It makes a pseudo-terminal, links it to a name that
 # Mono's SerialPort.GetPortNames() lists (/dev/ttyS* or /dev/ttyUSB*; default /dev/ttyUSB0), and
 # writes one record per line of its input:
 #   start | finish | split1 | split2 [HH:MM:SS.mmm]   T record 01-04 (time of day, default now)
