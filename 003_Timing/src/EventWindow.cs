@@ -1758,8 +1758,8 @@ namespace Timing
                         two.mDriver.SetState(state, false);
 
                         ++mChanging;
-                        mRuns.Rows[index - 1].Cells[2].Value = one.mDriver.GetStateDescription();
-                        mRuns.Rows[index].Cells[2].Value = two.mDriver.GetStateDescription();
+                        mRuns.Rows[index - 1].Cells[kColStatus].Value = one.mDriver.GetStateDescription();
+                        mRuns.Rows[index].Cells[kColStatus].Value = two.mDriver.GetStateDescription();
                         --mChanging;
                     }
                 }
@@ -1814,8 +1814,8 @@ namespace Timing
                             two.mDriver.SetState(state, false);
 
                             ++mChanging;
-                            mRuns.Rows[index+1].Cells[2].Value = one.mDriver.GetStateDescription();
-                            mRuns.Rows[index].Cells[2].Value = two.mDriver.GetStateDescription();
+                            mRuns.Rows[index+1].Cells[kColStatus].Value = one.mDriver.GetStateDescription();
+                            mRuns.Rows[index].Cells[kColStatus].Value = two.mDriver.GetStateDescription();
                             --mChanging;
                         }
                     }
@@ -1835,7 +1835,7 @@ namespace Timing
                     item.mDriver.ToggleDNF(item.mRun);
 
                     ++mChanging;
-                    row.Cells[5].Value = item.mRun.GetPenalty();
+                    row.Cells[kColPenalty].Value = item.mRun.GetPenalty();
                     --mChanging;
                 }
             }
@@ -1912,7 +1912,7 @@ namespace Timing
                     item.mDriver.GetClass().Reorder();
 
                     ++mChanging;
-                    row.Cells[5].Value = item.mRun.GetPenalty();
+                    row.Cells[kColPenalty].Value = item.mRun.GetPenalty();
                     --mChanging;
                 }
             }
@@ -1933,7 +1933,7 @@ namespace Timing
                     item.mDriver.GetClass().Reorder();
 
                     ++mChanging;
-                    row.Cells[5].Value = item.mRun.GetPenalty();
+                    row.Cells[kColPenalty].Value = item.mRun.GetPenalty();
                     --mChanging;
                 }
             }
@@ -2080,7 +2080,7 @@ namespace Timing
                     int courseid = mEvent.GetCurrentCourse();
                     realItem.mDriver.SetState(Driver.STATE_STAGED, false);
                     ++mChanging;
-                    row.Cells[2].Value = "staged";
+                    row.Cells[kColStatus].Value = "staged";
                     --mChanging;
                 }
             }
@@ -2143,7 +2143,7 @@ namespace Timing
                 item.mDriver.SetState(Driver.STATE_ONCOURSE, true);
 
                 ++mChanging;
-                row.Cells[2].Value = "on course";
+                row.Cells[kColStatus].Value = "on course";
                 --mChanging;
             }
         }
@@ -2174,7 +2174,7 @@ namespace Timing
                     mEvent.UpdateRun(item.mDriver, item.mRun);
 
                     ++mChanging;
-                    row.Cells[3].Value = item.mRun.GetSplit1().ToString("F3");
+                    row.Cells[kColSplit1].Value = item.mRun.GetSplit1().ToString("F3");
                     --mChanging;
                     break;
                 }
@@ -2202,7 +2202,7 @@ namespace Timing
                     mEvent.UpdateRun(item.mDriver, item.mRun);
 
                     ++mChanging;
-                    row.Cells[4].Value = item.mRun.GetSplit2().ToString("F3");
+                    row.Cells[kColSplit2].Value = item.mRun.GetSplit2().ToString("F3");
                     --mChanging;
                     break;
                 }
@@ -2261,7 +2261,7 @@ namespace Timing
 
             mRunningTimes.Add(runTime);
             ++mChanging;
-            theRow.Cells[2].Value = "on course";
+            theRow.Cells[kColStatus].Value = "on course";
             ((DriverItem)theRow.Tag).mRunTime = runTime;
             --mChanging;
 
@@ -2311,7 +2311,7 @@ namespace Timing
                 mEvent.UpdateRun(item.mDriver, item.mRun);
 
                 ++mChanging;
-                theRow.Cells[2].Value = item.mDriver.GetLastRun(courseid).GetRawTimeStr();
+                theRow.Cells[kColStatus].Value = item.mDriver.GetLastRun(courseid).GetRawTimeStr();
                 --mChanging;
 
                 if (mEvent.mOptions.mPlaySound)
@@ -2370,7 +2370,7 @@ namespace Timing
 
                 item.mDriver.SetState(Driver.STATE_FINISHED, true);
                 ++mChanging;
-                theRow.Cells[2].Value = item.mDriver.GetLastRun(courseid).GetRawTimeStr();
+                theRow.Cells[kColStatus].Value = item.mDriver.GetLastRun(courseid).GetRawTimeStr();
                 --mChanging;
 
                 double time = item.mDriver.GetLastRun(courseid).GetRawTime();
@@ -2415,7 +2415,7 @@ namespace Timing
                         mEvent.UpdateRun(item.mDriver, item.mRun);
 
                         ++mChanging;
-                        row.Cells[2].Value = item.mRun.GetRawTimeStr();
+                        row.Cells[kColStatus].Value = item.mRun.GetRawTimeStr();
                         --mChanging;
                     }
                 }
@@ -2573,7 +2573,7 @@ namespace Timing
                         if (null != item.mRunTime)
                         {
                             double temp = (time - item.mRunTime.offset - item.mRunTime.start) / 1000.0;
-                            row.Cells[2].Value = temp.ToString("F3");
+                            row.Cells[kColStatus].Value = temp.ToString("F3");
                         }
                     }
 
@@ -2596,10 +2596,10 @@ namespace Timing
         {
             if (!mInSetup)
             {
-                mRuns.Columns[3].Visible = mEvent.mOptions.mSplit1;
-                mRuns.Columns[3].HeaderText = mEvent.mOptions.mSplit1Name;
-                mRuns.Columns[4].Visible = mEvent.mOptions.mSplit2;
-                mRuns.Columns[4].HeaderText = mEvent.mOptions.mSplit2Name;
+                mRuns.Columns[kColSplit1].Visible = mEvent.mOptions.mSplit1;
+                mRuns.Columns[kColSplit1].HeaderText = mEvent.mOptions.mSplit1Name;
+                mRuns.Columns[kColSplit2].Visible = mEvent.mOptions.mSplit2;
+                mRuns.Columns[kColSplit2].HeaderText = mEvent.mOptions.mSplit2Name;
 
                 mRuns.Rows.Clear();
 
@@ -2813,7 +2813,7 @@ namespace Timing
         private void OnCellEnter(object sender, DataGridViewCellEventArgs e)
         {
             bool noChange = true;
-            if (6 != e.ColumnIndex)
+            if (kColRuns != e.ColumnIndex)
             {
                 DataGridViewRow row = FindFirstStaged();
                 if (row == null)
@@ -2828,7 +2828,7 @@ namespace Timing
                     }
                     else
                     {
-                        noChange = (2 == e.ColumnIndex);
+                        noChange = (kColStatus == e.ColumnIndex);
                     }
                 }
                 else
@@ -2878,10 +2878,10 @@ namespace Timing
             item.mDriver = newDriver;
 
             ++mChanging;
-            row.Cells[6].Value = newDriver.GetRunNumber(item.mRun.GetCourse(), item.mRun).ToString();
+            row.Cells[kColRuns].Value = newDriver.GetRunNumber(item.mRun.GetCourse(), item.mRun).ToString();
             DriverInfo info = newDriver.GetDriverInfo();
-            row.Cells[7].Value = info.mFirstName + " " + info.mLastName;
-            row.Cells[8].Value = info.mCar;
+            row.Cells[kColDriver].Value = info.mFirstName + " " + info.mLastName;
+            row.Cells[kColCar].Value = info.mCar;
             row.Tag = item;
             --mChanging;
         }
@@ -2894,8 +2894,8 @@ namespace Timing
                 if (item.mDriver == driver)
                 {
                     ++mChanging;
-                    row.Cells[7].Value = info.mFirstName + " " + info.mLastName;
-                    row.Cells[8].Value = info.mCar;
+                    row.Cells[kColDriver].Value = info.mFirstName + " " + info.mLastName;
+                    row.Cells[kColCar].Value = info.mCar;
                     --mChanging;
                 }
             }
@@ -2916,11 +2916,11 @@ namespace Timing
 
                 switch (e.ColumnIndex)
                 {
-                    case 0: // Number
+                    case kColCarNum: // Number
                         if (cell.Value != null)
                         {
                             string number = cell.Value.ToString()!;
-                            string carClassName = row.Cells[1].Value.ToString()!;
+                            string carClassName = row.Cells[kColCarClass].Value.ToString()!;
                             if (item.mDriver.GetNumber() != number ||
                                 item.mDriver.GetClass().GetName() != carClassName)
                             {
@@ -2932,10 +2932,10 @@ namespace Timing
                             cell.Value = item.mDriver.GetNumber();
                         }
                         break;
-                    case 1: // ClassName
+                    case kColCarClass: // ClassName
                         if (cell.Value != null)
                         {
-                            string number = row.Cells[0].Value.ToString()!;
+                            string number = row.Cells[kColCarNum].Value.ToString()!;
                             string carClassName = cell.Value.ToString()!;
                             if (item.mDriver.GetNumber() != number ||
                                 item.mDriver.GetClass().GetName() != carClassName)
@@ -2948,7 +2948,7 @@ namespace Timing
                             cell.Value = item.mDriver.GetClass().GetName();
                         }
                         break;
-                    case 2: // Run time
+                    case kColStatus: // Run time
                         int state = item.mDriver.GetState();
                         if (Driver.STATE_FINISHED == state || Driver.STATE_NONE == state)
                         {
@@ -2965,7 +2965,7 @@ namespace Timing
                             item.mDriver.GetClass().Reorder();
                         }
                         break;
-                    case 3:
+                    case kColSplit1:
                         state = item.mDriver.GetState();
                         if (Driver.STATE_STAGED != state)
                         {
@@ -2982,7 +2982,7 @@ namespace Timing
                             item.mDriver.GetClass().Reorder();
                         }
                         break;
-                    case 4:
+                    case kColSplit2:
                         state = item.mDriver.GetState();
                         if (Driver.STATE_STAGED != state)
                         {
@@ -2999,7 +2999,7 @@ namespace Timing
                             item.mDriver.GetClass().Reorder();
                         }
                         break;
-                    case 5: // Penalty
+                    case kColPenalty: // Penalty
                         int cones;
                         int gates;
                         bool bDNF;
@@ -3037,7 +3037,7 @@ namespace Timing
                         }
                         item.mDriver.UpdateRunByID(item.mRun, item.mRun.GetRawTime(false), cones, gates, bDNF, item.mRun.GetSplit1(), item.mRun.GetSplit2());
                         break;
-                    case 7: // Driver Name
+                    case kColDriver: // Driver Name
                         {
                             mEvent.WriteLog("Manually changing driver name " + item.mDriver.GetStr(false));
 
@@ -3068,7 +3068,7 @@ namespace Timing
                             UpdateDriverInfo(item.mDriver, info);
                         }
                         break;
-                    case 8: // Car Desc.
+                    case kColCar: // Car Desc.
                         {
                             mEvent.WriteLog("Manually changing car description for driver " + item.mDriver.GetStr(false));
 
@@ -3530,7 +3530,7 @@ namespace Timing
 
         private void OnCellLeave(object sender, DataGridViewCellEventArgs e)
         {
-            if (5 == e.ColumnIndex)
+            if (kColPenalty == e.ColumnIndex)
             {
                 DataGridViewRow row = mRuns.Rows[e.RowIndex];
                 DataGridViewCell cell = row.Cells[e.ColumnIndex];
@@ -3630,11 +3630,11 @@ namespace Timing
                 DriverItem item = row.Tag as DriverItem;
                 if ((item != null) && (item.mDriver.GetID() == id))
                 {
-                    row.Cells[0].Value = driver.GetNumber();
-                    row.Cells[1].Value = theClass.GetName();
-                    row.Cells[2].Value = driver.GetStateDescription();
-                    row.Cells[7].Value = info.mFirstName + " " + info.mLastName;
-                    row.Cells[8].Value = info.mCar;
+                    row.Cells[kColCarNum].Value = driver.GetNumber();
+                    row.Cells[kColCarClass].Value = theClass.GetName();
+                    row.Cells[kColStatus].Value = driver.GetStateDescription();
+                    row.Cells[kColDriver].Value = info.mFirstName + " " + info.mLastName;
+                    row.Cells[kColCar].Value = info.mCar;
                     break;
                 }
             }
@@ -3653,10 +3653,10 @@ namespace Timing
                 if ((item != null) && (item.mRun.GetID() == runID))
                 {
                     Driver driver = item.mDriver;
-                    row.Cells[2].Value = driver.GetStateDescription();
-                    row.Cells[3].Value = run.GetSplit1Str();
-                    row.Cells[4].Value = run.GetSplit2Str();
-                    row.Cells[5].Value = run.GetPenalty();
+                    row.Cells[kColStatus].Value = driver.GetStateDescription();
+                    row.Cells[kColSplit1].Value = run.GetSplit1Str();
+                    row.Cells[kColSplit2].Value = run.GetSplit2Str();
+                    row.Cells[kColPenalty].Value = run.GetPenalty();
                 }
             }
 
