@@ -31,7 +31,7 @@ namespace Timing
         private int mMainCourse = -1;
         private int mMainRunGroup = -1;
 
-        public Event(EventWindow window) : base(window, 51413)
+        public Event(EventWindow window) : base(window, kPort)
         {
             mTimeFileMutex = new Mutex(false, GetLogName() + "TimingFileMutex");
             mTimeDataMutex = new Mutex(false, GetLogName() + "TimingDataMutex");
@@ -498,7 +498,7 @@ namespace Timing
                     line += "\t\t\t";
                 }
 
-                if (2 == mOptions.mUseRuns)
+                if (Options.kUseAllRuns == mOptions.mUseRuns)
                 {
                     line += "\tTotal\tCones";
                     if (mOptions.mUseGate)
@@ -619,7 +619,7 @@ namespace Timing
 
                     // We could actually just do this in both cases, since it
                     // is just the best and this will match....
-                    if (2 == mOptions.mUseRuns)
+                    if (Options.kUseAllRuns == mOptions.mUseRuns)
                     {
                         double all = driver.GetAll(course, false);
                         line += "\t" + all.ToString("F3") + "\t";
@@ -753,7 +753,7 @@ namespace Timing
                     bool combinedOK = false;
                     // If useRuns is 2, this means add best run on all courses, so we have to look everywhere
                     // to add up the totals, taking penaties from here
-                    if (mOptions.mUseRuns == 2)
+                    if (mOptions.mUseRuns == Options.kUseAllRuns)
                     {
                         for (int i = 0; i < runs; ++i)
                         {
@@ -849,7 +849,7 @@ namespace Timing
                 for (int i = 1; i <= mOptions.mCourseCount; ++i)
                 {
                     line += mOptions.CourseName(i);
-                    if (2 == mOptions.mUseRuns)
+                    if (Options.kUseAllRuns == mOptions.mUseRuns)
                     {
                         line += "\tCones";
                         if (mOptions.mUseGate)
@@ -860,7 +860,7 @@ namespace Timing
                     line += "\t";
                 }
 
-                if (2 == mOptions.mUseRuns)
+                if (Options.kUseAllRuns == mOptions.mUseRuns)
                 {
                     line += "\tTotal\tCones";
                     if (mOptions.mUseGate)
@@ -921,7 +921,7 @@ namespace Timing
                                     line += "\t";
                                 }
                             }
-                            else if (mOptions.mUseRuns == 2)
+                            else if (mOptions.mUseRuns == Options.kUseAllRuns)
                             {
                                 int conesRun = run.GetCones();
                                 int gatesRun = run.GetGates();
@@ -952,7 +952,7 @@ namespace Timing
                             }
                         }
                     }
-                    if (mOptions.mUseRuns == 1 && DNF)
+                    if (mOptions.mUseRuns == Options.kUseBestRunOnly && DNF)
                     {
                         line += "\tDNF\t";
                         if (mOptions.mUseGate)
@@ -1789,7 +1789,7 @@ namespace Timing
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
 
                 // Get data from driver
-                if (mOptions.mUseRuns == 2)
+                if (mOptions.mUseRuns == Options.kUseAllRuns)
                 {
                     total = driver.GetAll(false);
                     totalStr = total.ToString("F3");
@@ -1886,7 +1886,7 @@ namespace Timing
             mPrint.mLastTime = -1;
 
             SortedSet<Driver> srtBase;// Do this to preserve the non-index class ordering so we can presereve it
-            if (mOptions.mUseRuns == 1)
+            if (mOptions.mUseRuns == Options.kUseBestRunOnly)
             {
                 srtBase = new SortedSet<Driver>(new TimeComparator()); // Sort drivers by best run
             }
@@ -1971,7 +1971,7 @@ namespace Timing
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
 
                 // Get data from driver
-                if (mOptions.mUseRuns == 1)
+                if (mOptions.mUseRuns == Options.kUseBestRunOnly)
                 {
                     total = driver.GetBestTotal(false);
                 }
@@ -1997,7 +1997,7 @@ namespace Timing
                 if (total < 10000) // All DNF's are 10000, show them at the end
                 {
                     double raw;
-                    if (mOptions.mUseRuns == 1)
+                    if (mOptions.mUseRuns == Options.kUseBestRunOnly)
                     {
                         raw = driver.GetBestTotal(true);
                     }
@@ -2060,7 +2060,7 @@ namespace Timing
             mPrint.mColumns = 1;
 
             SortedSet<Driver> srtBase;// Do this to preserve the non-index class ordering so we can presereve it
-            if (mOptions.mUseRuns == 1)
+            if (mOptions.mUseRuns == Options.kUseBestRunOnly)
             {
                 srtBase = new SortedSet<Driver>(new TotalBestTimeComparator()); // Sort drivers by best run
             }
@@ -2387,7 +2387,7 @@ namespace Timing
                 }
 
                 IComparer<Driver> test2;
-                if (test.mUseRuns == 2)
+                if (test.mUseRuns == Options.kUseAllRuns)
                 {
                     test2 = new TotalAllTimeComparator();
                 }
@@ -2506,7 +2506,7 @@ namespace Timing
                 }
 
                 IComparer<Driver> test2;
-                if (test.mUseRuns == 2)
+                if (test.mUseRuns == Options.kUseAllRuns)
                 {
                     test2 = new TotalAllTimeComparator();
                 }
@@ -3176,7 +3176,7 @@ namespace Timing
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
 
                 // Get data from driver
-                if (mOptions.mUseRuns == 2)
+                if (mOptions.mUseRuns == Options.kUseAllRuns)
                 {
                     time = driver.GetAllTotal(false);
                 }
@@ -3238,7 +3238,7 @@ namespace Timing
 
             // Do this to preserve the non-index class ordering so we can presereve it
             IComparer<Driver> test;
-            if (mOptions.mUseRuns == 2)
+            if (mOptions.mUseRuns == Options.kUseAllRuns)
             {
                 test = new TotalAllTimeComparator();
             }
@@ -3722,7 +3722,7 @@ namespace Timing
                 }
 
                 // Print this driver best in bold
-                if (!mPrint.mUseAll && 1 == mOptions.mUseRuns && null != best && run == best)
+                if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns && null != best && run == best)
                 {
                     ev.Graphics.DrawString(text, mPrint.mBold, Brushes.Black,
                         x, y);
@@ -3770,7 +3770,7 @@ namespace Timing
             }
             total = 0;
             // Print driver totals
-            if (!mPrint.mUseAll && 1 == mOptions.mUseRuns)
+            if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns)
             {
                 best = driver.GetBest(mOptions.mCurrentCourse);
                 if (best != null)
@@ -3865,7 +3865,7 @@ namespace Timing
             x += mPrint.mWidths[TimingShared.Print.kWidthTime] * mPrint.mColumns;
 
             string test;
-            if (!mPrint.mUseAll && 1 == mOptions.mUseRuns)
+            if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns)
             {
                 test = "Best";
             }

@@ -965,10 +965,10 @@ namespace Timing
                         int baud;
                         switch (mEvent.mOptions.mTimerFormat)
                         {
-                            case 2:
+                            case Options.kTimerSelbeBex:
                                 baud = 115200;
                                 break;
-                            case 3:
+                            case Options.kTimerFarmTek:
                                 baud = 1200;
                                 break;
                             default:

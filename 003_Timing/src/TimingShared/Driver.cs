@@ -486,7 +486,7 @@ namespace TimingShared
                         // The nested if has no braces, so the class re-sort below runs only when
                         // this condition holds. mUseRuns equal to 2 re-sorts on every counted run,
                         // since the standing then depends on more than the best run.
-                        if(bestChanged || mEvent == null || mEvent.mOptions.mUseRuns == 2)
+                        if(bestChanged || mEvent == null || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                         if (mClass != null)
                         {
                             bestChanged = true;
@@ -699,7 +699,7 @@ namespace TimingShared
                 {
                     // With mUseRuns equal to 2 a penalty on any run can change the standing, so
                     // the class is re-sorted even when the run is not the best.
-                    if(mEvent.mOptions.mUseRuns == 2)
+                    if(mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                     {
                         mClass.RemoveDriver(this);
                         mClass.AddDriver(this);
