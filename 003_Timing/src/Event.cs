@@ -204,7 +204,7 @@ namespace Timing
 
                 try
                 {
-                    List<TimingShared.RunTime> uploaded = new List<TimingShared.RunTime>();
+                    List<TimingShared.RunTime> running = new List<TimingShared.RunTime>();
                     List<TimingShared.RunTime> finished = new List<TimingShared.RunTime>();
                     bool good = true;
                     System.IO.StreamReader file = null;
@@ -221,25 +221,25 @@ namespace Timing
                                 case "Start":
                                     {
                                         TimingShared.RunTime run = new TimingShared.RunTime(Convert.ToInt32(tokens[3]));
-                                        uploaded.Add(run);
+                                        running.Add(run);
                                         break;
                                     }
                                 case "Offset":
-                                    if (uploaded.Count != 0)
+                                    if (running.Count != 0)
                                     {
-                                        uploaded[uploaded.Count - 1].offset = Convert.ToInt32(tokens[3]);
+                                        running[running.Count - 1].offset = Convert.ToInt32(tokens[3]);
                                     }
                                     break;
                                 case "UndoStart":
-                                    if (uploaded.Count != 0)
+                                    if (running.Count != 0)
                                     {
-                                        uploaded.RemoveAt(uploaded.Count - 1);
+                                        running.RemoveAt(running.Count - 1);
                                     }
                                     break;
                                 case "Finish":
-                                    if (uploaded.Count != 0)
+                                    if (running.Count != 0)
                                     {
-                                        TimingShared.RunTime run = uploaded[0]; // Assume order is preserved
+                                        TimingShared.RunTime run = running[0]; // Assume order is preserved
                                         run.finish = Convert.ToInt32(tokens[3]);
                                         // The finish added 1,000,000 ms where the timer's counter wrapped; so does the replay
                                         if (run.finish < run.start)
@@ -247,7 +247,7 @@ namespace Timing
                                             run.finish += 1000000;
                                         }
                                         finished.Add(run);
-                                        uploaded.RemoveAt(0);
+                                        running.RemoveAt(0);
                                     }
                                     break;
                                 case "UndoFinish":
@@ -255,7 +255,7 @@ namespace Timing
                                     {
                                         TimingShared.RunTime run = finished[finished.Count - 1];
                                         run.finish = 0;
-                                        uploaded.Insert(0, run);
+                                        running.Insert(0, run);
                                         finished.RemoveAt(finished.Count - 1);
                                     }
                                     break;
@@ -302,7 +302,7 @@ namespace Timing
                     }
                     else
                     {
-                        mWindow.SetTimes(uploaded, finished);
+                        mWindow.SetTimes(running, finished);
                     }
 
                     mTimeLog = new FileStream(timefilename, FileMode.Append, FileAccess.Write, FileShare.Read);
