@@ -2184,14 +2184,14 @@ namespace Timing
                 for (int dropped = eventsNeeded; dropped >= 1; --dropped)
                 {
                     // Order the drivers with this many counted events by their points
-                    SortedSet<SeasonOrder> test = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
+                    SortedSet<SeasonOrder> ordered = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
                     foreach (string name in sorted[className][dropped])
                     {
                         SeasonOrder s = new SeasonOrder(name, className, results[className][name], eventsNeeded);
-                        test.Add(s);
+                        ordered.Add(s);
                     }
 
-                    foreach (var it in test)
+                    foreach (var it in ordered)
                     {
                         string place = pos.ToString();
                         if (results[className][it.name].count >= eventsNeeded)
@@ -2250,11 +2250,11 @@ namespace Timing
             WriteSeasonHeader(file, eventsTotal, false, false);
 
             // This assumes indexed drivers also already have classes
-            Dictionary<int, SortedSet<SeasonOrder>> test = new Dictionary<int, SortedSet<SeasonOrder>>();
+            Dictionary<int, SortedSet<SeasonOrder>> ordered = new Dictionary<int, SortedSet<SeasonOrder>>();
             int pos;
             for (int dropped = eventsNeeded; dropped >= 1; --dropped)
             {
-                test[dropped] = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
+                ordered[dropped] = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
             }
 
             foreach (var classIt in sorted)
@@ -2268,11 +2268,11 @@ namespace Timing
                     {
                         foreach (string car in pointIt.Value)
                         {
-                            string[] options = car.Split('~'); // Name, Class
-                            SeasonOrder s = new SeasonOrder(options[0], classIt.Key, results[classIt.Key][car], eventsNeeded);
-                            if (test.ContainsKey(pointIt.Key))
+                            string[] parts = car.Split('~'); // Name, Class
+                            SeasonOrder s = new SeasonOrder(parts[0], classIt.Key, results[classIt.Key][car], eventsNeeded);
+                            if (ordered.ContainsKey(pointIt.Key))
                             {
-                                test[pointIt.Key].Add(s);
+                                ordered[pointIt.Key].Add(s);
                             }
                         }
                     }
@@ -2282,7 +2282,7 @@ namespace Timing
             pos = 1;
             for (int dropped = eventsNeeded; dropped >= 1; --dropped)
             {
-                foreach (var it in test[dropped])
+                foreach (var it in ordered[dropped])
                 {
                     string name = it.name;
                     string carClass = it.carClass;
@@ -2369,9 +2369,9 @@ namespace Timing
         {
             // Loop through all the events of the season and add the points from each event
             // with the appropriate base, after sorting for points to resolve ties
-            foreach (var test in events)
+            foreach (var eventOptions in events)
             {
-                mWindow.SetEvent(test);
+                mWindow.SetEvent(eventOptions);
 
                 // Ugly, we have to load both courses, effectively, so we can get combined results
                 if (mOptions.mCourseCount > 1)
@@ -2386,18 +2386,18 @@ namespace Timing
                     }
                 }
 
-                IComparer<Driver> test2;
-                if (test.mUseRuns == Options.kUseAllRuns)
+                IComparer<Driver> comparator;
+                if (eventOptions.mUseRuns == Options.kUseAllRuns)
                 {
-                    test2 = new TotalAllTimeComparator();
+                    comparator = new TotalAllTimeComparator();
                 }
                 else
                 {
-                    test2 = new TotalBestTimeComparator();
+                    comparator = new TotalBestTimeComparator();
                 }
 
-                int num = test.mSeasonEvent;
-                SortedSet<Driver> srtBase = new SortedSet<Driver>(test2);
+                int num = eventOptions.mSeasonEvent;
+                SortedSet<Driver> srtBase = new SortedSet<Driver>(comparator);
                 foreach (Driver driver in GetDrivers())
                 {
                     srtBase.Add(driver);
@@ -2488,9 +2488,9 @@ namespace Timing
         {
             // Loop through all the events of the season and award points by class position
             List<int> scale = season.GetPoints();
-            foreach (var test in events)
+            foreach (var eventOptions in events)
             {
-                mWindow.SetEvent(test);
+                mWindow.SetEvent(eventOptions);
 
                 // Ugly, we have to load both courses, effectively, so we can get combined results
                 if (mOptions.mCourseCount > 1)
@@ -2505,17 +2505,17 @@ namespace Timing
                     }
                 }
 
-                IComparer<Driver> test2;
-                if (test.mUseRuns == Options.kUseAllRuns)
+                IComparer<Driver> comparator;
+                if (eventOptions.mUseRuns == Options.kUseAllRuns)
                 {
-                    test2 = new TotalAllTimeComparator();
+                    comparator = new TotalAllTimeComparator();
                 }
                 else
                 {
-                    test2 = new TotalBestTimeComparator();
+                    comparator = new TotalBestTimeComparator();
                 }
 
-                int num = test.mSeasonEvent;
+                int num = eventOptions.mSeasonEvent;
                 Dictionary<string, SortedSet<Driver>> srtCarClass = new Dictionary<string, SortedSet<Driver>>();// sorted drivers and cars
                 foreach (Driver driver in GetDrivers())
                 {
@@ -2524,7 +2524,7 @@ namespace Timing
                         CarClass carClass = driver.GetClass();
                         if (!srtCarClass.ContainsKey(carClass.GetName()))
                         {
-                            srtCarClass[carClass.GetName()] = new SortedSet<Driver>(test2);
+                            srtCarClass[carClass.GetName()] = new SortedSet<Driver>(comparator);
                         }
                         srtCarClass[carClass.GetName()].Add(driver);
                     }
@@ -2545,14 +2545,14 @@ namespace Timing
 
                         DriverInfo info = driver.GetDriverInfo();
                         string rawclass = driver.GetClass().GetName();
-                        string threeclass = rawclass;
+                        string carClassFull = rawclass;
                         CarClass indexClass = driver.GetIndexClass();
                         if (indexClass != null)
                         {
-                            threeclass += "/" + indexClass.GetName();
+                            carClassFull += "/" + indexClass.GetName();
                         }
 
-                        DriverResult(results, rawclass, driver, info, points, threeclass, num, eventCount);
+                        DriverResult(results, rawclass, driver, info, points, carClassFull, num, eventCount);
 
                         ++pos;
                     }
