@@ -1780,7 +1780,7 @@ namespace Timing
             y = PrintIndexHeader(ev, text, point, y, lineHeight);
 
             Run best;
-            int columns = 0;
+            int rows = 0;
             double total = 0;
             string totalStr = "";
             bool OK;
@@ -1830,7 +1830,7 @@ namespace Timing
                 if (!mPrint.mNovice || driver.IsNovice())
                 {
                     // Every other line, print the background gray
-                    if (1 == (columns++ % 2))
+                    if (1 == (rows++ % 2))
                     {
                         ev.Graphics.FillRectangle(Brushes.LightGray,
                             50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -1964,7 +1964,7 @@ namespace Timing
             text = mOptions.mName;
             y = PrintIndexHeader(ev, text, point, y, lineHeight);
 
-            int columns = 0;
+            int rows = 0;
             double total;
             while (mPrint.mDriverIndex < mPrint.mDrivers.Length)
             {
@@ -1989,7 +1989,7 @@ namespace Timing
                 }
 
                 // Every other line, print the background gray
-                if (1 == (columns++ % 2))
+                if (1 == (rows++ % 2))
                 {
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -3042,7 +3042,7 @@ namespace Timing
             y = PrintRawHeader(ev, text, point, y, lineHeight);
 
             Run best;
-            int columns = 0;
+            int rows = 0;
             while (mPrint.mDriverIndex < mPrint.mDrivers.Length)
             {
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
@@ -3058,7 +3058,7 @@ namespace Timing
                 }
 
                 // Every other line, print the background gray
-                if (1 == (columns++ % 2))
+                if (1 == (rows++ % 2))
                 {
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -3169,7 +3169,7 @@ namespace Timing
             text = mOptions.mName;
             y = PrintRawHeader(ev, text, point, y, lineHeight);
 
-            int columns = 0;
+            int rows = 0;
             double time;
             while (mPrint.mDriverIndex < mPrint.mDrivers.Length)
             {
@@ -3193,7 +3193,7 @@ namespace Timing
                 }
 
                 // Every other line, print the background gray
-                if (1 == (columns++ % 2))
+                if (1 == (rows++ % 2))
                 {
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -3237,16 +3237,16 @@ namespace Timing
             mPrint.mColumns = 1;
 
             // Do this to preserve the non-index class ordering so we can presereve it
-            IComparer<Driver> test;
+            IComparer<Driver> comparator;
             if (mOptions.mUseRuns == Options.kUseAllRuns)
             {
-                test = new TotalAllTimeComparator();
+                comparator = new TotalAllTimeComparator();
             }
             else
             {
-                test = new TotalRawTimeComparator();
+                comparator = new TotalRawTimeComparator();
             }
-            SortedSet<Driver> srtBase = new SortedSet<Driver>(test);
+            SortedSet<Driver> srtBase = new SortedSet<Driver>(comparator);
 
             // Sort drivers by best run
             foreach (Driver driver in GetDrivers())
@@ -3864,17 +3864,17 @@ namespace Timing
                 x, y);
             x += mPrint.mWidths[TimingShared.Print.kWidthTime] * mPrint.mColumns;
 
-            string test;
+            string heading;
             if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns)
             {
-                test = "Best";
+                heading = "Best";
             }
             else
             {
-                test = "Total";
+                heading = "Total";
             }
-            width = ev.Graphics.MeasureString(test, mPrint.mReg);
-            ev.Graphics.DrawString(test, mPrint.mReg, Brushes.Black,
+            width = ev.Graphics.MeasureString(heading, mPrint.mReg);
+            ev.Graphics.DrawString(heading, mPrint.mReg, Brushes.Black,
                 x + mPrint.mWidths[TimingShared.Print.kWidthTime] - width.Width, y);
         }
 
