@@ -4540,7 +4540,7 @@ namespace Timing
 
             string carClass = "";
             int gridPosition = 1;
-            Driver prevCodriver = null;
+            Driver prevDriver = null;
 
             if (group2Drivers)
             {
@@ -4553,7 +4553,7 @@ namespace Timing
 
                     // Since we may have multiple entries per driver on this series of lines
                     // add in the grid position on the first of those and leave it blank on the codriver.
-                    if (driver.GetCodriver() != prevCodriver)
+                    if (driver.GetCodriver() != prevDriver)
                     {
                         stream.WriteLine(gridPosition.ToString() + "\t" + driver.GetStr(false, true) + "\t" + driver.GetIndex().ToString("F3")
                              + "\t" + info.GetFullName() + "\t\t" + info.mCar);
@@ -4564,9 +4564,9 @@ namespace Timing
                         stream.WriteLine("\t" + driver.GetStr(false, true) + "\t" + driver.GetIndex().ToString("F3")
                             + "\t" + info.GetFullName() + "\t\t" + info.mCar);
                     }
-                    prevCodriver = driver;
+                    prevDriver = driver;
                 }
-                prevCodriver = null;
+                prevDriver = null;
             }
 
             foreach (Driver driver in normal)
@@ -4581,7 +4581,7 @@ namespace Timing
                 }
 
                 Driver codriver = driver.GetCodriver();
-                if (null != prevCodriver && codriver == prevCodriver)
+                if (null != prevDriver && codriver == prevDriver)
                 {
                     // Since we may have multiple entries per driver on this series of lines
                     // add in the grid position on the first of those and leave it blank on the codriver.
@@ -4594,7 +4594,7 @@ namespace Timing
                         + "\t" + info.GetFullName() + "\t\t" + info.mCar);
                     ++gridPosition;
                 }
-                prevCodriver = driver;
+                prevDriver = driver;
             }
         }
 
