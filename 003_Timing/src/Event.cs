@@ -4874,13 +4874,13 @@ namespace Timing
                 mOptions = options;
             }
 
-            foreach (var have in mClasses.ToArray()) // Copy to a new memory block so there is no re-enter mutation
+            foreach (var carClass in mClasses.ToArray()) // Copy to a new memory block so there is no re-enter mutation
             {
-                DeleteCarClass(have);
+                DeleteCarClass(carClass);
             }
-            foreach (var have in mRunGroups)
+            foreach (var group in mRunGroups)
             {
-                mSQLUpdate.DeleteRunGroup(mOptions.mEventID, have);
+                mSQLUpdate.DeleteRunGroup(mOptions.mEventID, group);
             }
 
             mRunGroups.Clear();
@@ -4888,8 +4888,8 @@ namespace Timing
             // Record run groups first, since others depend on them
             for (int i = 0; i < json.groups.Count; ++i)
             {
-                RunGroup have = new RunGroup(this, json.groups[i].name, json.groups[i].index);
-                mRunGroups.AddLast(have);
+                RunGroup group = new RunGroup(this, json.groups[i].name, json.groups[i].index);
+                mRunGroups.AddLast(group);
             }
 
             // Record classes next, since drivers depends on them
@@ -4914,8 +4914,8 @@ namespace Timing
                     RunGroup runGroup = FindRunGroup(driver.runGroup, false);
 
                     // The database assigns a number for us
-                    Driver temp = new Driver(this, carClass, indexClass, driver.number, runGroup);
-                    temp.SetCoDriverNumber(driver.codriver);
+                    Driver newDriver = new Driver(this, carClass, indexClass, driver.number, runGroup);
+                    newDriver.SetCoDriverNumber(driver.codriver);
 
                     DriverInfo info = new DriverInfo();
                     info.mFirstName = driver.firstName;
@@ -4930,7 +4930,7 @@ namespace Timing
                     info.mCar = driver.car;
                     info.mMember = driver.member;
                     info.mNovice = driver.novice;
-                    temp.SetDriverInfo(info);
+                    newDriver.SetDriverInfo(info);
 
                     for (int k = 0; k < driver.runs.Count; ++k)
                     {
@@ -4950,19 +4950,19 @@ namespace Timing
 
                         // The json deserializer makes the time local, so reset the kind
                         // to get time formatting right
-                        DateTime test = new DateTime(run.created.Ticks, System.DateTimeKind.Local);
-                        Run newRun = new Run(this, temp, 0, test, run.rawtime,
+                        DateTime created = new DateTime(run.created.Ticks, System.DateTimeKind.Local);
+                        Run newRun = new Run(this, newDriver, 0, created, run.rawtime,
                             run.cones, run.gates, run.dnf,
                             runGroup.GetID(), course,
                             run.split1, run.split2);
-                        temp.AddRun(newRun, true, false);
-                        runGroup.AddRun(temp);
+                        newDriver.AddRun(newRun, true, false);
+                        runGroup.AddRun(newDriver);
                     }
                 }
             }
-            foreach (var have in mClasses) // Let drivers compute and store their codrivers
+            foreach (var carClass in mClasses) // Let drivers compute and store their codrivers
             {
-                foreach (Driver driver in have.GetDrivers())
+                foreach (Driver driver in carClass.GetDrivers())
                 {
                     driver.FindCodriver();
                     driver.SetCoDriver(driver.GetCodriver());
