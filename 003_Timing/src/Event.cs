@@ -761,10 +761,8 @@ namespace Timing
                             if (run != null)
                             {
                                 combinedOK = true;
-                                int c = run.GetCones();
-                                int g = run.GetGates();
-                                cones += c;
-                                gates += g;
+                                cones += run.GetCones();
+                                gates += run.GetGates();
                             }
                         }
                         all = driver.GetAll(mOptions.mCurrentCourse, false);
