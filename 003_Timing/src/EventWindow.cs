@@ -1841,21 +1841,21 @@ namespace Timing
             }
         }
 
-        private void DoRemove(DataGridViewRow item, DriverItem driver)
+        private void DoRemove(DataGridViewRow row, DriverItem item)
         {
             DataGridViewRow first = FindFirstNotFinished();
-            if ((first != null) && (first.Index <= item.Index))
+            if ((first != null) && (first.Index <= row.Index))
             {
-                driver.mDriver.SetState(Driver.STATE_NONE, true);
+                item.mDriver.SetState(Driver.STATE_NONE, true);
             }
 
             // The row goes first: the grid moves its current cell while removing it, and its
             // handlers look up the driver's last run.
-            mRuns.Rows.Remove(item);
-            driver.mDriver.RemoveRun(driver.mRun, false, false);
-            if (!driver.mDriver.MadeAnyRuns() && !driver.mDriver.HasInfo())
+            mRuns.Rows.Remove(row);
+            item.mDriver.RemoveRun(item.mRun, false, false);
+            if (!item.mDriver.MadeAnyRuns() && !item.mDriver.HasInfo())
             {
-                mEvent.RemoveDriver(driver.mDriver);
+                mEvent.RemoveDriver(item.mDriver);
             }
         }
 
