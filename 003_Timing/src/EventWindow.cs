@@ -1301,47 +1301,47 @@ namespace Timing
                 }
             }
 
-            string test = "";
+            string missing = "";
             int needed = 0;
 
             if (columns.number == -1)
             {
-                if (test.Length > 0)
+                if (missing.Length > 0)
                 {
-                    test += ", ";
+                    missing += ", ";
                 }
-                test += "\"No.\"";
+                missing += "\"No.\"";
                 needed++;
             }
 
             if (columns.carClass == -1)
             {
-                if (test.Length > 0)
+                if (missing.Length > 0)
                 {
-                    test += ", ";
+                    missing += ", ";
                 }
-                test += "\"Class\"";
+                missing += "\"Class\"";
                 needed++;
             }
 
             if (columns.mustHaveIndex && columns.index == -1)
             {
-                if (test.Length > 0)
+                if (missing.Length > 0)
                 {
-                    test += ", ";
+                    missing += ", ";
                 }
-                test += "\"Modifiers/PAX\"";
+                missing += "\"Modifiers/PAX\"";
                 needed++;
             }
 
-            if (test.Length > 0)
+            if (missing.Length > 0)
             {
                 string error = "You must use the following column";
                 if (needed > 1)
                 {
                     error += "s";
                 }
-                error += " in your MSR report: \n\n" + test;
+                error += " in your MSR report: \n\n" + missing;
                 MessageBox.Show(error, "Error");
 
                 columns = null;
