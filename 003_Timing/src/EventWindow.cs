@@ -1942,8 +1942,7 @@ namespace Timing
         private int GetCurrentTime()
         {
             DateTime now = DateTime.Now;
-            int time = ((((now.Hour * 60) + now.Minute) * 60 + now.Second) * 1000 + now.Millisecond);
-            return time;
+            return ((((now.Hour * 60) + now.Minute) * 60 + now.Second) * 1000 + now.Millisecond);
         }
 
         private void ManualStart()
@@ -2074,11 +2073,10 @@ namespace Timing
                 DriverItem item = (DriverItem)row.Tag;
                 if (Driver.STATE_ONCOURSE == item.mDriver.GetState())
                 {
-                    DriverItem realItem = (DriverItem)row.Tag;
-                    realItem.mRunTime = null;
+                    item.mRunTime = null;
 
                     int courseid = mEvent.GetCurrentCourse();
-                    realItem.mDriver.SetState(Driver.STATE_STAGED, false);
+                    item.mDriver.SetState(Driver.STATE_STAGED, false);
                     ++mChanging;
                     row.Cells[kColStatus].Value = "staged";
                     --mChanging;
