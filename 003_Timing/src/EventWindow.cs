@@ -2260,7 +2260,7 @@ namespace Timing
             mRunningTimes.Add(runTime);
             ++mChanging;
             theRow.Cells[kColStatus].Value = "on course";
-            ((DriverItem)theRow.Tag).mRunTime = runTime;
+            item.mRunTime = runTime;
             --mChanging;
 
             if (mEvent.mOptions.mPlaySound)
