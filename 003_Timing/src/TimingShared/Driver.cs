@@ -816,66 +816,66 @@ namespace TimingShared
         /// </summary>
         public double GetBestSplit1(int course)
         {
-            double r = -1;
+            double best = -1;
             if (mCourses != null && mCourses.ContainsKey(course))
             {
-                LinkedList<Run> d = mCourses[course];
+                LinkedList<Run> runs = mCourses[course];
                 int i = 0;
-                int e = 0;
+                int maxRuns = 0;
                 if (mEvent != null)
                 {
-                    e = mEvent.GetRunCount(course);
+                    maxRuns = mEvent.GetRunCount(course);
                 }
                 else
                 {
-                    e = Int32.MaxValue;
+                    maxRuns = Int32.MaxValue;
                 }
-                foreach (Run f in d)
+                foreach (Run run in runs)
                 {
                     i++;
-                    if (i > e)
+                    if (i > maxRuns)
                     {
                         break;
                     }
-                    if (r < 0 || f.GetSplit1() < r)
+                    if (best < 0 || run.GetSplit1() < best)
                     {
-                        r = f.GetSplit1();
+                        best = run.GetSplit1();
                     }
                 }
             }
-            return r;
+            return best;
         }
 
         public double GetBestSplit2(int course)
         {
-            double r = -1;
+            double best = -1;
             if (mCourses != null && mCourses.ContainsKey(course))
             {
-                LinkedList<Run> d = mCourses[course];
+                LinkedList<Run> runs = mCourses[course];
                 int i = 0;
-                int e = 0;
+                int maxRuns = 0;
                 if (mEvent != null)
                 {
-                    e = mEvent.GetRunCount(course);
+                    maxRuns = mEvent.GetRunCount(course);
                 }
                 else
                 {
-                    e = Int32.MaxValue;
+                    maxRuns = Int32.MaxValue;
                 }
-                foreach (Run f in d)
+                foreach (Run run in runs)
                 {
                     i++;
-                    if (i > e)
+                    if (i > maxRuns)
                     {
                         break;
                     }
-                    if (r < 0 || f.GetSplit2() < r)
+                    if (best < 0 || run.GetSplit2() < best)
                     {
-                        r = f.GetSplit2();
+                        best = run.GetSplit2();
                     }
                 }
             }
-            return r;
+            return best;
         }
         /// <summary>
         /// Sums the best run time over the non-practice courses, adding a 10000 second penalty for
