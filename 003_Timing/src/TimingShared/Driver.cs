@@ -1319,16 +1319,16 @@ namespace TimingShared
                 ret = new LinkedList<Run>();
                 foreach (KeyValuePair<int, LinkedList<Run>> pair in mCourses)
                 {
-                    bool use;
+                    bool practice;
                     if (pair.Key == 0)
                     {
-                        use = mEvent.mOptions.mPractice1;
+                        practice = mEvent.mOptions.mPractice1;
                     }
                     else
                     {
-                        use = mEvent.mOptions.mPractice2;
+                        practice = mEvent.mOptions.mPractice2;
                     }
-                    if (!use)
+                    if (!practice)
                     {
                         foreach (Run run in pair.Value)
                         {
