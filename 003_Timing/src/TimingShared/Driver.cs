@@ -597,8 +597,7 @@ namespace TimingShared
         {
             if (!mTotals.ContainsKey(mCurrentCourse))
             {
-                DriverTotals newTotals = new DriverTotals();
-                mTotals[mCurrentCourse] = newTotals;
+                mTotals[mCurrentCourse] = new DriverTotals();
             }
             DriverTotals driverTotals = mTotals[mCurrentCourse];
             if (driverTotals.mLast != null)
@@ -1261,8 +1260,7 @@ namespace TimingShared
 
             if (!mCourses.ContainsKey(course))
             {
-                LinkedList<Run> r = new LinkedList<Run>();
-                mCourses[course] = r;
+                mCourses[course] = new LinkedList<Run>();
 
             }
             foreach (Run run in mCourses[course])
