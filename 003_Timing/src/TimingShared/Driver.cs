@@ -152,8 +152,7 @@ namespace TimingShared
             {
                 foreach (KeyValuePair<int, LinkedList<Run>> pair in mCourses)
                 {
-                    LinkedList<Run> runs = pair.Value;
-                    runs.Clear();
+                    pair.Value.Clear();
                 }
             }
             mTotals?.Clear();
