@@ -24,7 +24,7 @@ namespace Timing
 
         private Dictionary<char, int[]> mCodes = new Dictionary<char, int[]>();
         private Dictionary<char, int> mValues = new Dictionary<char, int>();
-        private Dictionary<int, int[]> mCheckSum = new Dictionary<int, int[]>();
+        private Dictionary<int, int[]> mPatterns = new Dictionary<int, int[]>();
         private List<int> mOutCodes;
         private DriverInfo mInfo;
         private int mWeight;
@@ -182,7 +182,7 @@ namespace Timing
         /// <summary>
         /// Splits a six-digit width pattern into its digits, most significant first. For example,
         /// 212222 gives {2,1,2,2,2,2}, which alternates bar and space widths in modules. The same
-        /// value keys mCheckSum, so duplicate characters or values throw.
+        /// value keys mPatterns, so duplicate characters or values throw.
         /// </summary>
         private void AddA(int value, char ch, int widths)
         {
@@ -196,7 +196,7 @@ namespace Timing
 
             mCodes.Add(ch, trans);
             mValues.Add(ch, value);
-            mCheckSum.Add(value, trans);
+            mPatterns.Add(value, trans);
         }
 
         public void AddText(List<int> codes, string text)
@@ -237,7 +237,7 @@ namespace Timing
             width += scale * 10;
             foreach (int c in mOutCodes)
             {
-                foreach (int w in mCheckSum[c])
+                foreach (int w in mPatterns[c])
                 {
                     width += scale * w;
                 }
@@ -260,7 +260,7 @@ namespace Timing
             Font font = new Font(family, 12);
             Font barCodeIdFont = new Font(family, 6, FontStyle.Bold);
 
-            string memberId = mInfo.GetFullName();
+            string fullName = mInfo.GetFullName();
 
             SizeF size;
             float overallHeight = 0f;
@@ -273,12 +273,12 @@ namespace Timing
                 ev.Graphics.DrawString(mText, font, Brushes.Black, 0, 0);
             }
 
-            size = ev.Graphics.MeasureString(memberId, barCodeIdFont);
+            size = ev.Graphics.MeasureString(fullName, barCodeIdFont);
             heightIds = size.Height;
             int idx = (int)((ev.PageBounds.Width - ev.PageSettings.HardMarginX * 2) - size.Width);
 
             int y = (int)size.Height;
-            ev.Graphics.DrawString(memberId, barCodeIdFont, Brushes.Black, idx, 0);
+            ev.Graphics.DrawString(fullName, barCodeIdFont, Brushes.Black, idx, 0);
 
             size = ev.Graphics.MeasureString(mInfo.mMember, barCodeIdFont);
             heightIds += size.Height;
@@ -325,7 +325,7 @@ namespace Timing
             idx += sx * 10;
             foreach (int c in mOutCodes)
             {
-                int[] widths = mCheckSum[c];
+                int[] widths = mPatterns[c];
                 // Within each code the widths alternate, starting with a bar, so only every other
                 // segment is filled.
                 bool fill = true;
@@ -356,7 +356,7 @@ namespace Timing
         {
             string alphaParam = "";
             string startDigits = "";
-            string digitsParam = "";
+            string endText = "";
 
             int i = 0;
 
@@ -394,7 +394,7 @@ namespace Timing
                 char ch = mInfo.mMember[i];
                 if (char.IsLetter(ch))
                 {
-                    digitsParam += ch;
+                    endText += ch;
                 }
                 else
                 {
@@ -409,14 +409,14 @@ namespace Timing
                 {
                     for ( ; i < mInfo.mMember.Length; i++)
                     {
-                        digitsParam += mInfo.mMember[i];
+                        endText += mInfo.mMember[i];
                     }
                 }
                 else
                 {
                     alphaParam = mInfo.mMember;
                     startDigits = "";
-                    digitsParam = "";
+                    endText = "";
                 }
             }
 
@@ -431,12 +431,12 @@ namespace Timing
                 else
                 {
                     char last = startDigits[startDigits.Length - 1];
-                    digitsParam = last + digitsParam;
+                    endText = last + endText;
                     startDigits = startDigits.Substring(0, startDigits.Length - 1);
                 }
                 if (startDigits.Length == 0)
                 {
-                    alphaParam += digitsParam;
+                    alphaParam += endText;
                 }
             }
 
@@ -471,11 +471,11 @@ namespace Timing
             {
                 AddDigits(mOutCodes, startDigits);
 
-                if (digitsParam.Length > 0)
+                if (endText.Length > 0)
                 {
                     mSum += (kCodeB * mWeight++);
                     mOutCodes.Add(kCodeB);
-                    AddText(mOutCodes, digitsParam);
+                    AddText(mOutCodes, endText);
                 }
             }
 
