@@ -154,9 +154,9 @@ namespace Timing
             // offered only for an empty slot.
             if (1 == items.Count)
             {
-                Options item = (Options)items[0].Tag;
-                mDelete.Enabled = item.mEventID != 0;
-                NewEvent.Enabled = (item.mEventID == 0 || false == mInSeason);
+                Options options = (Options)items[0].Tag;
+                mDelete.Enabled = options.mEventID != 0;
+                NewEvent.Enabled = (options.mEventID == 0 || false == mInSeason);
             }
             else
                 mDelete.Enabled = false;
@@ -172,7 +172,7 @@ namespace Timing
                 if (DialogResult.Yes == showResult)
                 {
                     // Keep the slot number before the event is archived and its row removed.
-                    int newEvent = options.mSeasonEvent;
+                    int slot = options.mSeasonEvent;
                     mEvent.DeleteEvent(options.mEventID);
                     mEvents.Items.Remove(item);
                     mSeasonEvents[options.mSeasonName].Remove(options);
@@ -182,15 +182,15 @@ namespace Timing
                     {
                         string key = (string)mSeasonList.SelectedItem;
                         Options newOptions = new Options();
-                        newOptions.mSeasonEvent = newEvent;
+                        newOptions.mSeasonEvent = slot;
                         newOptions.mSeasonName = key;
-                        newOptions.mName = key + "#" + newEvent.ToString();
+                        newOptions.mName = key + "#" + slot.ToString();
                         ListViewItem li = new ListViewItem(newOptions.mName);
                         li.Tag = newOptions;
                         ListViewItem.ListViewSubItem comment = new ListViewItem.ListViewSubItem();
                         comment.Text = "";
                         li.SubItems.Add(comment);
-                        mEvents.Items.Insert(newEvent - 1, li);
+                        mEvents.Items.Insert(slot - 1, li);
                     }
                 }
             }
