@@ -1423,11 +1423,11 @@ namespace Timing
             foreach (Driver driver in mDrivers)
             {
                 CarClass carClass = driver.GetClass();
-                CarClass indexCode = driver.GetIndexClass();
+                CarClass indexClass = driver.GetIndexClass();
                 string name = carClass.GetName();
-                if (indexCode != null)
+                if (indexClass != null)
                 {
-                    name += "/" + indexCode.GetName();
+                    name += "/" + indexClass.GetName();
                 }
                 temp = graphics.MeasureString(name, font);
                 if (temp.Width > classSize)
@@ -4303,7 +4303,7 @@ namespace Timing
             return true;
         }
 
-        public override void DoSetCourse(int ev, int course)
+        public override void DoSetCourse(int eventID, int course)
         {
             if (mWindow.IsInitialConnection())
             {
