@@ -6,10 +6,10 @@ namespace WMPLib
     {
         public string URL { get; set; }
 
-        public PlayerControls controls { get; } = new PlayerControls();
+        public IWMPControls controls { get; } = new IWMPControls();
     }
 
-    public class PlayerControls
+    public class IWMPControls
     {
         public void play()
         {
