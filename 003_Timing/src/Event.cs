@@ -2558,7 +2558,7 @@ namespace Timing
             } // For each event
         }
 
-        private void DoSeasonSortSort(Dictionary<string, Dictionary<string, SeasonResults>> results, Dictionary<string,
+        private void DoSeasonSort(Dictionary<string, Dictionary<string, SeasonResults>> results, Dictionary<string,
             Dictionary<int, List<string>>> sorted, TimingShared.Season season, int eventCount, int min, Dictionary<string, int> ironman)
         {
             foreach (var classIt in results)
@@ -2648,10 +2648,10 @@ namespace Timing
                 min = -1;
             }
 
-            DoSeasonSortSort(rawResults, rawSorted, season, eventCount, min, ironman);
+            DoSeasonSort(rawResults, rawSorted, season, eventCount, min, ironman);
             if (indexedResults != null)
             {
-                DoSeasonSortSort(indexedResults, indexSorted, season, eventCount, min, null);
+                DoSeasonSort(indexedResults, indexSorted, season, eventCount, min, null);
             }
 
             if (overall != null)
