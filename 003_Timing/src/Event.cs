@@ -31,7 +31,7 @@ namespace Timing
         private int mMainCourse = -1;
         private int mMainRunGroup = -1;
 
-        public Event(EventWindow window) : base(window, 51413)
+        public Event(EventWindow window) : base(window, kPort)
         {
             mTimeFileMutex = new Mutex(false, GetLogName() + "TimingFileMutex");
             mTimeDataMutex = new Mutex(false, GetLogName() + "TimingDataMutex");
@@ -204,7 +204,7 @@ namespace Timing
 
                 try
                 {
-                    List<TimingShared.RunTime> uploaded = new List<TimingShared.RunTime>();
+                    List<TimingShared.RunTime> running = new List<TimingShared.RunTime>();
                     List<TimingShared.RunTime> finished = new List<TimingShared.RunTime>();
                     bool good = true;
                     System.IO.StreamReader file = null;
@@ -221,25 +221,25 @@ namespace Timing
                                 case "Start":
                                     {
                                         TimingShared.RunTime run = new TimingShared.RunTime(Convert.ToInt32(tokens[3]));
-                                        uploaded.Add(run);
+                                        running.Add(run);
                                         break;
                                     }
                                 case "Offset":
-                                    if (uploaded.Count != 0)
+                                    if (running.Count != 0)
                                     {
-                                        uploaded[uploaded.Count - 1].offset = Convert.ToInt32(tokens[3]);
+                                        running[running.Count - 1].offset = Convert.ToInt32(tokens[3]);
                                     }
                                     break;
                                 case "UndoStart":
-                                    if (uploaded.Count != 0)
+                                    if (running.Count != 0)
                                     {
-                                        uploaded.RemoveAt(uploaded.Count - 1);
+                                        running.RemoveAt(running.Count - 1);
                                     }
                                     break;
                                 case "Finish":
-                                    if (uploaded.Count != 0)
+                                    if (running.Count != 0)
                                     {
-                                        TimingShared.RunTime run = uploaded[0]; // Assume order is preserved
+                                        TimingShared.RunTime run = running[0]; // Assume order is preserved
                                         run.finish = Convert.ToInt32(tokens[3]);
                                         // The finish added 1,000,000 ms where the timer's counter wrapped; so does the replay
                                         if (run.finish < run.start)
@@ -247,7 +247,7 @@ namespace Timing
                                             run.finish += 1000000;
                                         }
                                         finished.Add(run);
-                                        uploaded.RemoveAt(0);
+                                        running.RemoveAt(0);
                                     }
                                     break;
                                 case "UndoFinish":
@@ -255,7 +255,7 @@ namespace Timing
                                     {
                                         TimingShared.RunTime run = finished[finished.Count - 1];
                                         run.finish = 0;
-                                        uploaded.Insert(0, run);
+                                        running.Insert(0, run);
                                         finished.RemoveAt(finished.Count - 1);
                                     }
                                     break;
@@ -302,7 +302,7 @@ namespace Timing
                     }
                     else
                     {
-                        mWindow.SetTimes(uploaded, finished);
+                        mWindow.SetTimes(running, finished);
                     }
 
                     mTimeLog = new FileStream(timefilename, FileMode.Append, FileAccess.Write, FileShare.Read);
@@ -498,7 +498,7 @@ namespace Timing
                     line += "\t\t\t";
                 }
 
-                if (2 == mOptions.mUseRuns)
+                if (Options.kUseAllRuns == mOptions.mUseRuns)
                 {
                     line += "\tTotal\tCones";
                     if (mOptions.mUseGate)
@@ -619,7 +619,7 @@ namespace Timing
 
                     // We could actually just do this in both cases, since it
                     // is just the best and this will match....
-                    if (2 == mOptions.mUseRuns)
+                    if (Options.kUseAllRuns == mOptions.mUseRuns)
                     {
                         double all = driver.GetAll(course, false);
                         line += "\t" + all.ToString("F3") + "\t";
@@ -753,7 +753,7 @@ namespace Timing
                     bool combinedOK = false;
                     // If useRuns is 2, this means add best run on all courses, so we have to look everywhere
                     // to add up the totals, taking penaties from here
-                    if (mOptions.mUseRuns == 2)
+                    if (mOptions.mUseRuns == Options.kUseAllRuns)
                     {
                         for (int i = 0; i < runs; ++i)
                         {
@@ -761,10 +761,8 @@ namespace Timing
                             if (run != null)
                             {
                                 combinedOK = true;
-                                int c = run.GetCones();
-                                int g = run.GetGates();
-                                cones += c;
-                                gates += g;
+                                cones += run.GetCones();
+                                gates += run.GetGates();
                             }
                         }
                         all = driver.GetAll(mOptions.mCurrentCourse, false);
@@ -849,7 +847,7 @@ namespace Timing
                 for (int i = 1; i <= mOptions.mCourseCount; ++i)
                 {
                     line += mOptions.CourseName(i);
-                    if (2 == mOptions.mUseRuns)
+                    if (Options.kUseAllRuns == mOptions.mUseRuns)
                     {
                         line += "\tCones";
                         if (mOptions.mUseGate)
@@ -860,7 +858,7 @@ namespace Timing
                     line += "\t";
                 }
 
-                if (2 == mOptions.mUseRuns)
+                if (Options.kUseAllRuns == mOptions.mUseRuns)
                 {
                     line += "\tTotal\tCones";
                     if (mOptions.mUseGate)
@@ -921,7 +919,7 @@ namespace Timing
                                     line += "\t";
                                 }
                             }
-                            else if (mOptions.mUseRuns == 2)
+                            else if (mOptions.mUseRuns == Options.kUseAllRuns)
                             {
                                 int conesRun = run.GetCones();
                                 int gatesRun = run.GetGates();
@@ -952,7 +950,7 @@ namespace Timing
                             }
                         }
                     }
-                    if (mOptions.mUseRuns == 1 && DNF)
+                    if (mOptions.mUseRuns == Options.kUseBestRunOnly && DNF)
                     {
                         line += "\tDNF\t";
                         if (mOptions.mUseGate)
@@ -1425,11 +1423,11 @@ namespace Timing
             foreach (Driver driver in mDrivers)
             {
                 CarClass carClass = driver.GetClass();
-                CarClass indexCode = driver.GetIndexClass();
+                CarClass indexClass = driver.GetIndexClass();
                 string name = carClass.GetName();
-                if (indexCode != null)
+                if (indexClass != null)
                 {
-                    name += "/" + indexCode.GetName();
+                    name += "/" + indexClass.GetName();
                 }
                 temp = graphics.MeasureString(name, font);
                 if (temp.Width > classSize)
@@ -1780,7 +1778,7 @@ namespace Timing
             y = PrintIndexHeader(ev, text, point, y, lineHeight);
 
             Run best;
-            int columns = 0;
+            int rows = 0;
             double total = 0;
             string totalStr = "";
             bool OK;
@@ -1789,7 +1787,7 @@ namespace Timing
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
 
                 // Get data from driver
-                if (mOptions.mUseRuns == 2)
+                if (mOptions.mUseRuns == Options.kUseAllRuns)
                 {
                     total = driver.GetAll(false);
                     totalStr = total.ToString("F3");
@@ -1830,7 +1828,7 @@ namespace Timing
                 if (!mPrint.mNovice || driver.IsNovice())
                 {
                     // Every other line, print the background gray
-                    if (1 == (columns++ % 2))
+                    if (1 == (rows++ % 2))
                     {
                         ev.Graphics.FillRectangle(Brushes.LightGray,
                             50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -1886,7 +1884,7 @@ namespace Timing
             mPrint.mLastTime = -1;
 
             SortedSet<Driver> srtBase;// Do this to preserve the non-index class ordering so we can presereve it
-            if (mOptions.mUseRuns == 1)
+            if (mOptions.mUseRuns == Options.kUseBestRunOnly)
             {
                 srtBase = new SortedSet<Driver>(new TimeComparator()); // Sort drivers by best run
             }
@@ -1964,14 +1962,14 @@ namespace Timing
             text = mOptions.mName;
             y = PrintIndexHeader(ev, text, point, y, lineHeight);
 
-            int columns = 0;
+            int rows = 0;
             double total;
             while (mPrint.mDriverIndex < mPrint.mDrivers.Length)
             {
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
 
                 // Get data from driver
-                if (mOptions.mUseRuns == 1)
+                if (mOptions.mUseRuns == Options.kUseBestRunOnly)
                 {
                     total = driver.GetBestTotal(false);
                 }
@@ -1989,7 +1987,7 @@ namespace Timing
                 }
 
                 // Every other line, print the background gray
-                if (1 == (columns++ % 2))
+                if (1 == (rows++ % 2))
                 {
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -1997,7 +1995,7 @@ namespace Timing
                 if (total < 10000) // All DNF's are 10000, show them at the end
                 {
                     double raw;
-                    if (mOptions.mUseRuns == 1)
+                    if (mOptions.mUseRuns == Options.kUseBestRunOnly)
                     {
                         raw = driver.GetBestTotal(true);
                     }
@@ -2060,7 +2058,7 @@ namespace Timing
             mPrint.mColumns = 1;
 
             SortedSet<Driver> srtBase;// Do this to preserve the non-index class ordering so we can presereve it
-            if (mOptions.mUseRuns == 1)
+            if (mOptions.mUseRuns == Options.kUseBestRunOnly)
             {
                 srtBase = new SortedSet<Driver>(new TotalBestTimeComparator()); // Sort drivers by best run
             }
@@ -2184,14 +2182,14 @@ namespace Timing
                 for (int dropped = eventsNeeded; dropped >= 1; --dropped)
                 {
                     // Order the drivers with this many counted events by their points
-                    SortedSet<SeasonOrder> test = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
+                    SortedSet<SeasonOrder> ordered = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
                     foreach (string name in sorted[className][dropped])
                     {
                         SeasonOrder s = new SeasonOrder(name, className, results[className][name], eventsNeeded);
-                        test.Add(s);
+                        ordered.Add(s);
                     }
 
-                    foreach (var it in test)
+                    foreach (var it in ordered)
                     {
                         string place = pos.ToString();
                         if (results[className][it.name].count >= eventsNeeded)
@@ -2250,11 +2248,11 @@ namespace Timing
             WriteSeasonHeader(file, eventsTotal, false, false);
 
             // This assumes indexed drivers also already have classes
-            Dictionary<int, SortedSet<SeasonOrder>> test = new Dictionary<int, SortedSet<SeasonOrder>>();
+            Dictionary<int, SortedSet<SeasonOrder>> ordered = new Dictionary<int, SortedSet<SeasonOrder>>();
             int pos;
             for (int dropped = eventsNeeded; dropped >= 1; --dropped)
             {
-                test[dropped] = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
+                ordered[dropped] = new SortedSet<SeasonOrder>(new SeasonOrderComparator());
             }
 
             foreach (var classIt in sorted)
@@ -2268,11 +2266,11 @@ namespace Timing
                     {
                         foreach (string car in pointIt.Value)
                         {
-                            string[] options = car.Split('~'); // Name, Class
-                            SeasonOrder s = new SeasonOrder(options[0], classIt.Key, results[classIt.Key][car], eventsNeeded);
-                            if (test.ContainsKey(pointIt.Key))
+                            string[] parts = car.Split('~'); // Name, Class
+                            SeasonOrder s = new SeasonOrder(parts[0], classIt.Key, results[classIt.Key][car], eventsNeeded);
+                            if (ordered.ContainsKey(pointIt.Key))
                             {
-                                test[pointIt.Key].Add(s);
+                                ordered[pointIt.Key].Add(s);
                             }
                         }
                     }
@@ -2282,7 +2280,7 @@ namespace Timing
             pos = 1;
             for (int dropped = eventsNeeded; dropped >= 1; --dropped)
             {
-                foreach (var it in test[dropped])
+                foreach (var it in ordered[dropped])
                 {
                     string name = it.name;
                     string carClass = it.carClass;
@@ -2369,9 +2367,9 @@ namespace Timing
         {
             // Loop through all the events of the season and add the points from each event
             // with the appropriate base, after sorting for points to resolve ties
-            foreach (var test in events)
+            foreach (var eventOptions in events)
             {
-                mWindow.SetEvent(test);
+                mWindow.SetEvent(eventOptions);
 
                 // Ugly, we have to load both courses, effectively, so we can get combined results
                 if (mOptions.mCourseCount > 1)
@@ -2386,18 +2384,18 @@ namespace Timing
                     }
                 }
 
-                IComparer<Driver> test2;
-                if (test.mUseRuns == 2)
+                IComparer<Driver> comparator;
+                if (eventOptions.mUseRuns == Options.kUseAllRuns)
                 {
-                    test2 = new TotalAllTimeComparator();
+                    comparator = new TotalAllTimeComparator();
                 }
                 else
                 {
-                    test2 = new TotalBestTimeComparator();
+                    comparator = new TotalBestTimeComparator();
                 }
 
-                int num = test.mSeasonEvent;
-                SortedSet<Driver> srtBase = new SortedSet<Driver>(test2);
+                int num = eventOptions.mSeasonEvent;
+                SortedSet<Driver> srtBase = new SortedSet<Driver>(comparator);
                 foreach (Driver driver in GetDrivers())
                 {
                     srtBase.Add(driver);
@@ -2488,9 +2486,9 @@ namespace Timing
         {
             // Loop through all the events of the season and award points by class position
             List<int> scale = season.GetPoints();
-            foreach (var test in events)
+            foreach (var eventOptions in events)
             {
-                mWindow.SetEvent(test);
+                mWindow.SetEvent(eventOptions);
 
                 // Ugly, we have to load both courses, effectively, so we can get combined results
                 if (mOptions.mCourseCount > 1)
@@ -2505,17 +2503,17 @@ namespace Timing
                     }
                 }
 
-                IComparer<Driver> test2;
-                if (test.mUseRuns == 2)
+                IComparer<Driver> comparator;
+                if (eventOptions.mUseRuns == Options.kUseAllRuns)
                 {
-                    test2 = new TotalAllTimeComparator();
+                    comparator = new TotalAllTimeComparator();
                 }
                 else
                 {
-                    test2 = new TotalBestTimeComparator();
+                    comparator = new TotalBestTimeComparator();
                 }
 
-                int num = test.mSeasonEvent;
+                int num = eventOptions.mSeasonEvent;
                 Dictionary<string, SortedSet<Driver>> srtCarClass = new Dictionary<string, SortedSet<Driver>>();// sorted drivers and cars
                 foreach (Driver driver in GetDrivers())
                 {
@@ -2524,7 +2522,7 @@ namespace Timing
                         CarClass carClass = driver.GetClass();
                         if (!srtCarClass.ContainsKey(carClass.GetName()))
                         {
-                            srtCarClass[carClass.GetName()] = new SortedSet<Driver>(test2);
+                            srtCarClass[carClass.GetName()] = new SortedSet<Driver>(comparator);
                         }
                         srtCarClass[carClass.GetName()].Add(driver);
                     }
@@ -2545,14 +2543,14 @@ namespace Timing
 
                         DriverInfo info = driver.GetDriverInfo();
                         string rawclass = driver.GetClass().GetName();
-                        string threeclass = rawclass;
+                        string carClassFull = rawclass;
                         CarClass indexClass = driver.GetIndexClass();
                         if (indexClass != null)
                         {
-                            threeclass += "/" + indexClass.GetName();
+                            carClassFull += "/" + indexClass.GetName();
                         }
 
-                        DriverResult(results, rawclass, driver, info, points, threeclass, num, eventCount);
+                        DriverResult(results, rawclass, driver, info, points, carClassFull, num, eventCount);
 
                         ++pos;
                     }
@@ -2560,7 +2558,7 @@ namespace Timing
             } // For each event
         }
 
-        private void DoSeasonSortSort(Dictionary<string, Dictionary<string, SeasonResults>> results, Dictionary<string,
+        private void DoSeasonSort(Dictionary<string, Dictionary<string, SeasonResults>> results, Dictionary<string,
             Dictionary<int, List<string>>> sorted, TimingShared.Season season, int eventCount, int min, Dictionary<string, int> ironman)
         {
             foreach (var classIt in results)
@@ -2650,10 +2648,10 @@ namespace Timing
                 min = -1;
             }
 
-            DoSeasonSortSort(rawResults, rawSorted, season, eventCount, min, ironman);
+            DoSeasonSort(rawResults, rawSorted, season, eventCount, min, ironman);
             if (indexedResults != null)
             {
-                DoSeasonSortSort(indexedResults, indexSorted, season, eventCount, min, null);
+                DoSeasonSort(indexedResults, indexSorted, season, eventCount, min, null);
             }
 
             if (overall != null)
@@ -3042,7 +3040,7 @@ namespace Timing
             y = PrintRawHeader(ev, text, point, y, lineHeight);
 
             Run best;
-            int columns = 0;
+            int rows = 0;
             while (mPrint.mDriverIndex < mPrint.mDrivers.Length)
             {
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
@@ -3058,7 +3056,7 @@ namespace Timing
                 }
 
                 // Every other line, print the background gray
-                if (1 == (columns++ % 2))
+                if (1 == (rows++ % 2))
                 {
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -3169,14 +3167,14 @@ namespace Timing
             text = mOptions.mName;
             y = PrintRawHeader(ev, text, point, y, lineHeight);
 
-            int columns = 0;
+            int rows = 0;
             double time;
             while (mPrint.mDriverIndex < mPrint.mDrivers.Length)
             {
                 Driver driver = mPrint.mDrivers[mPrint.mDriverIndex++];
 
                 // Get data from driver
-                if (mOptions.mUseRuns == 2)
+                if (mOptions.mUseRuns == Options.kUseAllRuns)
                 {
                     time = driver.GetAllTotal(false);
                 }
@@ -3193,7 +3191,7 @@ namespace Timing
                 }
 
                 // Every other line, print the background gray
-                if (1 == (columns++ % 2))
+                if (1 == (rows++ % 2))
                 {
                     ev.Graphics.FillRectangle(Brushes.LightGray,
                         50, y, ev.PageBounds.Width - 100, lineHeight);
@@ -3237,16 +3235,16 @@ namespace Timing
             mPrint.mColumns = 1;
 
             // Do this to preserve the non-index class ordering so we can presereve it
-            IComparer<Driver> test;
-            if (mOptions.mUseRuns == 2)
+            IComparer<Driver> comparator;
+            if (mOptions.mUseRuns == Options.kUseAllRuns)
             {
-                test = new TotalAllTimeComparator();
+                comparator = new TotalAllTimeComparator();
             }
             else
             {
-                test = new TotalRawTimeComparator();
+                comparator = new TotalRawTimeComparator();
             }
-            SortedSet<Driver> srtBase = new SortedSet<Driver>(test);
+            SortedSet<Driver> srtBase = new SortedSet<Driver>(comparator);
 
             // Sort drivers by best run
             foreach (Driver driver in GetDrivers())
@@ -3722,7 +3720,7 @@ namespace Timing
                 }
 
                 // Print this driver best in bold
-                if (!mPrint.mUseAll && 1 == mOptions.mUseRuns && null != best && run == best)
+                if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns && null != best && run == best)
                 {
                     ev.Graphics.DrawString(text, mPrint.mBold, Brushes.Black,
                         x, y);
@@ -3770,7 +3768,7 @@ namespace Timing
             }
             total = 0;
             // Print driver totals
-            if (!mPrint.mUseAll && 1 == mOptions.mUseRuns)
+            if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns)
             {
                 best = driver.GetBest(mOptions.mCurrentCourse);
                 if (best != null)
@@ -3864,17 +3862,17 @@ namespace Timing
                 x, y);
             x += mPrint.mWidths[TimingShared.Print.kWidthTime] * mPrint.mColumns;
 
-            string test;
-            if (!mPrint.mUseAll && 1 == mOptions.mUseRuns)
+            string heading;
+            if (!mPrint.mUseAll && Options.kUseBestRunOnly == mOptions.mUseRuns)
             {
-                test = "Best";
+                heading = "Best";
             }
             else
             {
-                test = "Total";
+                heading = "Total";
             }
-            width = ev.Graphics.MeasureString(test, mPrint.mReg);
-            ev.Graphics.DrawString(test, mPrint.mReg, Brushes.Black,
+            width = ev.Graphics.MeasureString(heading, mPrint.mReg);
+            ev.Graphics.DrawString(heading, mPrint.mReg, Brushes.Black,
                 x + mPrint.mWidths[TimingShared.Print.kWidthTime] - width.Width, y);
         }
 
@@ -4305,7 +4303,7 @@ namespace Timing
             return true;
         }
 
-        public override void DoSetCourse(int ev, int course)
+        public override void DoSetCourse(int eventID, int course)
         {
             if (mWindow.IsInitialConnection())
             {
@@ -4540,7 +4538,7 @@ namespace Timing
 
             string carClass = "";
             int gridPosition = 1;
-            Driver prevCodriver = null;
+            Driver prevDriver = null;
 
             if (group2Drivers)
             {
@@ -4553,7 +4551,7 @@ namespace Timing
 
                     // Since we may have multiple entries per driver on this series of lines
                     // add in the grid position on the first of those and leave it blank on the codriver.
-                    if (driver.GetCodriver() != prevCodriver)
+                    if (driver.GetCodriver() != prevDriver)
                     {
                         stream.WriteLine(gridPosition.ToString() + "\t" + driver.GetStr(false, true) + "\t" + driver.GetIndex().ToString("F3")
                              + "\t" + info.GetFullName() + "\t\t" + info.mCar);
@@ -4564,9 +4562,9 @@ namespace Timing
                         stream.WriteLine("\t" + driver.GetStr(false, true) + "\t" + driver.GetIndex().ToString("F3")
                             + "\t" + info.GetFullName() + "\t\t" + info.mCar);
                     }
-                    prevCodriver = driver;
+                    prevDriver = driver;
                 }
-                prevCodriver = null;
+                prevDriver = null;
             }
 
             foreach (Driver driver in normal)
@@ -4581,7 +4579,7 @@ namespace Timing
                 }
 
                 Driver codriver = driver.GetCodriver();
-                if (null != prevCodriver && codriver == prevCodriver)
+                if (null != prevDriver && codriver == prevDriver)
                 {
                     // Since we may have multiple entries per driver on this series of lines
                     // add in the grid position on the first of those and leave it blank on the codriver.
@@ -4594,7 +4592,7 @@ namespace Timing
                         + "\t" + info.GetFullName() + "\t\t" + info.mCar);
                     ++gridPosition;
                 }
-                prevCodriver = driver;
+                prevDriver = driver;
             }
         }
 
@@ -4874,13 +4872,13 @@ namespace Timing
                 mOptions = options;
             }
 
-            foreach (var have in mClasses.ToArray()) // Copy to a new memory block so there is no re-enter mutation
+            foreach (var carClass in mClasses.ToArray()) // Copy to a new memory block so there is no re-enter mutation
             {
-                DeleteCarClass(have);
+                DeleteCarClass(carClass);
             }
-            foreach (var have in mRunGroups)
+            foreach (var group in mRunGroups)
             {
-                mSQLUpdate.DeleteRunGroup(mOptions.mEventID, have);
+                mSQLUpdate.DeleteRunGroup(mOptions.mEventID, group);
             }
 
             mRunGroups.Clear();
@@ -4888,8 +4886,8 @@ namespace Timing
             // Record run groups first, since others depend on them
             for (int i = 0; i < json.groups.Count; ++i)
             {
-                RunGroup have = new RunGroup(this, json.groups[i].name, json.groups[i].index);
-                mRunGroups.AddLast(have);
+                RunGroup group = new RunGroup(this, json.groups[i].name, json.groups[i].index);
+                mRunGroups.AddLast(group);
             }
 
             // Record classes next, since drivers depends on them
@@ -4914,8 +4912,8 @@ namespace Timing
                     RunGroup runGroup = FindRunGroup(driver.runGroup, false);
 
                     // The database assigns a number for us
-                    Driver temp = new Driver(this, carClass, indexClass, driver.number, runGroup);
-                    temp.SetCoDriverNumber(driver.codriver);
+                    Driver newDriver = new Driver(this, carClass, indexClass, driver.number, runGroup);
+                    newDriver.SetCoDriverNumber(driver.codriver);
 
                     DriverInfo info = new DriverInfo();
                     info.mFirstName = driver.firstName;
@@ -4930,7 +4928,7 @@ namespace Timing
                     info.mCar = driver.car;
                     info.mMember = driver.member;
                     info.mNovice = driver.novice;
-                    temp.SetDriverInfo(info);
+                    newDriver.SetDriverInfo(info);
 
                     for (int k = 0; k < driver.runs.Count; ++k)
                     {
@@ -4950,19 +4948,19 @@ namespace Timing
 
                         // The json deserializer makes the time local, so reset the kind
                         // to get time formatting right
-                        DateTime test = new DateTime(run.created.Ticks, System.DateTimeKind.Local);
-                        Run newRun = new Run(this, temp, 0, test, run.rawtime,
+                        DateTime created = new DateTime(run.created.Ticks, System.DateTimeKind.Local);
+                        Run newRun = new Run(this, newDriver, 0, created, run.rawtime,
                             run.cones, run.gates, run.dnf,
                             runGroup.GetID(), course,
                             run.split1, run.split2);
-                        temp.AddRun(newRun, true, false);
-                        runGroup.AddRun(temp);
+                        newDriver.AddRun(newRun, true, false);
+                        runGroup.AddRun(newDriver);
                     }
                 }
             }
-            foreach (var have in mClasses) // Let drivers compute and store their codrivers
+            foreach (var carClass in mClasses) // Let drivers compute and store their codrivers
             {
-                foreach (Driver driver in have.GetDrivers())
+                foreach (Driver driver in carClass.GetDrivers())
                 {
                     driver.FindCodriver();
                     driver.SetCoDriver(driver.GetCodriver());

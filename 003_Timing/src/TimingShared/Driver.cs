@@ -152,8 +152,7 @@ namespace TimingShared
             {
                 foreach (KeyValuePair<int, LinkedList<Run>> pair in mCourses)
                 {
-                    LinkedList<Run> runs = pair.Value;
-                    runs.Clear();
+                    pair.Value.Clear();
                 }
             }
             mTotals?.Clear();
@@ -486,7 +485,7 @@ namespace TimingShared
                         // The nested if has no braces, so the class re-sort below runs only when
                         // this condition holds. mUseRuns equal to 2 re-sorts on every counted run,
                         // since the standing then depends on more than the best run.
-                        if(bestChanged || mEvent == null || mEvent.mOptions.mUseRuns == 2)
+                        if(bestChanged || mEvent == null || mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                         if (mClass != null)
                         {
                             bestChanged = true;
@@ -597,8 +596,7 @@ namespace TimingShared
         {
             if (!mTotals.ContainsKey(mCurrentCourse))
             {
-                DriverTotals newTotals = new DriverTotals();
-                mTotals[mCurrentCourse] = newTotals;
+                mTotals[mCurrentCourse] = new DriverTotals();
             }
             DriverTotals driverTotals = mTotals[mCurrentCourse];
             if (driverTotals.mLast != null)
@@ -699,7 +697,7 @@ namespace TimingShared
                 {
                     // With mUseRuns equal to 2 a penalty on any run can change the standing, so
                     // the class is re-sorted even when the run is not the best.
-                    if(mEvent.mOptions.mUseRuns == 2)
+                    if(mEvent.mOptions.mUseRuns == Options.kUseAllRuns)
                     {
                         mClass.RemoveDriver(this);
                         mClass.AddDriver(this);
@@ -816,66 +814,66 @@ namespace TimingShared
         /// </summary>
         public double GetBestSplit1(int course)
         {
-            double r = -1;
+            double best = -1;
             if (mCourses != null && mCourses.ContainsKey(course))
             {
-                LinkedList<Run> d = mCourses[course];
+                LinkedList<Run> runs = mCourses[course];
                 int i = 0;
-                int e = 0;
+                int maxRuns = 0;
                 if (mEvent != null)
                 {
-                    e = mEvent.GetRunCount(course);
+                    maxRuns = mEvent.GetRunCount(course);
                 }
                 else
                 {
-                    e = Int32.MaxValue;
+                    maxRuns = Int32.MaxValue;
                 }
-                foreach (Run f in d)
+                foreach (Run run in runs)
                 {
                     i++;
-                    if (i > e)
+                    if (i > maxRuns)
                     {
                         break;
                     }
-                    if (r < 0 || f.GetSplit1() < r)
+                    if (best < 0 || run.GetSplit1() < best)
                     {
-                        r = f.GetSplit1();
+                        best = run.GetSplit1();
                     }
                 }
             }
-            return r;
+            return best;
         }
 
         public double GetBestSplit2(int course)
         {
-            double r = -1;
+            double best = -1;
             if (mCourses != null && mCourses.ContainsKey(course))
             {
-                LinkedList<Run> d = mCourses[course];
+                LinkedList<Run> runs = mCourses[course];
                 int i = 0;
-                int e = 0;
+                int maxRuns = 0;
                 if (mEvent != null)
                 {
-                    e = mEvent.GetRunCount(course);
+                    maxRuns = mEvent.GetRunCount(course);
                 }
                 else
                 {
-                    e = Int32.MaxValue;
+                    maxRuns = Int32.MaxValue;
                 }
-                foreach (Run f in d)
+                foreach (Run run in runs)
                 {
                     i++;
-                    if (i > e)
+                    if (i > maxRuns)
                     {
                         break;
                     }
-                    if (r < 0 || f.GetSplit2() < r)
+                    if (best < 0 || run.GetSplit2() < best)
                     {
-                        r = f.GetSplit2();
+                        best = run.GetSplit2();
                     }
                 }
             }
-            return r;
+            return best;
         }
         /// <summary>
         /// Sums the best run time over the non-practice courses, adding a 10000 second penalty for
@@ -1261,8 +1259,7 @@ namespace TimingShared
 
             if (!mCourses.ContainsKey(course))
             {
-                LinkedList<Run> r = new LinkedList<Run>();
-                mCourses[course] = r;
+                mCourses[course] = new LinkedList<Run>();
 
             }
             foreach (Run run in mCourses[course])
@@ -1319,16 +1316,16 @@ namespace TimingShared
                 ret = new LinkedList<Run>();
                 foreach (KeyValuePair<int, LinkedList<Run>> pair in mCourses)
                 {
-                    bool use;
+                    bool practice;
                     if (pair.Key == 0)
                     {
-                        use = mEvent.mOptions.mPractice1;
+                        practice = mEvent.mOptions.mPractice1;
                     }
                     else
                     {
-                        use = mEvent.mOptions.mPractice2;
+                        practice = mEvent.mOptions.mPractice2;
                     }
-                    if (!use)
+                    if (!practice)
                     {
                         foreach (Run run in pair.Value)
                         {
