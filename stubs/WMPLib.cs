@@ -6,10 +6,10 @@ namespace WMPLib
     {
         public string URL { get; set; }
 
-        public IWMPControls controls { get; } = new IWMPControls();
+        public PlayerControls controls { get; } = new PlayerControls();
     }
 
-    public class IWMPControls
+    public class PlayerControls
     {
         public void play()
         {
