@@ -17,11 +17,11 @@ namespace NetFwTypeLib
     }
 
     [Flags]
-    public enum NET_FW_PROFILE_TYPE2_
+    public enum NET_FW_PROFILE_TYPE_
     {
-        NET_FW_PROFILE2_DOMAIN = 1,
-        NET_FW_PROFILE2_PRIVATE = 2,
-        NET_FW_PROFILE2_PUBLIC = 4
+        NET_FW_PROFILE_DOMAIN = 1,
+        NET_FW_PROFILE_PRIVATE = 2,
+        NET_FW_PROFILE_PUBLIC = 4
     }
 
     public interface INetFwRule

@@ -211,9 +211,9 @@ namespace Timing
                         inboundRule.Protocol = (int)NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP;
                         inboundRule.LocalPorts = "5432";
                         inboundRule.Name = "SelbeBex PostgreSQL";
-                        inboundRule.Profiles = (int)(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN |
-                                                     NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE |
-                                                     NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                        inboundRule.Profiles = (int)(NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN |
+                                                     NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_PRIVATE |
+                                                     NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_PUBLIC);
                         fwPolicy22.Rules.Add(inboundRule);
                     }
 
@@ -225,9 +225,9 @@ namespace Timing
                         inboundRule.Protocol = (int)NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP;
                         inboundRule.LocalPorts = EventBase.kPort.ToString();
                         inboundRule.Name = "SelbeBex UDP";
-                        inboundRule.Profiles = (int)(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN |
-                                                     NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE |
-                                                     NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                        inboundRule.Profiles = (int)(NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN |
+                                                     NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_PRIVATE |
+                                                     NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_PUBLIC);
                         fwPolicy22.Rules.Add(inboundRule);
                     }
                 }
